@@ -1,0 +1,10 @@
+namespace Syvatec.Droid.Utils
+{
+    /// <summary>
+    /// Exposes the managed value held in a Java wrapper object.
+    /// </summary>
+    public interface IJavaWrapper
+    {
+        object Item { get; }
+    }
+}

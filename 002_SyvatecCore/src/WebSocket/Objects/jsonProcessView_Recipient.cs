@@ -1,0 +1,60 @@
+using System;
+using Newtonsoft.Json;
+using Syvatec.Core.Rest.Interfaces;
+using Syvatec.Core.Rest.Objects;
+
+namespace Syvatec.Core.WebSocket.Objects
+{
+    /// <summary>
+    /// A view result carrying recipient records. Disposing it releases the view and the records.
+    /// </summary>
+    public class jsonProcessView_Recipient : IRestData
+    {
+        public jsonView view { get; set; }
+        public jsonWsRecipient[] records { get; set; }        
+        public int recordcount { get; set; }
+        public bool formatted { get; set; }
+
+        /// <summary>
+        /// Maps the JSON field "public", which is a C# keyword and cannot be a property name.
+        /// </summary>
+        [JsonProperty("public")]
+        public bool _public { get; set; }
+
+        private bool disposed = false;
+
+        /// <summary>
+        /// Runs once. The view and the records are disposed only when called from Dispose(), while
+        /// the finalizer only drops the references.
+        /// </summary>
+        protected void Dispose(bool disposing)
+        {
+            if (!this.disposed)
+            {
+                if (disposing)
+                {
+                    view?.Dispose();
+                    if (records != null) DisposeClass.Dispose(records);
+                }
+
+                view = null;
+                records = null;
+
+                disposed = true;
+            }
+
+
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+
+        ~jsonProcessView_Recipient()
+        {
+            this.Dispose(false);
+        }
+    }
+}
