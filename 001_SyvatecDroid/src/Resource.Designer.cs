@@ -970,6 +970,170 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f090030
 			public const int wrap_content = 2131296304;
 			
+			// Added with the resources written for this project.
+			public const int AdaptDrawerMenu = 0x7f090140;
+			public const int Closeclipart = 0x7f090141;
+			public const int Closeclipart1 = 0x7f090142;
+			public const int Closeclipart2 = 0x7f090143;
+			public const int Layout = 0x7f090144;
+			public const int Menu = 0x7f090145;
+			public const int action_login = 0x7f090146;
+			public const int action_save = 0x7f090147;
+			public const int action_search = 0x7f090148;
+			public const int app_avatar = 0x7f090149;
+			public const int app_badge = 0x7f09014a;
+			public const int app_busy = 0x7f09014b;
+			public const int app_connection = 0x7f09014c;
+			public const int app_exit = 0x7f09014d;
+			public const int app_info = 0x7f09014e;
+			public const int app_list = 0x7f09014f;
+			public const int app_user = 0x7f090150;
+			public const int application_description = 0x7f090151;
+			public const int application_icon = 0x7f090152;
+			public const int application_title = 0x7f090153;
+			public const int backview = 0x7f090154;
+			public const int boardRoot = 0x7f090155;
+			public const int board_description = 0x7f090156;
+			public const int board_message = 0x7f090157;
+			public const int board_spinner = 0x7f090158;
+			public const int breadcrumbView1 = 0x7f090159;
+			public const int chat_bubble = 0x7f09015a;
+			public const int chat_creator = 0x7f09015b;
+			public const int chat_document = 0x7f09015c;
+			public const int chat_text = 0x7f09015d;
+			public const int chat_time = 0x7f09015e;
+			public const int chatpicture = 0x7f09015f;
+			public const int conn_host = 0x7f090160;
+			public const int conn_name = 0x7f090161;
+			public const int conn_remember = 0x7f090162;
+			public const int conn_secure = 0x7f090163;
+			public const int conn_user = 0x7f090164;
+			public const int content_frame = 0x7f090165;
+			public const int cs_busy = 0x7f090166;
+			public const int cs_close = 0x7f090167;
+			public const int cs_custom_filter = 0x7f090168;
+			public const int cs_custom_filter_switch = 0x7f090169;
+			public const int cs_description = 0x7f09016a;
+			public const int cs_group = 0x7f09016b;
+			public const int cs_item_text = 0x7f09016c;
+			public const int cs_list = 0x7f09016d;
+			public const int cs_properties = 0x7f09016e;
+			public const int cs_search_mode = 0x7f09016f;
+			public const int cs_title = 0x7f090170;
+			public const int cs_user = 0x7f090171;
+			public const int csp_back = 0x7f090172;
+			public const int csp_busy = 0x7f090173;
+			public const int csp_close = 0x7f090174;
+			public const int csp_save = 0x7f090175;
+			public const int csp_title = 0x7f090176;
+			public const int debug_offset = 0x7f090177;
+			public const int debug_value = 0x7f090178;
+			public const int devbottomnavigation = 0x7f090179;
+			public const int devlist = 0x7f09017a;
+			public const int devlistlayout = 0x7f09017b;
+			public const int drawer_layout = 0x7f09017c;
+			public const int drawer_menu_layout = 0x7f09017d;
+			public const int dynamic_breadcrumb = 0x7f09017e;
+			public const int dynamic_breadcrumb_scroll = 0x7f09017f;
+			public const int dynamic_content = 0x7f090180;
+			public const int dynamic_frame = 0x7f090181;
+			public const int dynamic_root = 0x7f090182;
+			public const int fragment_content = 0x7f090183;
+			public const int fragment_frame = 0x7f090184;
+			public const int frontview = 0x7f090185;
+			public const int function_title = 0x7f090186;
+			public const int galleryLayout = 0x7f090187;
+			public const int gallery_image = 0x7f090188;
+			public const int history_back = 0x7f090189;
+			public const int history_close = 0x7f09018a;
+			public const int history_icon = 0x7f09018b;
+			public const int history_list = 0x7f09018c;
+			public const int history_range = 0x7f09018d;
+			public const int history_range_bottom = 0x7f09018e;
+			public const int history_range_bottom_to = 0x7f09018f;
+			public const int history_range_to = 0x7f090190;
+			public const int history_show = 0x7f090191;
+			public const int history_text = 0x7f090192;
+			public const int history_user = 0x7f090193;
+			public const int history_when = 0x7f090194;
+			public const int idNotifyMessageList = 0x7f090195;
+			public const int image_gallery_grid = 0x7f090196;
+			public const int layout_board = 0x7f090197;
+			public const int layout_board_border = 0x7f090198;
+			public const int layout_board_internalBorder = 0x7f090199;
+			public const int layout_board_listView = 0x7f09019a;
+			public const int layout_chat = 0x7f09019b;
+			public const int layout_chat_attachment = 0x7f09019c;
+			public const int layout_chat_camera = 0x7f09019d;
+			public const int layout_chat_gallery = 0x7f09019e;
+			public const int layout_chat_listView = 0x7f09019f;
+			public const int layout_chat_message_text = 0x7f0901a0;
+			public const int layout_chat_send = 0x7f0901a1;
+			public const int left_drawer = 0x7f0901a2;
+			public const int list = 0x7f0901a3;
+			public const int listLayout = 0x7f0901a4;
+			public const int list_chat = 0x7f0901a5;
+			public const int login_busy = 0x7f0901a6;
+			public const int login_button = 0x7f0901a7;
+			public const int login_host = 0x7f0901a8;
+			public const int login_name = 0x7f0901a9;
+			public const int login_password = 0x7f0901aa;
+			public const int login_user = 0x7f0901ab;
+			public const int menu_drawer = 0x7f0901ac;
+			public const int menu_filter = 0x7f0901ad;
+			public const int nav_icon = 0x7f0901ae;
+			public const int nav_label = 0x7f0901af;
+			public const int notify_cancel = 0x7f0901b0;
+			public const int notify_date = 0x7f0901b1;
+			public const int notify_erase = 0x7f0901b2;
+			public const int notify_text = 0x7f0901b3;
+			public const int notify_title = 0x7f0901b4;
+			public const int panel_item_name = 0x7f0901b5;
+			public const int panel_item_text = 0x7f0901b6;
+			public const int panel_list = 0x7f0901b7;
+			public const int play_busy = 0x7f0901b8;
+			public const int play_host = 0x7f0901b9;
+			public const int play_password = 0x7f0901ba;
+			public const int play_secure = 0x7f0901bb;
+			public const int play_user = 0x7f0901bc;
+			public const int prop_icon = 0x7f0901bd;
+			public const int prop_label = 0x7f0901be;
+			public const int prop_list = 0x7f0901bf;
+			public const int prop_selected = 0x7f0901c0;
+			public const int pt_advanced = 0x7f0901c1;
+			public const int pt_default = 0x7f0901c2;
+			public const int pt_description = 0x7f0901c3;
+			public const int pt_filter = 0x7f0901c4;
+			public const int pt_mandatory = 0x7f0901c5;
+			public const int pt_name = 0x7f0901c6;
+			public const int pt_name2 = 0x7f0901c7;
+			public const int pt_properties = 0x7f0901c8;
+			public const int pt_text = 0x7f0901c9;
+			public const int pt_text2 = 0x7f0901ca;
+			public const int pt_visible = 0x7f0901cb;
+			public const int recent_delete = 0x7f0901cc;
+			public const int recent_edit = 0x7f0901cd;
+			public const int recent_host = 0x7f0901ce;
+			public const int recent_name = 0x7f0901cf;
+			public const int recent_user = 0x7f0901d0;
+			public const int right_drawer = 0x7f0901d1;
+			public const int scrollView1 = 0x7f0901d2;
+			public const int settings_debug = 0x7f0901d3;
+			public const int settings_disable_board = 0x7f0901d4;
+			public const int settings_email = 0x7f0901d5;
+			public const int spinner = 0x7f0901d6;
+			public const int svPanel = 0x7f0901d7;
+			public const int svProperty = 0x7f0901d8;
+			public const int swipe_delete = 0x7f0901d9;
+			public const int syvatec_busy = 0x7f0901da;
+			public const int tablayout = 0x7f0901db;
+			public const int textArrow = 0x7f0901dc;
+			public const int textName = 0x7f0901dd;
+			public const int textType = 0x7f0901de;
+			public const int textValue = 0x7f0901df;
+			public const int toolbar_chat = 0x7f0901e0;
+			public const int web = 0x7f0901e1;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -1435,6 +1599,70 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f040085
 			public const int WebMessageDialog = 2130968709;
 			
+			// Added with the resources written for this project.
+			public const int ActivityFormConnection = 0x7f040086;
+			public const int ActivityLogin = 0x7f040087;
+			public const int ActivityPlayView = 0x7f040088;
+			public const int BoardGalleryFragment = 0x7f040089;
+			public const int FunctionFragment = 0x7f04008a;
+			public const int RecentFragment = 0x7f04008b;
+			public const int SettingsFragment = 0x7f04008c;
+			public const int SplashScreen = 0x7f04008d;
+			public const int activity_main = 0x7f04008e;
+			public const int activity_syvatec = 0x7f04008f;
+			public const int application_item = 0x7f040090;
+			public const int board_iplist_item_grouped = 0x7f040091;
+			public const int board_iplist_item_header = 0x7f040092;
+			public const int chat_date = 0x7f040093;
+			public const int chat_line_compact_mine = 0x7f040094;
+			public const int chat_line_compact_mine_document = 0x7f040095;
+			public const int chat_line_compact_mine_first = 0x7f040096;
+			public const int chat_line_compact_mine_first_document = 0x7f040097;
+			public const int chat_line_compact_mine_first_picture = 0x7f040098;
+			public const int chat_line_compact_mine_picture = 0x7f040099;
+			public const int chat_line_compact_yours = 0x7f04009a;
+			public const int chat_line_compact_yours_document = 0x7f04009b;
+			public const int chat_line_compact_yours_first = 0x7f04009c;
+			public const int chat_line_compact_yours_first_document = 0x7f04009d;
+			public const int chat_line_compact_yours_first_picture = 0x7f04009e;
+			public const int chat_line_compact_yours_picture = 0x7f04009f;
+			public const int chat_line_mine = 0x7f0400a0;
+			public const int chat_line_mine_document = 0x7f0400a1;
+			public const int chat_line_mine_first = 0x7f0400a2;
+			public const int chat_line_mine_first_document = 0x7f0400a3;
+			public const int chat_line_mine_first_picture = 0x7f0400a4;
+			public const int chat_line_mine_picture = 0x7f0400a5;
+			public const int chat_line_yours = 0x7f0400a6;
+			public const int chat_line_yours_document = 0x7f0400a7;
+			public const int chat_line_yours_first = 0x7f0400a8;
+			public const int chat_line_yours_first_document = 0x7f0400a9;
+			public const int chat_line_yours_first_picture = 0x7f0400aa;
+			public const int chat_line_yours_picture = 0x7f0400ab;
+			public const int custom_searchpanel_item = 0x7f0400ac;
+			public const int custom_searchpanels_editview = 0x7f0400ad;
+			public const int custom_searchpanels_selectview = 0x7f0400ae;
+			public const int debug_line = 0x7f0400af;
+			public const int dynamicobject_line = 0x7f0400b0;
+			public const int fragment_board = 0x7f0400b1;
+			public const int fragment_dynamic = 0x7f0400b2;
+			public const int function_item = 0x7f0400b3;
+			public const int gallery_item = 0x7f0400b4;
+			public const int history_item = 0x7f0400b5;
+			public const int historyview = 0x7f0400b6;
+			public const int nav_menu_item = 0x7f0400b7;
+			public const int notifymessage_item = 0x7f0400b8;
+			public const int notifymessagelistview = 0x7f0400b9;
+			public const int property_item = 0x7f0400ba;
+			public const int recent_item = 0x7f0400bb;
+			public const int recent_item_header = 0x7f0400bc;
+			public const int searchpanel_property_item = 0x7f0400bd;
+			public const int support_simple_spinner_dropdown_item2 = 0x7f0400be;
+			public const int support_simple_spinner_dropdown_item_right = 0x7f0400bf;
+			public const int template_spinner_item = 0x7f0400c0;
+			public const int template_spinner_item_dropdown = 0x7f0400c1;
+			public const int view_application = 0x7f0400c2;
+			public const int view_webmessage = 0x7f0400c3;
+			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -1465,6 +1693,13 @@ namespace Syvatec.Droid {
 			
 			// aapt resource value: 0x7f100006
 			public const int search = 2131755014;
+			
+			// Added with the resources written for this project.
+			public const int FormConnection = 0x7f100007;
+			public const int appbar = 0x7f100008;
+			public const int board_menu = 0x7f100009;
+			public const int datasource_search = 0x7f10000a;
+			public const int options_menu_connect = 0x7f10000b;
 			
 			static Menu() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1726,12 +1961,270 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f0c0028
 			public const int view_scroll_translation_autohide_behavior = 2131492904;
 			
+			// Added with the resources written for this project.
+			public const int drawer_open = 0x7f0c004f;
+			public const int drawer_close = 0x7f0c0050;
+			public const int abc_warning_outline = 0x7f0c0051;
+			public const int attach_file = 0x7f0c0052;
+			public const int chevron_down = 0x7f0c0053;
+			public const int cmd_ellipsis_v = 0x7f0c0054;
+			public const int default_dropdown_icon = 0x7f0c0055;
+			public const int fa_camera = 0x7f0c0056;
+			public const int fa_check_square_o = 0x7f0c0057;
+			public const int fa_chevron_down_regular = 0x7f0c0058;
+			public const int fa_circle = 0x7f0c0059;
+			public const int fa_file_o = 0x7f0c005a;
+			public const int fa_fonticon_370 = 0x7f0c005b;
+			public const int fa_fonticon_374 = 0x7f0c005c;
+			public const int fa_i_cursor = 0x7f0c005d;
+			public const int fa_lk = 0x7f0c005e;
+			public const int fa_paper_plane = 0x7f0c005f;
+			public const int fa_picture_o = 0x7f0c0060;
+			public const int fa_search = 0x7f0c0061;
+			public const int fa_sign_out = 0x7f0c0062;
+			public const int fa_square_o = 0x7f0c0063;
+			public const int fa_sw = 0x7f0c0064;
+			public const int fa_warning_solid = 0x7f0c0065;
+			public const int font_dropdown = 0x7f0c0066;
+			public const int material_design_icons_menu_down = 0x7f0c0067;
+			public const int material_remove_chip = 0x7f0c0068;
+			public const int md_check_circle_outline = 0x7f0c0069;
+			public const int md_clear = 0x7f0c006a;
+			public const int md_edit = 0x7f0c006b;
+			public const int md_file_upload = 0x7f0c006c;
+			public const int md_help_outline = 0x7f0c006d;
+			public const int md_keyboard_arrow_right = 0x7f0c006e;
+			public const int md_more_horiz = 0x7f0c006f;
+			public const int md_open_in_new = 0x7f0c0070;
+			public const int md_redo = 0x7f0c0071;
+			public const int md_save = 0x7f0c0072;
+			public const int md_undo = 0x7f0c0073;
+			public const int md_warning = 0x7f0c0074;
+			public const int mdi_drag_horizontal = 0x7f0c0075;
+			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
 			
 			private String() {
 			}
+		}
+		
+		public partial class Attribute {
+			public const int autofit = 0x7f0101ad;
+			public const int bubbleColor = 0x7f0101ae;
+			public const int el_animationType = 0x7f0101be;
+			public const int el_childIndex = 0x7f0101bf;
+			public const int el_defaultPosition = 0x7f0101c0;
+			public const int el_duration = 0x7f0101c1;
+			public const int el_expanded = 0x7f0101c2;
+			public const int imageUrl = 0x7f0101b3;
+			public const int imageUrlResource = 0x7f0101b4;
+			public const int imageUrlRound = 0x7f0101b5;
+			public const int isFirst = 0x7f0101af;
+			public const int isMine = 0x7f0101b0;
+			public const int isTitle = 0x7f0101b1;
+			public const int labelColor = 0x7f0101a5;
+			public const int llxA_maxWidth = 0x7f0101b6;
+			public const int llxB_maxHeight = 0x7f0101b7;
+			public const int llxC_maxWidthPerc = 0x7f0101b8;
+			public const int llxD_maxHeightPerc = 0x7f0101b9;
+			public const int llxE_minWidth = 0x7f0101ba;
+			public const int llxF_minHeight = 0x7f0101bb;
+			public const int llxG_minWidthPerc = 0x7f0101bc;
+			public const int llxH_minHeightPerc = 0x7f0101bd;
+			public const int maxLevels = 0x7f0101a6;
+			public const int noShadow = 0x7f0101b2;
+			public const int path = 0x7f0101a7;
+			public const int separator = 0x7f0101a8;
+			public const int spinnerStyle = 0x7f0101d7;
+			public const int start = 0x7f0101a9;
+			public const int textColor = 0x7f0101aa;
+			public const int textSize = 0x7f0101ab;
+		}
+		
+		public partial class Color {
+			public const int accentColor = 0x7f050000;
+			public const int black = 0x7f050001;
+			public const int chat_mine = 0x7f050002;
+			public const int colorAccent = 0x7f050003;
+			public const int colorPrimary = 0x7f050004;
+			public const int main_theme_color_dark = 0x7f050005;
+			public const int maincolor = 0x7f050006;
+			public const int material_colorPrimaryDark = 0x7f050007;
+			public const int mtrl_text_btn_text_color_selector = 0x7f050008;
+			public const int out_of = 0x7f050009;
+			public const int primary_text_light = 0x7f05000a;
+			public const int red = 0x7f05000b;
+			public const int text_light_primary_disabled = 0x7f05000c;
+			public const int touch_color = 0x7f05000d;
+			public const int white = 0x7f05000e;
+		}
+		
+		public partial class Dimension {
+			public const int abc_action_bar_content_inset_material = 0x7f060000;
+			public const int abc_action_bar_subtitle_top_margin_material = 0x7f060001;
+			public const int abc_control_inset_material = 0x7f060002;
+			public const int abc_list_item_padding_horizontal_material = 0x7f060003;
+			public const int board_list_width = 0x7f060004;
+			public const int bottomsheet_icon = 0x7f060005;
+			public const int default_icon_size = 0x7f060006;
+			public const int dp_16 = 0x7f060007;
+			public const int dp_24 = 0x7f060008;
+			public const int dp_48 = 0x7f060009;
+			public const int dynamic_panel_edge_distance = 0x7f06000a;
+			public const int dynamic_panel_internal_edge_distance = 0x7f06000b;
+			public const int dynamic_panel_internal_padding = 0x7f06000c;
+			public const int elevation_size = 0x7f06000d;
+			public const int fixed_padding = 0x7f06000e;
+			public const int hori_padding = 0x7f06000f;
+			public const int icon_padding = 0x7f060010;
+			public const int icon_sizeM = 0x7f060011;
+			public const int inputFieldPadding = 0x7f060012;
+			public const int material_design_spacing_medium = 0x7f060013;
+			public const int material_design_spacing_xsmall = 0x7f060014;
+			public const int navDrawerSize = 0x7f060015;
+			public const int prefered_board_width = 0x7f060016;
+			public const int prefered_navigation_width = 0x7f060017;
+			public const int spinnerMinWidth = 0x7f060018;
+			public const int sub_list_item_padding_vertical_material = 0x7f060019;
+		}
+		
+		public partial class Drawable {
+			public const int ClipartGeneral1 = 0x7f020000;
+			public const int ClipartTranslatereverse1 = 0x7f020001;
+			public const int RippleLight = 0x7f020002;
+			public const int abc_spinner_textfield_background_material = 0x7f020003;
+			public const int arrow = 0x7f020004;
+			public const int arrow_left = 0x7f020005;
+			public const int arrow_right = 0x7f020006;
+			public const int baseline_add_24 = 0x7f020007;
+			public const int baseline_attach_file_24 = 0x7f020008;
+			public const int baseline_autorenew_24 = 0x7f020009;
+			public const int baseline_file_copy_24 = 0x7f02000a;
+			public const int baseline_filter_alt_24 = 0x7f02000b;
+			public const int baseline_folder_24 = 0x7f02000c;
+			public const int checkbox_intermediate = 0x7f02000d;
+			public const int checkbox_off = 0x7f02000e;
+			public const int checkbox_on = 0x7f02000f;
+			public const int function_search = 0x7f020010;
+			public const int panel = 0x7f020011;
+			public const int plus = 0x7f020012;
+			public const int preference_item_background = 0x7f020013;
+			public const int sort_down = 0x7f020014;
+			public const int sort_up = 0x7f020015;
+		}
+		
+		public partial class Style {
+			public const int MyTheme = 0x7f0d0000;
+			public const int MyTheme_Splash = 0x7f0d0001;
+		}
+		
+		// Arrays filled in Resource.2.designer.cs; indexes into them as the views read them.
+		public partial class Styleable {
+			public static int[] ActionBar;
+			public static int[] ActionBarLayout;
+			public static int[] ActionMenuItemView;
+			public static int[] ActionMode;
+			public static int[] ActivityChooserView;
+			public static int[] AlertDialog;
+			public static int[] AppBarLayout;
+			public static int[] AppBarLayoutStates;
+			public static int[] AppBarLayout_Layout;
+			public static int[] AppCompatImageView;
+			public static int[] AppCompatSeekBar;
+			public static int[] AppCompatTextHelper;
+			public static int[] AppCompatTextView;
+			public static int[] AppCompatTheme;
+			public static int[] BottomNavigationView;
+			public static int[] BottomSheetBehavior_Layout;
+			public static int[] BreadcrumbView;
+			public static int[] ButtonBarLayout;
+			public static int[] CardView;
+			public static int[] ChatMessageLayout;
+			public static int[] CollapsingToolbarLayout;
+			public static int[] CollapsingToolbarLayout_Layout;
+			public static int[] ColorStateListItem;
+			public static int[] CompoundButton;
+			public static int[] ConstraintLayout_Layout;
+			public static int[] ConstraintLayout_placeholder;
+			public static int[] ConstraintSet;
+			public static int[] CoordinatorLayout;
+			public static int[] CoordinatorLayout_Layout;
+			public static int[] DesignTheme;
+			public static int[] DrawerArrowToggle;
+			public static int[] ExpansionPanel;
+			public static int[] FloatingActionButton;
+			public static int[] FloatingActionButton_Behavior_Layout;
+			public static int[] FontFamily;
+			public static int[] FontFamilyFont;
+			public static int[] ForegroundLinearLayout;
+			public static int[] ImageViewEx;
+			public static int[] LinearConstraintLayout;
+			public static int[] LinearLayoutCompat;
+			public static int[] LinearLayoutCompat_Layout;
+			public static int[] LinearLayoutEx;
+			public static int[] ListPopupWindow;
+			public static int[] MenuGroup;
+			public static int[] MenuItem;
+			public static int[] MenuView;
+			public static int[] MvxBinding;
+			public static int[] MvxControl;
+			public static int[] MvxExpandableListView;
+			public static int[] MvxListView;
+			public static int[] MvxRecyclerView;
+			public static int[] NavigationView;
+			public static int[] PopupWindow;
+			public static int[] PopupWindowBackgroundState;
+			public static int[] RecycleListView;
+			public static int[] RecyclerView;
+			public static int[] ScrimInsetsFrameLayout;
+			public static int[] ScrollingViewBehavior_Layout;
+			public static int[] SearchView;
+			public static int[] SnackbarLayout;
+			public static int[] Spinner;
+			public static int[] SpinnerView;
+			public static int[] SwitchCompat;
+			public static int[] TabItem;
+			public static int[] TabLayout;
+			public static int[] TextAppearance;
+			public static int[] TextAwesome;
+			public static int[] TextInputLayout;
+			public static int[] Toolbar;
+			public static int[] View;
+			public static int[] ViewBackgroundHelper;
+			public static int[] ViewStubCompat;
+			public const int BreadcrumbView_labelColor = 0;
+			public const int BreadcrumbView_maxLevels = 1;
+			public const int BreadcrumbView_path = 2;
+			public const int BreadcrumbView_separator = 3;
+			public const int BreadcrumbView_start = 4;
+			public const int BreadcrumbView_textColor = 5;
+			public const int BreadcrumbView_textSize = 6;
+			public const int ChatMessageLayout_bubbleColor = 0;
+			public const int ChatMessageLayout_isFirst = 1;
+			public const int ChatMessageLayout_isMine = 2;
+			public const int ChatMessageLayout_isTitle = 3;
+			public const int ChatMessageLayout_noShadow = 4;
+			public const int ExpansionPanel_el_animationType = 0;
+			public const int ExpansionPanel_el_childIndex = 1;
+			public const int ExpansionPanel_el_defaultPosition = 2;
+			public const int ExpansionPanel_el_duration = 3;
+			public const int ExpansionPanel_el_expanded = 4;
+			public const int ImageViewEx_imageUrl = 0;
+			public const int ImageViewEx_imageUrlResource = 1;
+			public const int ImageViewEx_imageUrlRound = 2;
+			public const int LinearLayoutEx_llxA_maxWidth = 0;
+			public const int LinearLayoutEx_llxB_maxHeight = 1;
+			public const int LinearLayoutEx_llxC_maxWidthPerc = 2;
+			public const int LinearLayoutEx_llxD_maxHeightPerc = 3;
+			public const int LinearLayoutEx_llxE_minWidth = 4;
+			public const int LinearLayoutEx_llxF_minHeight = 5;
+			public const int LinearLayoutEx_llxG_minWidthPerc = 6;
+			public const int LinearLayoutEx_llxH_minHeightPerc = 7;
+			public const int Spinner_dropDownWidth = 3;
+			public const int Spinner_popupBackground = 1;
+			public const int TextAwesome_autofit = 0;
 		}
 	}
 }
