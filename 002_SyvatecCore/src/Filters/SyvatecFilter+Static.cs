@@ -34,7 +34,7 @@ namespace Syvatec.Core.Filters
         /// </summary>
         public bool IsTrue => Value as string == "true";
         public bool IsFalse => Value as string == "false";
-        public string ToString() => Value as string;
+        public override string ToString() => Value as string;
 
         #endregion
 

@@ -7,7 +7,7 @@ namespace Syvatec.Core.Interfaces
     /// </summary>
     public class DebugLine : IDisposable
     {
-        public enum EDebugLineType { Header, Message, Footer}
+        public enum EDebugLineType { Header, Message, Footer, Continue}
 
         public DebugItem Item { get; private set; }
         public EDebugLineType Type { get; private set; }

@@ -28,7 +28,7 @@ namespace Syvatec.Core.Kernel
         /// Writing past the end grows the array first; an equal or same-reference value returns
         /// before any dispose or notification.
         /// </summary>
-        public override void Set(int index, object value, bool dispose)
+        public override void Set(int index, object value, bool dispose = false)
         {
             CheckArraySize(index);
 

@@ -31,7 +31,7 @@ namespace Syvatec.Core.Kernel
 
             return krnlHelper.GetPropValue((Value as object[])[index], property); // Reflection
         }
-        public override void Set(int index, string property, object value, bool dispose)
+        public override void Set(int index, string property, object value, bool dispose = false)
         {
             // Growth keeps the element type, so a DynamicObject[] stays on the dynamic path; the
             // slot must already hold an object before a property on it is set.
@@ -126,12 +126,12 @@ namespace Syvatec.Core.Kernel
                 }
             }
         }
-        public override void AddChild((int index, string subscribe) index, krnlItem child)
+        public override void AddChild((int index, string name) index, krnlItem child)
         {
             if (!_children.ContainsKey(index)) _children.TryAdd(index, new ConcurrentDictionary<krnlItem, bool>());
             _children[index].TryAdd(child, false);
         }
-        public override void RemoveChild((int index, string subscribe) index, krnlItem child)
+        public override void RemoveChild((int, string) index, krnlItem child)
         {
             if (_children?.ContainsKey(index) == true)
             {

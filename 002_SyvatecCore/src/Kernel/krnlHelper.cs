@@ -87,7 +87,7 @@ namespace Syvatec.Core.Kernel
 
 		public static object NormalizeObject(this object value, ref Type type)
 		{
-			if (value.GetType() is IRestSyvatecFilter)
+			if (value is IRestSyvatecFilter)
 				return value;
             else
             {

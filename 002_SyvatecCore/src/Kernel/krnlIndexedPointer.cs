@@ -53,7 +53,7 @@ namespace Syvatec.Core.Kernel
                 disposed = true;
                 if (disposing)
                 {
-                    _pointer?.RemoveChild(this);
+                    _pointer?.RemoveChild(_index, this);
                 }
                 base.Dispose(disposing);
             }

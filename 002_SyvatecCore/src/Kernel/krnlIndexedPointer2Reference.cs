@@ -54,7 +54,7 @@ namespace Syvatec.Core.Kernel
                 disposed = true;
                 if (disposing)
                 {
-                    _pointer?.RemoveChild(Property, this);
+                    _pointer?.RemoveChild((_index, Property), this);
                 }
                 Property = null;
                 base.Dispose(disposing);

@@ -140,7 +140,7 @@ namespace Syvatec.Core.Kernel
         /// Each early return skips both the dispose and the notification. Boxed values fail the
         /// reference test even when equal, so boxed 5 against boxed 5 is caught by Equals instead.
         /// </summary>
-        public override void Set(string property, object value, bool dispose)
+        public override void Set(string property, object value, bool dispose = false)
         {
             if (Value is DynamicObject dobject)
             {

@@ -51,7 +51,7 @@ namespace Syvatec.Core.Kernel
             return krnlHelper.GetPropValue(Value, property);
         }
 
-        public override void Set(string property, object value, bool dispose)
+        public override void Set(string property, object value, bool dispose = false)
         {
 
             if (Value is DynamicObject)

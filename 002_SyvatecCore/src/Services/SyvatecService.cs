@@ -21,7 +21,6 @@ using Syvatec.Core.Filters;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Resources;
 using Syvatec.Core.Services.DataStore;
 using Syvatec.Core.Services.Messages;
 using Syvatec.Core.ViewModels;
@@ -204,9 +203,9 @@ namespace Syvatec.Core.Services
                             RunningFunctionsItems[_activeFunction].Selected = false;
                     }
                     // Clearing the active function disposes the old one before the field is
-                    // replaced; when both the old and new values are null this dereferences null.
+                    // replaced.
                     if (value == null)
-                        _activeFunction.Dispose();
+                        _activeFunction?.Dispose();
                     _activeFunction = value;
                     SetFunctionMessage message = new SetFunctionMessage(this, _activeFunction);
                     _messanger.Publish(message);
@@ -348,7 +347,7 @@ namespace Syvatec.Core.Services
         {
                 try
                 {
-                    await _restService.MakeRequest<jsonRootobject, jsonEnvironment>($"/execlogout.vcmd locksession({_restService.Connection.LockSession})");
+                    await _restService.MakeRequest<jsonRootobject, jsonEnvironment>($"/execlogout.vcmd locksession({_restService.Connection.LockSession})", null, _ => { }, null);
                 }
                 catch
                 {
@@ -387,8 +386,8 @@ namespace Syvatec.Core.Services
                         {
                             case 0:
                                     // Translations is only loaded after a successful Logged, so on
-                                    // a first login this lookup runs before it is set.
-                                    var okayStr = Translations["Done"] as string;
+                                    // a first login the button falls back to "OK".
+                                    var okayStr = Translations?["Done"] as string ?? "OK";
                                     Mvx.Resolve<IDisplayDialog>().DisplayAlert(string.Empty, "No environments available.", okayStr);
                                 break;
                             case 1:// Unique answer
@@ -1614,6 +1613,8 @@ namespace Syvatec.Core.Services
         // Close Function
         public async Task CloseFunctionAsync(FunctionAction action)
         {
+            if (action == null)
+                return;
             App.DebugOutput?.StartRoutine(DebugItem.EDebugItemType.Service, "CloseFunction");
             if (action!=null)
             {
@@ -1624,8 +1625,6 @@ namespace Syvatec.Core.Services
                     RunningFunctionsItems.Remove(action);
                 }
             }
-            // A null action is skipped by the guard above but still reaches the calls below, which
-            // dereference it.
             this.ActiveFunctions.Remove(action);
             await action.Application.CloseFunctionAsync(action);
             action.Dispose();

@@ -4,9 +4,6 @@ using Syvatec.Core.Rest.Objects;
 using Syvatec.Core.ViewModels;
 using Syvatec.Core.Validators;
 using Syvatec.Core.Filters;
-using Syvatec.Core.Rest.Objects.jsonAction;
-using Syvatec.Core.Rest.Objects.jsonFunctionContext;
-using Syvatec.Core.Rest.Objects.jsonObjectList;
 
 namespace Syvatec.Core.Validators
 {    

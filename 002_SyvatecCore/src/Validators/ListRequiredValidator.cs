@@ -6,7 +6,7 @@ using Syvatec.Core.Filters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Syvatec.Core.Rest.Objects.jsonObjectList;
+using static Syvatec.Core.Rest.Objects.jsonObjectList;
 
 namespace Syvatec.Core.Validators
 {    

@@ -23,7 +23,7 @@ namespace Syvatec.Core.ViewModels
         private readonly MvxSubscriptionToken _tokenUnsubscribe;
         private readonly MvxSubscriptionToken _tokenWebSocketStatus;
 
-        public enum EBoardStory { All, Board, Message };
+        public enum EBoardStory { All, Board, Message, Unknown, Chat };
         public EBoardStory Story { get; set; }
 
         public event AsyncEventHandler CloseContextMenu;

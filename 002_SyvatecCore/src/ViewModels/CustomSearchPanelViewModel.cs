@@ -354,6 +354,9 @@ namespace Syvatec.Core.ViewModels
 
         public bool Inverse_EditProperty { get { return !_editProperty; } }
 
+        public bool CloseVisible => !EditProperty;
+        public bool BackVisible => EditProperty;
+
         //CancelCommand
 
         public MvxCommand CancelCommand { get { _cancelCommand = _cancelCommand ?? new MvxCommand(DoCancel); return _cancelCommand; } }
@@ -707,7 +710,7 @@ namespace Syvatec.Core.ViewModels
         {
             // Items that are not fields open their sub-properties. A field is only marked as
             // selected.
-            if ((item != null) && (item.type != PropertyType.Field))
+            if ((item != null) && (item.type != jsonProperty.EPropertyType.property))
             {
                 IsBusy = true;
                 try

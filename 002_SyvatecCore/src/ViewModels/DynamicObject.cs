@@ -6,14 +6,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Syvatec.Core.Constants;
 using Syvatec.Core.Kernel;
-using Syvatec.Core.Rest.Helpers;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Rest.Objects;
 using Syvatec.Core.Services;
 using Syvatec.Core.Services.DataStore;
-using Syvatec.Core.Std.Functions;
 
 namespace Syvatec.Core.ViewModels
 {
@@ -462,7 +459,7 @@ namespace Syvatec.Core.ViewModels
             {
                 _items[name].OnChange = () =>
                 {
-                    Controller?.NotifyChange(name);
+                    Controller?.NotifyChange(name, null);
                 };
             }
         }
@@ -754,7 +751,7 @@ namespace Syvatec.Core.ViewModels
                 }
                 if (colon(ref key, out int i))
                 {
-                    return owner(key)?._items[key].Get(property);
+                    return owner(key)?._items[key].Get(i);
                 }
                 // The name is looked up here, then through Owner, then through Sender. A name
                 // found nowhere reads as null instead of throwing.
@@ -811,7 +808,7 @@ namespace Syvatec.Core.ViewModels
             else
             {
                 var obj = new DynamicObject();
-                var krnl = new krnlReference(obj, typeof(DynamicObject));
+                var krnl = new krnlReference(obj, typeof(DynamicObject), null);
                 _items.TryAdd(key, krnl);
                 krnl.Set(property, value);
                 TryAddPointer(key);
@@ -848,14 +845,14 @@ namespace Syvatec.Core.ViewModels
             }
         }
         /// <summary>
-        /// A missing name becomes an empty krnlArray. Existing entries other than
-        /// krnlArrayReference and krnlIndexedPointer are left unchanged.
+        /// A missing name becomes an empty krnlArray. Existing entries other than krnlArray
+        /// (krnlArrayReference included) and krnlIndexedPointer are left unchanged.
         /// </summary>
         private void set(string key, int index, object value, Action onChange = null)
         {
             if (_items?.ContainsKey(key) == true)
             {
-                if (_items[key] is krnlArrayReference arrayReference)
+                if (_items[key] is krnlArray arrayReference)
                     arrayReference.Set(index, value);
                 else if (_items[key] is krnlIndexedPointer indexedPointer)
                     indexedPointer.Set(index, value);
@@ -870,7 +867,7 @@ namespace Syvatec.Core.ViewModels
             }
             else
             {
-                var krnl = new krnlArray(new object[] { }, onChange: onChange);
+                var krnl = new krnlArray(new object[] { }, typeof(object[]), onChange);
                 _items.TryAdd(key, krnl);
                 krnl.Set(index, value);
                 TryAddPointer(key);
@@ -1256,8 +1253,8 @@ namespace Syvatec.Core.ViewModels
         /// show up in Keys, Count and enumeration. Assigning null is ignored and keeps the current
         /// value.
         /// </summary>
-        public DynamicObject ParentForm { get { return _items.ContainsKey("parentform") ? _items["parentform"].Value as DynamicObject : null; } set { if (value != null) { if (_items.ContainsKey("parentform")) _items["parentform"].Value = value; else _items.TryAdd("parentform", krnlItem.Create(value, typeof(DynamicObject))); } } }
-        public DynamicObject Sender { get { return _items?.ContainsKey("sender") == true ? _items["sender"].Value as DynamicObject : null; } set { if (value != null) { if (_items.ContainsKey("sender")) _items["sender"].Value = value; else _items.TryAdd("sender", krnlItem.Create(value, typeof(DynamicObject))); } } }
+        public DynamicObject ParentForm { get { return _items.ContainsKey("parentform") ? _items["parentform"].Value as DynamicObject : null; } set { if (value != null) { if (_items.ContainsKey("parentform")) _items["parentform"].Value = value; else _items.TryAdd("parentform", krnlItem.Create(value, typeof(DynamicObject), null)); } } }
+        public DynamicObject Sender { get { return _items?.ContainsKey("sender") == true ? _items["sender"].Value as DynamicObject : null; } set { if (value != null) { if (_items.ContainsKey("sender")) _items["sender"].Value = value; else _items.TryAdd("sender", krnlItem.Create(value, typeof(DynamicObject), null)); } } }
 
         private DynamicCollector _NativeCollector;
         public DynamicCollector NativeCollector { get { return _NativeCollector; } set { _NativeCollector = value; } } 
@@ -1430,6 +1427,10 @@ namespace Syvatec.Core.ViewModels
         /// <summary>
         /// Returns the raw wrapper of a local entry, or null. Owner and Sender are not searched.
         /// </summary>
+        public T ToValue<T>() => (T)(object)this;
+
+        public T[] ToArray<T>() => new[] { (T)(object)this };
+
         public krnlItem GetItem(string key)
         {
             if (_items.ContainsKey(key))

@@ -3,8 +3,6 @@ using Syvatec.Core.Interfaces;
 using Syvatec.Core.Services.DataStore;
 using Syvatec.Core.Services.Messages;
 using MvvmCross.Navigation;
-using Syvatec.Core.Boards;
-using Syvatec.Core.Boards.FollowUps;
 using MvvmCross.ViewModels;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Commands;

@@ -14,7 +14,7 @@ namespace MvvmCross.Core
     /// (messenger, view-model loader, presenter, navigation, app: CreateApp + app.Initialize(), InitializeLastChance).</summary>
     public abstract class MvxSetup
     {
-        public IMvxApplication App { get; private set; }
+        public IMvxApplication Application { get; private set; }
 
         public virtual void Initialize()
         {
@@ -39,9 +39,9 @@ namespace MvvmCross.Core
             var presenter = CreateViewPresenter();
             if (presenter != null) ioc.RegisterSingleton(presenter);
             ioc.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(null, null));
-            App = CreateApp();
-            ioc.RegisterSingleton(App);
-            InitializeApp(App);
+            Application = CreateApp();
+            ioc.RegisterSingleton(Application);
+            InitializeApp(Application);
             InitializeLastChance();
         }
 

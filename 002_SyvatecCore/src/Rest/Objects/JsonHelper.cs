@@ -79,7 +79,7 @@ namespace Syvatec.Core.Rest.Objects
         {
             return new ViewModels.DynamicObject
             {
-                {"name", obj.name},
+                {"name", obj.Name},
                 {"reference", obj.reference },
                 { "sorted", obj.sorted },
                 {"sortdirection", obj.sortdirection.ToString() },
@@ -103,7 +103,7 @@ namespace Syvatec.Core.Rest.Objects
                 {"parentproperty", obj.parentproperty },
                 {"masterfields", obj.masterfields },
                 {"ownedlist", obj.ownedlist },
-                {"name", obj.name }
+                {"name", obj.Name }
             };
             // Details can nest details, so this recursion goes as deep as the definition.
             result.Add("columns", obj.columns?.ToDynamicObject());

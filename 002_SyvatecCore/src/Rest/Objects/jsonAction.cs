@@ -9,7 +9,7 @@ namespace Syvatec.Core.Rest.Objects
     /// Serialized as "action"; ViewModel is runtime state and is kept out of the JSON.
     /// </summary>
     [JsonObject("action")]
-    public class jsonAction : IRestAction
+    public class jsonAction : IRestAction, IDictionaryByName
     {
         #region Local Variables
         bool disposed;

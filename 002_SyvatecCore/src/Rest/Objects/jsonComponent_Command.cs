@@ -4,7 +4,6 @@ using Newtonsoft.Json.Converters;
 using Syvatec.Core.Filters;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Interfaces;
-using Syvatec.Core.Storage.Objects;
 using Syvatec.Core.ViewModels;
 using Syvatec.Core.Converters;
 
@@ -52,7 +51,10 @@ namespace Syvatec.Core.Rest.Objects
             board,
             close,
             history,
-            save
+            save,
+            add, addfile, filter, folder, LockMinusOutline, DeleteOutline, OkOutOfCircle, CancelOutOfCircle, DotsVertical,
+            migrated_refresh, migrated_information, migrated_plus_components, ICON_BACK, ICON_DROP, ICON_EDIT, ICON_FILE_UPLOAD,
+            ICON_GOTO, ICON_HELP, ICON_MORE, ICON_OK, ICON_PAPERCLIP, ICON_REDO, ICON_SAVE, ICON_SELECT, ICON_WARNING, ICON_YES
         }
         public enum EActionLinkSource
         {
@@ -61,7 +63,8 @@ namespace Syvatec.Core.Rest.Objects
             column,
             row,
             cell,
-            selectedrows
+            selectedrows,
+            UI_List_Action, UI_Table_Action, DYNAMIC_FAB, DYNAMIC_CARDFAB
         }
         public enum EActionLinkType
         {

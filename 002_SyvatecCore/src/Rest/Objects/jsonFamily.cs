@@ -1,7 +1,6 @@
 using System;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Rest.Interfaces;
-using Syvatec.Core.Rest.Providers;
 using Syvatec.Core.ViewModels;
 
 namespace Syvatec.Core.Rest.Objects
@@ -10,17 +9,19 @@ namespace Syvatec.Core.Rest.Objects
     /// Base field type. InitViewModel and View are empty virtual hooks that derived field types
     /// fill in.
     /// </summary>
-    public class jsonFamily : IRestField
+    public class jsonFamily : IRestField, IDictionaryByName
     {
         #region Local Variables
         bool disposed;
         #endregion
 
-        public string Name
+        public string name
         {
             get;
             set;
         }
+
+        string IDictionaryByName.Name { get => name; set => name = value; }
 
         public string component
         {
@@ -71,7 +72,7 @@ namespace Syvatec.Core.Rest.Objects
         {
             if (!disposed)
             {
-                Name = null;
+                name = null;
                 component = null;
                 componentref = null;
                 family = null;

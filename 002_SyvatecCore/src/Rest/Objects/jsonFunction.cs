@@ -13,7 +13,7 @@ namespace Syvatec.Core.Rest.Objects
     /// DictionaryByNameConverter. ViewModel, App and Function are runtime-only and never
     /// serialized.
     /// </summary>
-    [JsonObject("funxtion")]
+    [JsonObject("function")]
     public class jsonFunction : IRestData
     {
         private bool disposed;
@@ -103,6 +103,16 @@ namespace Syvatec.Core.Rest.Objects
         ~jsonFunction()
         {
             Dispose(false);
+        }
+
+        public T[] ToArray<T>()
+        {
+            throw new NotSupportedException();
+        }
+
+        public T ToValue<T>()
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

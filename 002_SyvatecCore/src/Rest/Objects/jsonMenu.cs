@@ -51,6 +51,16 @@ namespace Syvatec.Core.Rest.Objects
         {
             Dispose(false);
         }
+
+        public T[] ToArray<T>()
+        {
+            throw new NotSupportedException();
+        }
+
+        public T ToValue<T>()
+        {
+            throw new NotSupportedException();
+        }
     }
 
 }

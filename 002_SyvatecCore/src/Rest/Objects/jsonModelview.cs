@@ -302,7 +302,8 @@ namespace Syvatec.Core.Rest.Objects
             datetime, [System.Runtime.Serialization.EnumMember(Value = @"datetime[]")] arrayOf_datetime,
             @object, [System.Runtime.Serialization.EnumMember(Value = @"object[]")] arrayOf_object,
             unique, [System.Runtime.Serialization.EnumMember(Value = @"unique[]")] arrayOf_unique,
-            processview
+            processview,
+            sub, laststrobj, List, NumberList, TextList, url, image, counter, @byte, @long, @enum
         }
     }
 }

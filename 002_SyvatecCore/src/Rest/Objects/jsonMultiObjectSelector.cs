@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Syvatec.Core.Filters;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Interfaces;
-using Syvatec.Core.Services.Communication.Connections;
 using Syvatec.Core.ViewModels;
 
 namespace Syvatec.Core.Rest.Objects

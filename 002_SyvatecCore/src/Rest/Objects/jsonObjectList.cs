@@ -15,7 +15,8 @@ namespace Syvatec.Core.Rest.Objects
         {
             listgrid,
             checklistgrid,
-            combogrid
+            combogrid,
+            OnlyOne, View, CheckedView, MultiSelector, Multiple, Single, Dialog, MultiSelect
         }
         /// <summary>
         /// Fixed fallback page size; the per-instance pagesize uses -1 for unset.

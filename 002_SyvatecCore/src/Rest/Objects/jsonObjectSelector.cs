@@ -4,7 +4,6 @@ using Newtonsoft.Json.Converters;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Filters;
-using Syvatec.Core.Services.Communication.Connections;
 using Syvatec.Core.ViewModels;
 
 namespace Syvatec.Core.Rest.Objects

@@ -21,7 +21,7 @@ namespace Syvatec.Core.Rest.Objects
         #region Routine Runner
         public async Task Engage(Services.SyvatecService syvatecService, ViewModels.DynamicObject viewModel, jsonFunction function = null)
         {
-            App.DebugOutput?.StartRoutine(Interfaces.DebugItem.EDebugItemType.Statement, "ShowCollaboration");
+            App.DebugOutput?.StartRoutine(Core.Interfaces.DebugItem.EDebugItemType.Statement, "ShowCollaboration");
             App.DebugOutput?.LogRoutine($"elementClassName({elementclassname??"null"}) elementId({elementid??"null"})");
 
             // The first character of elementid is dropped and the rest names the view model field

@@ -24,7 +24,7 @@ namespace Syvatec.Core.Rest.Objects
 			App.DebugOutput?.StartRoutine(DebugItem.EDebugItemType.Statement, "ShowTrash");
 			App.DebugOutput?.LogRoutine($"class({_class??"null"})");
 			jsonHistory contentHistory = null;
-			contentHistory = await syvatecService.GetHistoryListAsync(_class);
+			contentHistory = await syvatecService.GetHistoryListAsync(_class, null);
 
 			// open
 			var navigationService = Mvx.Resolve<IMvxNavigationService>();

@@ -14,7 +14,8 @@ namespace Syvatec.Core.Rest.Objects
         {
             data,
             formula,
-            image
+            image,
+            avatar
         }
 
         public enum EViewLIstItemPivotDataType

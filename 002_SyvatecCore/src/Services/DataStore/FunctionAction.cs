@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MvvmCross;
 using MvvmCross.Logging;
-using Syvatec.Core.Helpers;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Translations;
 using Syvatec.Core.ViewModels;
 
 namespace Syvatec.Core.Services.DataStore
@@ -102,7 +100,7 @@ namespace Syvatec.Core.Services.DataStore
                 }
                 // Stack order is newest first, so Skip(1) drops the newest entry and Reverse puts
                 // the oldest first: pushes "A", "B", "C" give "A§B".
-                return string.Join("§", BreadCrumbStack.Skip(1).Where((i) => !string.IsNullOrEmpty(i)).ToArray().Reverse());
+                return string.Join("§", BreadCrumbStack.Skip(1).Where((i) => !string.IsNullOrEmpty(i)).Reverse());
             }
         }
 

@@ -50,5 +50,15 @@ namespace Syvatec.Core.WebSocket.Objects
         {
             this.Dispose(false);
         }
+
+        public T[] ToArray<T>()
+        {
+            throw new NotSupportedException();
+        }
+
+        public T ToValue<T>()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -52,5 +52,15 @@ namespace Syvatec.Core.WebSocket.Objects
         {
             this.Dispose(false);
         }
+
+        public T[] ToArray<T>()
+        {
+            throw new NotSupportedException();
+        }
+
+        public T ToValue<T>()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

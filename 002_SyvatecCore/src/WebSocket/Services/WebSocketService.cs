@@ -8,7 +8,6 @@ using Syvatec.Core.Rest.Objects;
 using Syvatec.Core.Services.Messages;
 using Syvatec.Core.WebSocket.Objects;
 using MvvmCross.Plugin.Messenger;
-using Syvatec.Core.Properties;
 using System.Timers;
 
 namespace Syvatec.Core.WebSocket.Services

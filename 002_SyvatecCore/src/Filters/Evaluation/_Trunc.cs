@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace Syvatec.Core.Filters.Evaluation
+{
+    internal class _Trunc : _EvaluationBase
+    {
+        public override object Eval(IDictionary<string, object> viewModel, IBase parent = null)
+        {
+            // A number is cut to its integer part; anything that is no number gives null.
+            var d = ToDouble(value.Eval(viewModel, parent));
+            if (d != null)
+                return Math.Truncate(d.Value);
+            else
+                return null;
+        }
+    }
+}

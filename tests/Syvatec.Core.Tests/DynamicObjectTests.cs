@@ -1,0 +1,90 @@
+using System.Threading.Tasks;
+using MvvmCross;
+using Syvatec.Core.Filters;
+using Syvatec.Core.Interfaces;
+using Syvatec.Core.Rest.Objects;
+using Syvatec.Core.Services;
+using Syvatec.Core.ViewModels;
+using Xunit;
+
+namespace Syvatec.Core.Tests
+{
+    public class DynamicObjectTests
+    {
+        static DynamicObject Scope() => new DynamicObject { { "amount", 12 }, { "count", 4 }, { "flag", true }, { "name", "ACME Ltd" }, { "list", new object[] { "a", "b" } } };
+
+        [Theory]
+        [InlineData(@"{""&amount"": {""$gt"": 10}}", true)]
+        [InlineData(@"{""$and"": [{""&amount"": {""$lt"": 20}}, {""&name"": {""$regex"": ""^acme"", ""$ne"": ""x""}}]}", false)]
+        [InlineData(@"{""&name"": {""$in"": [""/Ltd$/"", ""Other""]}}", true)]
+        [InlineData(@"{""$add"": [""&amount"", 3]}", 15.0)]
+        [InlineData(@"{""$subtract"": [""&amount"", ""2.5""]}", 9.5)]
+        [InlineData(@"{""$round"": [2.345, 2]}", 2.35)]
+        [InlineData(@"{""$max"": [3, ""&amount"", 7]}", 12.0)]
+        [InlineData(@"{""$inc"": ""&count""}", 5)]
+        [InlineData(@"{""$last"": ""&list""}", "b")]
+        [InlineData(@"{""$switch"": [{""$eval"": ""&missing""}, ""one"", {""$eval"": ""&flag""}, ""two"", ""none""]}", "two")]
+        [InlineData(@"{""$placeholder"": [""&missing"", ""-""]}", "-")]
+        [InlineData(@"{""$cond"": [{""&amount"": {""$lte"": 12}}, ""low"", ""high""]}", "low")]
+        public void Filter_EvaluatesAgainstTheViewModel(string expression, object expected)
+        {
+            Assert.Equal(expected, new SyvatecFilter<object>(expression, Scope()).Value);
+        }
+
+        /// <summary>
+        /// Pointers read and write through to the object they point at, also into nested objects
+        /// and array slots, and a pointer to a name that does not exist yet is bound once it is added.
+        /// </summary>
+        [Fact]
+        public void References_FollowTheirSource()
+        {
+            TestHost.Start();
+            var function = Scope();
+            var form = new DynamicObject { Owner = function };
+            function["items:1"] = 5;
+            Assert.Equal(5, function["items:1"]);
+            function.Add("customer", new DynamicObject { { "city", "Bern" } });
+
+            form.AddPointerOf("total", "amount");
+            form.AddPointerOf("city", "customer.city");
+            form.AddPointerOf("second", "items:1");
+            form.AddPointerOf("later", "late");
+            Assert.Equal((12, "Bern", (object)5), (form["total"], form["city"], form["second"]));
+
+            form["total"] = 20;
+            function["customer.city"] = "Basel";
+            function["items:1"] = 6;
+            Assert.Equal((20, "Basel", (object)6), (function["amount"], form["city"], form["second"]));
+
+            form.Add("late", 7);
+            TestHost.WaitFor(() => Equals(form["later"], 7));
+            form["late"] = 8;
+            Assert.Equal(8, form["later"]);
+        }
+
+        /// <summary>
+        /// setvar writes into the scope it names: action, function (Owner), app or global; a
+        /// reference is read from the action's chain and copied.
+        /// </summary>
+        [Fact]
+        public async Task Setvar_WritesIntoItsScope()
+        {
+            TestHost.Start();
+            var service = (SyvatecService)Mvx.Resolve<ISyvatecService>();
+            var app = new DynamicObject { Owner = App.ViewModel };
+            var function = new DynamicObject { Owner = app };
+            var action = new DynamicObject { Owner = function };
+            function.Add("customer", new DynamicObject { { "code", "C-1" } });
+
+            await new jsonSetvar { name = "copy", value = "&customer", scope = jsonSetvar.ESetVarScope.app }.Engage(service, action);
+            await new jsonSetvar { name = "done", value = "true", scope = jsonSetvar.ESetVarScope.global }.Engage(service, action);
+            await new jsonSetvar { name = "local", value = 3, scope = jsonSetvar.ESetVarScope.action }.Engage(service, action);
+
+            Assert.Equal("C-1", app["copy.code"]);
+            Assert.NotSame(function["customer"], app["copy"]);
+            Assert.Equal(true, App.ViewModel["done"]);
+            Assert.Equal(3, action["local"]);
+            Assert.False(function.ContainsKey("local"));
+        }
+    }
+}
