@@ -23,7 +23,7 @@ using Syvatec.Droid.Listeners;
 namespace Syvatec.Droid
 {
     [Register("Syvatec.Droid.AutoCompleteTextViewEx")]
-    public class AutoCompleteTextViewEx : AutoCompleteTextView, IBaseEditText
+    public class AutoCompleteTextViewEx : AutoCompleteTextView, IBaseEditText, IBindable
     {
         private BaseEditText _text = null;
         private bool _dismissing = false;
@@ -213,7 +213,7 @@ namespace Syvatec.Droid
 
         public void InitActions(jsonComponent_Command[] actions)
         {
-            _text.InitActions(actions);
+            _text.InternalInitActions(actions);
         }
 
         public LinearLayout SettingsLayout

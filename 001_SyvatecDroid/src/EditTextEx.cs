@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Syvatec.Core.Events;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Kernel;
 using Syvatec.Core.Rest.Objects;
@@ -24,7 +23,7 @@ namespace Syvatec.Droid
     /// Form-bound text field. All drawing, touch, action and sheet behaviour is delegated to
     /// BaseEditText; this class keeps the two-way bindings and the keyboard and focus handling.
     /// </summary>
-    public class EditTextEx : EditText, IBaseEditText
+    public class EditTextEx : EditText, IBaseEditText, IBindable
     {
         private BaseEditText _text;
         public BaseEditText BaseEditText => _text;

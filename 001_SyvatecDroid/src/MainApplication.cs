@@ -20,7 +20,6 @@ using Android.Support.V4.Widget;
 using Plugin.CurrentActivity;
 using Android.Content.Res;
 using Syvatec.Droid.Utils;
-using System.Diagnostics;
 using System.IO;
 
 namespace Syvatec.Droid

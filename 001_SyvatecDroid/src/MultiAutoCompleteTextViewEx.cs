@@ -14,13 +14,10 @@ using Android.Widget;
 using Syvatec.Core;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Kernel;
-using Syvatec.Core.Messages;
 using Syvatec.Core.Rest.Objects;
 using Syvatec.Core.Services;
 using Syvatec.Core.ViewModels;
-using Syvatec.Core.ViewModels.Forms;
 using Syvatec.Droid.Adapter;
-using Syvatec.Droid.Attributes;
 using Syvatec.Droid.Interfaces;
 using Syvatec.Droid.Listeners;
 using Syvatec.Droid.MaterialDesign;
@@ -288,7 +285,7 @@ namespace Syvatec.Droid
 
 		public void InitActions(jsonComponent_Command[] actions)
 		{
-			this._text.InitActions(actions);
+			this._text.InternalInitActions(actions);
 		}
 
 		public LinearLayout SettingsLayout

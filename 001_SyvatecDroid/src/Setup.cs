@@ -81,6 +81,10 @@ namespace Syvatec.Droid
 			// Runs after the base registrations, so this "Language" entry replaces any converter
 			// already registered under that name.
 			registry.AddOrOverwrite("Language", new MvxLanguageConverter());
+			registry.AddOrOverwrite("Image", new Converters.ImageValueConverter());
+			registry.AddOrOverwrite("IfEmpty", new Converters.IfEmptyValueConverter());
+			registry.AddOrOverwrite("IfNotEmpty", new Converters.IfNotEmptyValueConverter());
+			registry.AddOrOverwrite("Visibility", new Converters.VisibilityValueConverter());
 		}
 
 		protected override void InitializeLastChance()

@@ -18,8 +18,7 @@ using MvvmCross.Platforms.Android.Binding.Views;
 using Syvatec.Core;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Kernel;
-using Syvatec.Core.Orm;
-using Syvatec.Core.Rest.Objects.jsonModelviewProp;
+using static Syvatec.Core.Rest.Objects.jsonModelviewProp;
 using Syvatec.Core.Services;
 using Syvatec.Core.ViewModels;
 using Syvatec.Droid.Adapter;
@@ -273,13 +272,13 @@ namespace Syvatec.Droid
                     else
                         switch (Primitive)
                         {
-                            case EModelviewPropPrimitive.Numeric:
-                            case EModelviewPropPrimitive.Integer:
+                            case EModelviewPropPrimitive.@decimal:
+                            case EModelviewPropPrimitive.@int:
                                 // Throws FormatException if a numeric key is not an integer
                                 // string.
                                 SelectedObject = Convert.ToInt32(item.Key);
                                 break;
-                            case EModelviewPropPrimitive.String:
+                            case EModelviewPropPrimitive.@string:
                                 SelectedObject = item.Key;
                                 break;
                         }                        

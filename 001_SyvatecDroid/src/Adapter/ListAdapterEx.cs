@@ -16,10 +16,9 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.Views;
 using Syvatec.Core.Filters;
 using Syvatec.Core.Interfaces;
-using Syvatec.Core.Mvvm.Commands;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.jsonObjectList;
-using Syvatec.Core.Rest.Objects.jsonViewformatdevice;
+using static Syvatec.Core.Rest.Objects.jsonObjectList;
+using static Syvatec.Core.Rest.Objects.jsonViewformatdevice;
 using Syvatec.Core.Services;
 using Syvatec.Core.ViewModels;
 using Syvatec.Droid.Components;
@@ -334,7 +333,7 @@ namespace Syvatec.Droid.Adapter
                 {
                     _param["ap_order"] = string.Format("field({0}) direction({1})",
                         _listviewex.CurrentSort.ColumnName,
-                        (_listviewex.CurrentSort.SortDirection == ListViewSortDirection.Ascending ? "asc" : "desc")
+                        (_listviewex.CurrentSort.SortDirection == ListViewSortColumnDescriptions.EListSortDirection.Ascending ? "asc" : "desc")
                     );
                 }
                 else
@@ -1416,7 +1415,7 @@ namespace Syvatec.Droid.Adapter
             var cell = new RelativeLayout(this.Context) { LayoutParameters = new LinearLayout.LayoutParams(!_listviewex.IsDataTable ? MatchParent : (!column.AutoSize ? (int)column.Width + cell_layout.DipsToPixels(8) : 0), MatchParent) };
             cell_layout.AddView(cell);
 
-            if (column.Type == jsonViewlistitem.EViewLIstItemType.Image)
+            if (column.Type == jsonViewlistitem.EViewLIstItemType.image)
             {
                 var img = new ImageViewEx(this.Context)
                 {
@@ -1568,7 +1567,7 @@ namespace Syvatec.Droid.Adapter
         public void Sort(ListViewSortColumnDescriptions sort, DynamicObject[] source = null)
         {
             //datatype porque la propiedad que contiene el dato puede llegar a tener nombre duplicado
-            var datatype = jsonModelviewProp.EModelviewPropPrimitive.TXT;
+            var datatype = jsonModelviewProp.EModelviewPropPrimitive.@string;
             var header = Columns.Find(i => i.MappingName == sort.ColumnName);
             if (header != null)
             {
@@ -1579,7 +1578,7 @@ namespace Syvatec.Droid.Adapter
             {
                 #region In Memory Ordering
                 if (source == null) { source = base.ItemsSource as DynamicObject[]; }
-                if (sort.SortDirection == ListViewSortDirection.Ascending)
+                if (sort.SortDirection == ListViewSortColumnDescriptions.EListSortDirection.Ascending)
                 {
                     this.ItemsSource = source?.OrderBy(i => ChangeType(i[sort.ColumnName], datatype)).ToArray();
                 }
@@ -1613,7 +1612,7 @@ namespace Syvatec.Droid.Adapter
         public object ChangeType(object value, jsonModelviewProp.EModelviewPropPrimitive primitive)
         {
             var thisdatatype = primitive;
-            if (thisdatatype == jsonModelviewProp.EModelviewPropPrimitive.NUM)
+            if (thisdatatype == jsonModelviewProp.EModelviewPropPrimitive.@decimal)
             {
                 return Convert.ToDecimal(value);
             }

@@ -18,15 +18,12 @@ using MvvmCross;
 using Syvatec.Core;
 using Syvatec.Core.Filters;
 using Syvatec.Core.Interfaces;
-using Syvatec.Core.Rest.Enums.Extensions;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.jsonModelviewProp;
-using Syvatec.Core.Rest.Objects.jsonViewlistitem;
+using static Syvatec.Core.Rest.Objects.jsonModelviewProp;
+using static Syvatec.Core.Rest.Objects.jsonViewlistitem;
 using Syvatec.Core.Services.DataStore;
 using Syvatec.Core.ViewModels;
-using Syvatec.Droid.Activity;
 using Syvatec.Droid.Fragments;
-using Syvatec.Droid.Utility;
 
 namespace Syvatec.Droid.Adapter
 {
@@ -246,7 +243,7 @@ namespace Syvatec.Droid.Adapter
                         TextAlignment = IsDataTable ? LayoutRules.AlignParentRight : LayoutRules.AlignParentLeft;
                         HeaderTextAlignment = GravityFlags.Right | GravityFlags.CenterVertical;
                         break;
-                    case EModelviewPropPrimitive.boolean:
+                    case EModelviewPropPrimitive.@bool:
                         TextAlignment = IsDataTable ? LayoutRules.AlignParentRight : LayoutRules.AlignParentLeft;
                         HeaderTextAlignment = GravityFlags.Right | GravityFlags.CenterVertical;
                         break;
@@ -265,9 +262,9 @@ namespace Syvatec.Droid.Adapter
                         TextAlignment = IsDataTable ? LayoutRules.AlignParentRight : LayoutRules.AlignParentLeft;
                         HeaderTextAlignment = GravityFlags.Right | GravityFlags.CenterVertical;
                         break;
-                    case EModelviewPropPrimitive.uuid:
+                    case EModelviewPropPrimitive.unique:
                     case EModelviewPropPrimitive.@enum:
-                        if (Type == EViewLIstItemType.Text)
+                        if (Type == EViewLIstItemType.data)
                             TextAlignment = LayoutRules.CenterInParent;
                         else
                             TextAlignment = LayoutRules.AlignParentLeft;
@@ -301,7 +298,7 @@ namespace Syvatec.Droid.Adapter
                     return ((int) value).ToString(_format);
                 case EModelviewPropPrimitive.@decimal:
                     return Convert.ToDecimal(value).ToString(_format);
-                case EModelviewPropPrimitive.boolean:
+                case EModelviewPropPrimitive.@bool:
                     return ((bool) value).ToString();
                 case EModelviewPropPrimitive.date:
                     return ((DateTime) value).ToString(_format);

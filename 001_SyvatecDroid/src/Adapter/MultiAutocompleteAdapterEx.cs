@@ -20,10 +20,8 @@ using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Services;
-using Syvatec.Core.Threading;
 using Syvatec.Core.ViewModels;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Droid.CustomViews;
 using Syvatec.Droid.Fragments;
 using Syvatec.Droid.Utils;
 
@@ -510,7 +508,7 @@ namespace Syvatec.Droid.Adapter
 					// The global busy indicator is hidden around the server action so typing is
 					// not blocked by an overlay. It is shown again afterwards.
 					SyvatecService.IsBusyVisible = false;
-					await _syvatecService.EngageAction (_owner._autocomplete.onneednewpage, _param, withFunction: null);
+					await _syvatecService.EngageAction (_owner._autocomplete.onneednewpage, _param, function: null);
 					SyvatecService.IsBusyVisible = true;
 
 					// The token is checked again after the await and inside the main-thread
@@ -565,7 +563,7 @@ namespace Syvatec.Droid.Adapter
 					DynamicObject[] result = null;
 					if (_owner._autocomplete != null)
 					{
-						await _syvatecService.EngageAction (_owner._autocomplete.onneeddata, _param, withFunction: null);
+						await _syvatecService.EngageAction (_owner._autocomplete.onneeddata, _param, function: null);
 					}
 					else
 					{
@@ -816,7 +814,7 @@ namespace Syvatec.Droid.Adapter
 				}
 
 				SyvatecService.IsBusyVisible = false;
-				await _syvatecService.EngageAction (_owner._autocomplete.onneednewpage, _param, withFunction: null);
+				await _syvatecService.EngageAction (_owner._autocomplete.onneednewpage, _param, function: null);
 				SyvatecService.IsBusyVisible = true;
 
 				var c = _syvatecService.ActiveFunction.ViewModel.Current.Value;

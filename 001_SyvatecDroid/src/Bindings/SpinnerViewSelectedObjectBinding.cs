@@ -38,7 +38,7 @@ namespace Syvatec.Droid.Bindings
                     case jsonModelviewProp.EModelviewPropPrimitive.url:
                     case jsonModelviewProp.EModelviewPropPrimitive.image:
                         return typeof(string);
-                    case jsonModelviewProp.EModelviewPropPrimitive.numeric:
+                    case jsonModelviewProp.EModelviewPropPrimitive.@decimal:
                     case jsonModelviewProp.EModelviewPropPrimitive.counter:
                         return typeof(int?);
                     default:

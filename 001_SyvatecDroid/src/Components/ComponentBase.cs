@@ -13,8 +13,6 @@ using Android.Widget;
 using Java.Lang;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
-using Syvatec.Core.Enums;
-using Syvatec.Core.Extensions;
 using Syvatec.Core.Filters;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Rest;
@@ -74,6 +72,7 @@ namespace Syvatec.Droid.Components
             MainApplication._DateTime.ClearInstance();
             MainApplication._Time.ClearInstance();
             MainApplication._Autocomplete.ClearInstance();
+            MainApplication._MultiAutocomplete.ClearInstance();
             MainApplication._Combo.ClearInstance();
             MainApplication._Enumerated.ClearInstance();
             MainApplication._Number.ClearInstance();
@@ -82,6 +81,7 @@ namespace Syvatec.Droid.Components
             MainApplication._ViewList.ClearInstance();
             MainApplication._CheckedViewList.ClearInstance();
             MainApplication._Switch.ClearInstance();
+            MainApplication._SwitchSelector.ClearInstance();
             MainApplication._ComboViewList.ClearInstance();
             MainApplication._Attachment.ClearInstance();
         }
@@ -135,7 +135,7 @@ namespace Syvatec.Droid.Components
 
                 // Range searches and ask-twice fields get a wrapper panel with two inputs. Index 0
                 // and 1 tell AddComponent which half to build.
-                if ((field.searchoptions == jsonSearchable.EFieldSearchOptions.Range) || (field.asktwice == true))
+                if ((field.searchoptions == jsonSearchable.EFieldSearchOptions.range) || (field.asktwice == true))
                 {
                     AddRange(field, (p, f) =>
                     {
@@ -315,23 +315,23 @@ namespace Syvatec.Droid.Components
                     if (__style.size != default)
                         (view as TextView).SetTextSize(ComplexUnitType.Sp, (float)__style.size);
 
-                    if (__style.fontattributes != jsonStyle.EStyleFontAttributes.None)
+                    if (__style.fontattributes != jsonStyle.EStyleFontAttributes.none)
                     {
                         switch (__style.fontattributes)
                         {
-                            case jsonStyle.EStyleFontAttributes.Bold: (view as TextView).SetTypeface(null, TypefaceStyle.Bold); break;
-                            case jsonStyle.EStyleFontAttributes.Italic: (view as TextView).SetTypeface(null, TypefaceStyle.Italic); break;
-                            case jsonStyle.EStyleFontAttributes.BoldItalic: (view as TextView).SetTypeface(null, TypefaceStyle.BoldItalic); break;
+                            case jsonStyle.EStyleFontAttributes.bold: (view as TextView).SetTypeface(null, TypefaceStyle.Bold); break;
+                            case jsonStyle.EStyleFontAttributes.italic: (view as TextView).SetTypeface(null, TypefaceStyle.Italic); break;
+                            case jsonStyle.EStyleFontAttributes.bolditalic: (view as TextView).SetTypeface(null, TypefaceStyle.BoldItalic); break;
                         }
                     }
 
-                    if (__style.textalign != jsonStyle.EStyleAlign.None)
+                    if (__style.textalign != jsonStyle.EStyleAlign.none)
                     {
                         switch (__style.textalign)
                         {
-                            case jsonStyle.EStyleAlign.Start: (view as TextView).Gravity = GravityFlags.Left | GravityFlags.CenterVertical; break;
-                            case jsonStyle.EStyleAlign.Center: (view as TextView).Gravity = GravityFlags.Center; break;
-                            case jsonStyle.EStyleAlign.End: (view as TextView).Gravity = GravityFlags.Right | GravityFlags.CenterVertical; break;
+                            case jsonStyle.EStyleAlign.left: (view as TextView).Gravity = GravityFlags.Left | GravityFlags.CenterVertical; break;
+                            case jsonStyle.EStyleAlign.center: (view as TextView).Gravity = GravityFlags.Center; break;
+                            case jsonStyle.EStyleAlign.right: (view as TextView).Gravity = GravityFlags.Right | GravityFlags.CenterVertical; break;
                         }
                     }
                 }
@@ -390,7 +390,7 @@ namespace Syvatec.Droid.Components
 
                 switch (field.enabled.Type)
                 {
-                    case SyvatecFilter.ESyvatecFilterType.field:
+                    case SyvatecFilter.ESyvatecFilterType.reference:
 
                         // The first character of the reference is dropped; the rest is the record
                         // key.
@@ -413,7 +413,7 @@ namespace Syvatec.Droid.Components
 
                         break;
 
-                    case SyvatecFilter.ESyvatecFilterType.Filter:
+                    case SyvatecFilter.ESyvatecFilterType.filter:
 
                         // A filter's result is stored in the record under a name derived from the
                         // field, so the view binds to it like a normal value.
@@ -438,7 +438,7 @@ namespace Syvatec.Droid.Components
 
                         break;
 
-                    case SyvatecFilter.ESyvatecFilterType.Boolean:
+                    case SyvatecFilter.ESyvatecFilterType.value:
 
                         // Convert.ToBoolean throws unless the text is "True" or "False" (case
                         // ignored).
@@ -460,7 +460,7 @@ namespace Syvatec.Droid.Components
 
                 switch (field.visible.Type)
                 {
-                    case SyvatecFilter.ESyvatecFilterType.field:
+                    case SyvatecFilter.ESyvatecFilterType.reference:
 
                         bind = field.visible.Value.ToString().Substring(1);
 
@@ -480,7 +480,7 @@ namespace Syvatec.Droid.Components
 
                         break;
 
-                    case SyvatecFilter.ESyvatecFilterType.Filter:
+                    case SyvatecFilter.ESyvatecFilterType.filter:
 
                         bind = $"{bind_name}_visible";
 
@@ -502,7 +502,7 @@ namespace Syvatec.Droid.Components
 
                         break;
 
-                    case SyvatecFilter.ESyvatecFilterType.Boolean:
+                    case SyvatecFilter.ESyvatecFilterType.value:
 
                         // Hidden fields use Gone, so they take no space in the layout.
                         layout.Visibility = System.Convert.ToBoolean(field.visible.ToString()) ? ViewStates.Visible : ViewStates.Gone;

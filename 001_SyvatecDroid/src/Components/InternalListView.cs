@@ -526,7 +526,7 @@ namespace Syvatec.Droid.Components
                     {
                         // A Void-type title is cloned into the record under "<list>_<item>_text"
                         // and bound to it, so the header follows later changes to that value.
-                        case SyvatecFilter.ESyvatecFilterType.Void:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             var title = string.Format("{0}_{1}_text", listview.BindingSource, item.BindingSource);
                             _dynamicView.ViewModel.Current.Value[title] = SyvatecFilter<string>.Clone(item.title, _dynamicView.ViewModel.Current.Value);
                             _dynamicView.ViewModel.Current.AddBind(title, column, EBindingProperties.HeaderText);
@@ -534,7 +534,7 @@ namespace Syvatec.Droid.Components
                             break;
                         // A Variable-type title is stored with a one-character prefix. The prefix
                         // is dropped to get the record key the header binds to.
-                        case SyvatecFilter.ESyvatecFilterType.Variable:
+                        case SyvatecFilter.ESyvatecFilterType.reference:
                             var title2 = item.title.Value.ToString().Substring(1);
                             _dynamicView.ViewModel.Current.AddBind(title2, column, EBindingProperties.HeaderText);
                             column.DirectBind(EBindingProperties.HeaderText, _dynamicView.ViewModel.Current.Value[title2]);
@@ -553,13 +553,13 @@ namespace Syvatec.Droid.Components
                 {
                     switch (item.visible.Type)
                     {
-                        case SyvatecFilter.ESyvatecFilterType.Void:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             var visible = string.Format("{0}_{1}_visible", listview.BindingSource, item.BindingSource);
                             _dynamicView.ViewModel.Current.Value[visible] = SyvatecFilter<bool>.Clone(item.visible, _dynamicView.ViewModel.Current.Value);
                             _dynamicView.ViewModel.Current.AddBind(visible, column, EBindingProperties.Visible);
                             column.DirectBind(EBindingProperties.Visible, _dynamicView.ViewModel.Current.Value[visible]);
                             break;
-                        case SyvatecFilter.ESyvatecFilterType.Variable:
+                        case SyvatecFilter.ESyvatecFilterType.reference:
                             var visible2 = item.visible.Value.ToString().Substring(1);
                             _dynamicView.ViewModel.Current.AddBind(visible2, column, EBindingProperties.Visible);
                             column.DirectBind(EBindingProperties.Visible, _dynamicView.ViewModel.Current.Value[visible2]);

@@ -16,12 +16,11 @@ using Android.Support.V4.Content;
 using Syvatec.Core.Rest.Objects;
 using Syvatec.Droid.Interfaces;
 using Android.Graphics;
-using Toolbox;
 using Square.Picasso;
 using Android.Support.V4.Widget;
 using Syvatec.Droid.Fragments;
 using Syvatec.Core.ViewModels;
-using Syvatec.Core.Rest.Objects.jsonViewformatdevice;
+using static Syvatec.Core.Rest.Objects.jsonViewformatdevice;
 
 namespace Syvatec.Droid.Components
 {

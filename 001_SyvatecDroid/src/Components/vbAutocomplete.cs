@@ -12,14 +12,11 @@ using MvvmCross;
 using MvvmCross.ViewModels;
 
 using Syvatec.Core;
-using Syvatec.Core.Rest.Base;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.jsonViewmodel;
-using Syvatec.Core.Rest.Objects.jsonViewformatdevice;
+using static Syvatec.Core.Rest.Objects.jsonViewformatdevice;
 
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Components.Families;
-using Syvatec.Droid.Dialogs;
 using Syvatec.Droid.Interfaces;
 
 namespace Syvatec.Droid.Components

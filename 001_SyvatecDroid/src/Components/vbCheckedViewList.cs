@@ -5,14 +5,11 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 
 using Syvatec.Core;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.jsonViewmodel;
-using Syvatec.Core.Rest.Objects.jsonViewformatdevice;
+using static Syvatec.Core.Rest.Objects.jsonViewformatdevice;
 
 using Syvatec.Droid.Adapter;
-using Syvatec.Droid.Services;
 using Syvatec.Droid.Bindings;
 using Syvatec.Droid.Components.Families;
-using Syvatec.Droid.Dialogs;
 using Syvatec.Droid.Interfaces;
 
 namespace Syvatec.Droid.Components

@@ -9,21 +9,15 @@ using Android.Text;
 using Android.Util;
 using Android.OS;
 using Android.App;
-using Syvatec.Core.Misc;
-using Syvatec.Droid.Fragments.Families;
 using Android.Widget;
 using Syvatec.Droid.Components.Families;
 using Syvatec.Core.Rest;
 using Syvatec.Core.Rest.Objects;
-using Com.Squareup.Picasso;
 using Syvatec.Core.ViewModels;
-using Syvatec.Droid.ViewBinding.Descriptions;
-using Syvatec.Droid.ViewBinding;
 using Syvatec.Droid.Interfaces;
 using MvvmCross.Binding.BindingContext;
 using Syvatec.Droid.Adapter;
 using Android.Support.Design.Widget;
-using Syvatec.Droid.Services.Misc;
 using Syvatec.Droid.Fragments;
 using static Syvatec.Core.Rest.Objects.jsonObjectList;
 using Syvatec.Droid.MaterialDesign.ExpansionPanel;
@@ -154,7 +148,7 @@ namespace Syvatec.Droid.Components
                 ImeOptions = ImeAction.Next
             };
 
-            filter.InitActions(combolistview.actions);
+            filter.BaseEditText.InternalInitActions(combolistview.actions);
 
             {
                 filter.SetMaxLines(1);

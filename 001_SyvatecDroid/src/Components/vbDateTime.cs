@@ -7,16 +7,11 @@ using Android.Util;
 using Android.Content.Res;
 using Android.OS;
 using Android.App;
-using Syvatec.Core.Misc;
-using Syvatec.Droid.Fragments.Families;
 using Android.Widget;
 using Syvatec.Droid.Components.Families;
 using Syvatec.Core.Rest;
 using Syvatec.Core.Rest.Objects;
-using Com.Squareup.Picasso;
 using Syvatec.Core.ViewModels;
-using Syvatec.Droid.ViewBinding.Descriptions;
-using Syvatec.Droid.ViewBinding;
 using Syvatec.Droid.Interfaces;
 using MvvmCross.Binding.BindingContext;
 using Syvatec.Droid.Adapter;
@@ -26,7 +21,6 @@ using Java.Util;
 using Syvatec.Droid.MaterialDesign;
 using Android.Support.V4.Content;
 using Android.OS.Storage;
-using Syvatec.Droid.Services.Misc;
 
 namespace Syvatec.Droid.Components
 {

@@ -5,8 +5,6 @@ using MvvmCross;
 using MvvmCross.Binding;
 using MvvmCross.Binding.BindingContext;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.Component;
-using Syvatec.Core.Rest.Objects.Service;
 using Syvatec.Core.ViewModels;
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Interfaces;

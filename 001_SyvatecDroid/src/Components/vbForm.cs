@@ -6,8 +6,6 @@ using MvvmCross.Commands;
 using Plugin.CurrentActivity;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.Component;
-using Syvatec.Core.Rest.Objects.Service;
 using Syvatec.Core.ViewModels;
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Interfaces;
@@ -16,13 +14,9 @@ using System;
 using MvvmCross.Exceptions;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Views;
-using Syvatec.Droid.Presenters;
-using Syvatec.Core.Rest.Enumerations;
 using Android.Webkit;
 using Android.Content;
-using Syvatec.Droid.Helpers;
 using Syvatec.Core.Filters;
-using Syvatec.Core.ViewModels.Items;
 using Syvatec.Core.Interfaces;
 
 namespace Syvatec.Droid.Components {
@@ -48,7 +42,7 @@ namespace Syvatec.Droid.Components {
             // evaluated against the current value.
             if(form._readonly != null) {
                 using(var readonly_ = new SyvatecFilter<bool>(form._readonly.ToString(), _vm.Current.Value)) {
-                    _dynamicView.IsReadOnly = readonly_.Value;
+                    _dynamicView.IsReadOnly = readonly_;
                 }
             }
             else {

@@ -8,10 +8,8 @@ using Syvatec.Core.Rest.Objects;
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Fragments;
 using ViewGroup = Android.Views.ViewGroup;
-using Syvatec.Core.Extensions;
 using Syvatec.Droid.Interfaces;
-using Toolbox;
-using Syvatec.Core.Rest.Objects.jsonViewformatdevice;
+using static Syvatec.Core.Rest.Objects.jsonViewformatdevice;
 using Syvatec.Droid.Components.Families;
 
 namespace Syvatec.Droid.Components

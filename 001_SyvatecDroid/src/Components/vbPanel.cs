@@ -6,15 +6,12 @@ using Syvatec.Core.Filters;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.Component;
-using Syvatec.Core.Rest.Objects.Service;
 using Syvatec.Core.Validators;
 using Syvatec.Core.ViewModels;
 using Syvatec.Droid.Interfaces;
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Fragments;
 using Syvatec.Droid.MaterialDesign.ExpansionPanel;
-using Syvatec.Droid.Presenters;
 using Syvatec.Droid.Views;
 using System;
 using System.Linq;
@@ -49,7 +46,7 @@ namespace Syvatec.Droid.Components {
 
             var panel = json as jsonComponent_Panel;
 
-            bool expanded = panel.status == jsonComponent_Panel.EComponentPanelStatus.opened;
+            bool expanded = panel.status == jsonComponent_Panel.EComponentPanelStatus.expanded;
 
             ExpansionPanelView _expansion = null;
 
@@ -111,12 +108,12 @@ namespace Syvatec.Droid.Components {
 
                 // The validation context is taken before any fields are added, from the panel's
                 // own binding parameters.
-                _expansion.ValidationContext = BindingParameters(panel, _expansion, ignoreSelf: false).ToList();
+                _expansion.ValidationContext = BindingParameters(panel, _expansion).ToList();
 
                 parent = _expansion;
                 // A panel format makes its fields go into the layout cells it builds inside the
                 // panel; without one they go straight into the panel.
-                format = !string.IsNullOrEmpty(panel.format) ? _syvatecService.ViewFormat.LayoutFormat(panel.format, _expansion.Contents, _dynamicView, _dynamicView.DeviceOrientation.ToString(), out int nColumns, have_wrapper: false) : null;
+                format = !string.IsNullOrEmpty(panel.format) ? _syvatecService.ViewFormat.LayoutFormat(panel.format, _expansion.Contents, _dynamicView, _dynamicView.DeviceOrientation.ToString(), out int nColumns) : null;
 
             } else {
                 var _lay_pan = new PanelView(SyvatecActivity.Activity) {
@@ -147,10 +144,10 @@ namespace Syvatec.Droid.Components {
                     (view_format[panel.formatref].View as ViewGroup).AddView(_lay_pan);
                 }
 
-                _lay_pan.ValidationContext = BindingParameters(panel, _lay_pan, ignoreSelf: false).ToList();
+                _lay_pan.ValidationContext = BindingParameters(panel, _lay_pan).ToList();
 
                 parent = _lay_pan;
-                format = !string.IsNullOrEmpty(panel.format) ? _syvatecService.ViewFormat.LayoutFormat(panel.format, _lay_pan, _dynamicView, _dynamicView.DeviceOrientation.ToString(), out int nColumns, have_wrapper: false) : null;
+                format = !string.IsNullOrEmpty(panel.format) ? _syvatecService.ViewFormat.LayoutFormat(panel.format, _lay_pan, _dynamicView, _dynamicView.DeviceOrientation.ToString(), out int nColumns) : null;
             }
 
             _panelTasks.Add(Task.Run(delegate() {
@@ -165,7 +162,7 @@ namespace Syvatec.Droid.Components {
 
                             // A between search field has two values, so the validator depends on
                             // both name:0 and name:1.
-                            if(searchable is jsonSearchable && searchable.searchoptions == jsonSearchable.EFieldSearchOptions.between) {
+                            if(searchable is jsonSearchable && searchable.searchoptions == jsonSearchable.EFieldSearchOptions.range) {
                                 validator_dependencies.Add(((field as jsonFamily).name) + ":0");
                                 validator_dependencies.Add(((field as jsonFamily).name) + ":1");
                             } else {
@@ -173,7 +170,7 @@ namespace Syvatec.Droid.Components {
                             }
 
                             // Add the dependency to call the validator by field changes.
-                            _vm.Current.Value.AddNotifyChange((field as jsonFamily).name, (panel as jsonFamily).name);
+                            _vm.Current.Value.AddNotifyChange((field as jsonFamily).name, new[] { (panel as jsonFamily).name });
                         }
 
                         _vm.Current.Value.AddValidator((panel as jsonFamily).name, new PanelValidator((panel as jsonFamily).name, validator_dependencies, (parent as IContents).ValidationContext), validator_dependencies);

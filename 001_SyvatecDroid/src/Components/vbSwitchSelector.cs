@@ -16,13 +16,11 @@ using Plugin.CurrentActivity;
 using Syvatec.Core;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.jsonViewmodel;
-using Syvatec.Core.Rest.Objects.jsonViewformatdevice;
+using static Syvatec.Core.Rest.Objects.jsonViewformatdevice;
 
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Bindings;
 using Syvatec.Droid.Components.Families;
-using Syvatec.Droid.Dialogs;
 using Syvatec.Droid.Interfaces;
 
 using Application = Android.App.Application;

@@ -5,15 +5,11 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Plugin.CurrentActivity;
 using Syvatec.Core.Rest.Objects;
-using Syvatec.Core.Rest.Objects.Component;
-using Syvatec.Core.Rest.Objects.Service;
 using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Interfaces;
 using Syvatec.Droid.Fragments;
 using Android.Views;
-using Syvatec.Core.Rest.Enumerations;
 using Syvatec.Core.Filters;
-using Syvatec.Core.ViewModels.Items;
 using Android.Graphics;
 using Syvatec.Droid.MaterialDesign.ExpansionPanel;
 using System;
@@ -70,7 +66,7 @@ namespace Syvatec.Droid.Components {
                 // maximum-length filter.
                 if(text.length?.IsFilter == true || text.length?.IsReference == true) {
                     switch(text.length.Type) {
-                        case SyvatecFilter.ESyvatecFilterType.expression:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             break;
                         case SyvatecFilter.ESyvatecFilterType.reference:
                             break;

@@ -31,7 +31,7 @@ namespace Syvatec.Droid.Components
 
             var _f = field as jsonItemEdit_String;
 
-            TextInputLayoutEx _layout = new TextInputLayoutEx(this.SyvatecActivity.Activity);
+            TextInputLayoutEx _layout = new TextInputLayoutEx(SyvatecActivity.Activity);
             _layout.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
             {
                 LeftMargin = ComponentBase._edgeMargin,
@@ -49,7 +49,7 @@ namespace Syvatec.Droid.Components
                 (_layout_parent as ViewGroup).AddView(_layout);
             }
 
-            EditText _item = new EditText(this.SyvatecActivity.Activity)
+            EditText _item = new EditText(SyvatecActivity.Activity)
             {
                 InputType = InputTypes.TextFlagNoSuggestions,
                 ImeOptions = ImeAction.Next

@@ -23,13 +23,10 @@ using MvvmCross.ViewModels;
 using Plugin.CurrentActivity;
 using Square.Picasso;
 using static Syvatec.Core.App;
-using Syvatec.Core.Helpers;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.Services.Messages;
-using Syvatec.Core.Utils;
 using Syvatec.Core.ViewModels;
 using Syvatec.Core.WebSocket.Objects;
-using Syvatec.Droid.Services;
 using Android.Preference;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.Views;
@@ -37,7 +34,6 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android;
 using MvvmCross.Platforms.Android.Views.Base;
 using Syvatec.Droid.Adapter;
-using Syvatec.Droid.Core;
 
 namespace Syvatec.Droid.Fragments
 {
@@ -323,7 +319,7 @@ namespace Syvatec.Droid.Fragments
             _listView = _view.FindViewById<MvxListView>(Resource.Id.layout_board_listView);
 
 
-            var adapterGroup = new GroupedBoardListAdapter(this.Context, this.BindingContext as IMvxAndroidBindingContext);
+            var adapterGroup = new GroupedBoardListAdapter(this.Context, this.BindingContext as IMvxAndroidBindingContext, null);
 
             _listView.Adapter = adapterGroup;
 
@@ -341,7 +337,7 @@ namespace Syvatec.Droid.Fragments
          
             _listViewChat = _view.FindViewById<MvxListView>(Resource.Id.layout_chat_listView);
 
-            var adapterCommentGroup = new GroupedChatListAdapter(_listViewChat, this.BindingContext as IMvxAndroidBindingContext);
+            var adapterCommentGroup = new GroupedChatListAdapter(_listViewChat, this.BindingContext as IMvxAndroidBindingContext, null);
 
             _listViewChat.Adapter = adapterCommentGroup;
 

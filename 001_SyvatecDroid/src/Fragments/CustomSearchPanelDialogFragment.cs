@@ -126,7 +126,7 @@ namespace Syvatec.Droid.Fragments
             };
 
             _listView = view.FindViewById<MvxListView>(Resource.Id.panel_list);
-            _touchListener = new SwipeDismissListViewTouchListener(_listView);
+            _touchListener = new SwipeDismissListViewTouchListener(_listView, null);
             _scrollProperty = view.FindViewById<ScrollView>(Resource.Id.svProperty);
             _propertyDescription = view.FindViewById<EditText>(Resource.Id.pt_description);
 
@@ -193,7 +193,7 @@ namespace Syvatec.Droid.Fragments
             // arrive.
             Task.Run(async () => {
                 var items = await SyvatecService.Service.GetFilterTypeListAsync();
-                searchMode.Primitive = jsonModelviewProp.EModelviewPropPrimitive.Int;
+                searchMode.Primitive = jsonModelviewProp.EModelviewPropPrimitive.@int;
                 searchMode.ItemsSource = items;
                 searchMode.IsMandatory = true;
             });

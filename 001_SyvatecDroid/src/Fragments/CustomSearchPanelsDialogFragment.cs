@@ -51,7 +51,7 @@ namespace Syvatec.Droid.Fragments
 
             View view = this.BindingInflate(Resource.Layout.custom_searchpanels_selectview, null);
             _listView = view.FindViewById<MvxListView>(Resource.Id.cs_list);
-            _touchListener = new SwipeDismissListViewTouchListener(_listView);
+            _touchListener = new SwipeDismissListViewTouchListener(_listView, null);
 
             // register events
             ViewModel.CloseDialog += ViewModel_CloseDialog;

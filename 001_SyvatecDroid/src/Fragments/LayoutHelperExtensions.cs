@@ -221,7 +221,7 @@ namespace Syvatec.Droid.Fragments
                         {
                             // Each case adds its own rule and removes the other two, so a style
                             // applied again never leaves conflicting rules.
-                            case jsonStyle.EStyleAlign.start:
+                            case jsonStyle.EStyleAlign.left:
                                 lp.AddRule(LayoutRules.AlignParentLeft);
                                 lp.RemoveRule(LayoutRules.CenterInParent);
                                 lp.RemoveRule(LayoutRules.AlignParentRight);
@@ -231,7 +231,7 @@ namespace Syvatec.Droid.Fragments
                                 lp.AddRule(LayoutRules.CenterInParent);
                                 lp.RemoveRule(LayoutRules.AlignParentRight);
                                 break;
-                            case jsonStyle.EStyleAlign.end:
+                            case jsonStyle.EStyleAlign.right:
                                 lp.RemoveRule(LayoutRules.AlignParentLeft);
                                 lp.RemoveRule(LayoutRules.CenterInParent);
                                 lp.AddRule(LayoutRules.AlignParentRight);

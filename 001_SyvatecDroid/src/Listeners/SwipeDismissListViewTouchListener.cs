@@ -8,7 +8,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Android.Support.Design.Widget;
-using Syvatec.Core.Objects;
 using Syvatec.Droid.Fragments;
 using Android.Util;
 using Android.Support.V4.Widget;

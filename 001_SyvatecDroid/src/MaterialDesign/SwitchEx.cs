@@ -7,7 +7,7 @@ using Android.Views;
 using Android.Widget;
 using MvvmCross.Binding.Extensions;
 using Syvatec.Core.Interfaces;
-using Syvatec.Core.Rest.Objects.jsonModelviewProp;
+using static Syvatec.Core.Rest.Objects.jsonModelviewProp;
 using Syvatec.Core.Services;
 using Syvatec.Core.ViewModels;
 
@@ -72,7 +72,7 @@ namespace Syvatec.Droid.MaterialDesign
                ViewStates visible = ((bool)value ? ViewStates.Visible : ViewStates.Gone);
                if (force || Visibility != visible)
                {
-                  DynamicController.Sync += 1;
+                  DynamicController.Sync++;
                   Android.App.Application.SynchronizationContext.Post(_ =>
                   {
                      try
@@ -80,7 +80,7 @@ namespace Syvatec.Droid.MaterialDesign
                         this.Visibility = visible;
                      }
                      catch { }
-                     DynamicController.Sync -= 1;
+                     DynamicController.Sync--;
                   }, null);
                }
                break;
@@ -88,7 +88,7 @@ namespace Syvatec.Droid.MaterialDesign
             case EBindingProperties.Enabled:
                if (force || Enabled != (bool)value)
                {
-                  DynamicController.Sync += 1;
+                  DynamicController.Sync++;
                   Android.App.Application.SynchronizationContext.Post(_ =>
                   {
                      try
@@ -96,7 +96,7 @@ namespace Syvatec.Droid.MaterialDesign
                         this.Enabled = (bool)value;
                      }
                      catch { }
-                     DynamicController.Sync -= 1;
+                     DynamicController.Sync--;
                   }, null);
                }
                break;
@@ -106,7 +106,7 @@ namespace Syvatec.Droid.MaterialDesign
                // still posts. A boxed int from SelectedObject is a new instance each time.
                if (force || this.SelectedObject != value)
                {
-                  DynamicController.Sync += 1;
+                  DynamicController.Sync++;
                   Android.App.Application.SynchronizationContext.Post(_ =>
                   {
                      try
@@ -114,7 +114,7 @@ namespace Syvatec.Droid.MaterialDesign
                         this.SelectedObject = value;
                      }
                      catch { }
-                     DynamicController.Sync -= 1;
+                     DynamicController.Sync--;
                   }, null);
                }
                break;
@@ -122,7 +122,7 @@ namespace Syvatec.Droid.MaterialDesign
             case EBindingProperties.Checked:
                if (force || this.Checked != (bool)value)
                {
-                  DynamicController.Sync += 1;
+                  DynamicController.Sync++;
                   Android.App.Application.SynchronizationContext.Post(_ =>
                   {
                      try
@@ -130,7 +130,7 @@ namespace Syvatec.Droid.MaterialDesign
                         this.Checked = (bool)value;
                      }
                      catch { }
-                     DynamicController.Sync -= 1;
+                     DynamicController.Sync--;
                   }, null);
                }
                break;

@@ -46,7 +46,7 @@ namespace Syvatec.Droid.Utils
         async System.Threading.Tasks.Task Source_DisplayedAlert(object sender, DisplayDialogArgs e)
         {
             var activity = MvvmCross.Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
-            var builder = new AlertDialog.Builder(SyvatecActivity.Activity);
+            var builder = new AlertDialog.Builder(activity);
 
             // Starts at zero, so WaitAsync blocks until a button or a cancel releases it once.
             var semaphore = new System.Threading.SemaphoreSlim(0);

@@ -10,7 +10,6 @@ using Android.Views;
 using MvvmCross.Platforms.Android;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core.ViewModels;
-using Syvatec.Droid.Fragments.DynamicFragments;
 
 namespace Syvatec.Droid.Utils
 {

@@ -5,7 +5,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Text;
 
-using Syvatec.Core.Rest.Objects.jsonComponent_Command;
+using static Syvatec.Core.Rest.Objects.jsonComponent_Command;
 
 namespace Syvatec.Droid.Utils
 {
@@ -31,8 +31,8 @@ namespace Syvatec.Droid.Utils
         /// A width or height of 0 puts the glyph at x or y unchanged; otherwise it is centred in
         /// that box.
         /// </summary>
-        public static void FromFont(Canvas canvas, string icon, int size, Android.Graphics.Color color, 
-                                    float x, float y, float width, float height)
+        public static void FromFont(this Canvas canvas, string icon, int size, Android.Graphics.Color color, 
+                                    float x, float y, float width, float height = 0)
         {
             textPaint.TextSize = size;
             textPaint.Color = color;

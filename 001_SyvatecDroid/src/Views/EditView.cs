@@ -9,7 +9,6 @@ using Syvatec.Droid.Interfaces;
 
 using MvvmCross.Droid.Support.V7.AppCompat;
 using Syvatec.Core.ViewModels;
-using Syvatec.Core.Objects;
 using Syvatec.Core.Interfaces;
 using Syvatec.Core;
 

@@ -107,7 +107,7 @@ namespace Syvatec.Droid.Components.Families
                 {
                     switch (field.title.Type)
                     {
-                        case SyvatecFilter.ESyvatecFilterType.expression:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             string _t = $"{field.name}_title";
                             _vm.Current.Value[_t] = SyvatecFilter<string>.Clone(field.title, _vm.Current.Value);
                             _vm.Current.AddBind(_t, layout_text, EBindingProperties.Text);
@@ -254,7 +254,7 @@ namespace Syvatec.Droid.Components.Families
                     SyvatecFilter<bool> _mandatory = SyvatecFilter<bool>.Clone(field.mandatory, _vm.Current.Value);
                     switch (field.mandatory.Type)
                     {
-                        case SyvatecFilter.ESyvatecFilterType.expression:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             string _m = $"{_name}_mandatory";
                             _vm.Current.Value[_m] = _mandatory;
                             _vm.Current.AddBind(_m, layout_text, EBindingProperties.Mandatory);

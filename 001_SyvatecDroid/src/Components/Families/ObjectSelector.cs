@@ -48,19 +48,19 @@ namespace Syvatec.Droid.Components.Families
                     // Other filter types leave the label untouched.
                     switch (field.title.Type)
                     {
-                        case SyvatecFilter.ESyvatecFilterType.Dynamic:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             {
                                 var source = $"{field.name}_title";
                                 _vm.Current.Value[source] = SyvatecFilter<string>.Clone(field.title, _vm.Current.Value);
-                                _vm.Current.AddBind(source, layout_text);
-                                layout_text.DirectBind(source);
+                                _vm.Current.AddBind(source, layout_text, EBindingProperties.Text);
+                                layout_text.DirectBind(EBindingProperties.Text, _vm.Current.Value[source]);
                                 break;
                             }
-                        case SyvatecFilter.ESyvatecFilterType.Reference:
+                        case SyvatecFilter.ESyvatecFilterType.reference:
                             {
                                 var source = field.title.Value.ToString().Substring(1);
-                                _vm.Current.AddBind(source, layout_text);
-                                layout_text.DirectBind(source);
+                                _vm.Current.AddBind(source, layout_text, EBindingProperties.Text);
+                                layout_text.DirectBind(EBindingProperties.Text, _vm.Current.Value[source]);
                                 break;
                             }
                     }
@@ -87,8 +87,8 @@ namespace Syvatec.Droid.Components.Families
                 context.Concat(BindingParameters(field, layout));
 
             var source2 = $"{field.BindingSource}{indexText}";
-            _vm.Current.AddBind(source2, bindable);
-            bindable.DirectBind(source2);
+            _vm.Current.AddBind(source2, bindable, EBindingProperties.Target);
+            bindable.DirectBind(EBindingProperties.Target, _vm.Current.Value[source2]);
             bindable.SetBind(EBindingProperties.Target, source2);
 
             if (field.mandatory != null)
@@ -100,14 +100,14 @@ namespace Syvatec.Droid.Components.Families
                     // track it; a reference binds the control straight to the referenced value.
                     switch (field.mandatory.Type)
                     {
-                        case SyvatecFilter.ESyvatecFilterType.Dynamic:
+                        case SyvatecFilter.ESyvatecFilterType.filter:
                             {
                                 var source = $"{field.name}_mandatory";
                                 _vm.Current.Value[source] = mandatory;
                                 _vm.Current.AddBind(source, bindable, EBindingProperties.Mandatory);
                                 break;
                             }
-                        case SyvatecFilter.ESyvatecFilterType.Reference:
+                        case SyvatecFilter.ESyvatecFilterType.reference:
                             {
                                 var source = field.mandatory.Value.ToString().Substring(1);
                                 _vm.Current.AddBind(source, bindable, EBindingProperties.Mandatory);

@@ -16,7 +16,8 @@ namespace Syvatec.Core.Rest.Objects
             listgrid,
             checklistgrid,
             combogrid,
-            OnlyOne, View, CheckedView, MultiSelector, Multiple, Single, Dialog, MultiSelect
+            OnlyOne, View, CheckedView, MultiSelector,
+            Single = View, MultiSelect = View, Dialog = CheckedView, Multiple = MultiSelector
         }
         /// <summary>
         /// Fixed fallback page size; the per-instance pagesize uses -1 for unset.
