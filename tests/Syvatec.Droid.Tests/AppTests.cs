@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Syvatec.Droid.Tests
 {
-    public sealed class AppTests : IDisposable
+    public sealed partial class AppTests : IDisposable
     {
         static readonly Lazy<WebApplication> _server = new Lazy<WebApplication>(() =>
         {
