@@ -298,7 +298,7 @@ namespace Syvatec.Droid
         }
 
         /// <summary>
-        /// Back closes the drawer or the board first; otherwise it opens the drawer, since leaving
+        /// Back closes the drawer, the board or its gallery first; otherwise it opens the drawer, since leaving
         /// the session goes through its exit command.
         /// </summary>
         public override void OnBackPressed()
@@ -310,6 +310,8 @@ namespace Syvatec.Droid
                 if (BoardFragment.Self.OnBackClick())
                     BoardFragment.Self.Close();
             }
+            else if (SupportFragmentManager.FindFragmentById(Resource.Id.content_frame) is BoardGalleryFragment gallery)
+                gallery.Close();
             else
                 OpenDrawer(true);
         }

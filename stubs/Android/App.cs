@@ -397,7 +397,20 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
         public void StartActivity(Intent intent) => ActivityHost.StartActivity(RequireActivity(), intent, -1, this);
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityHost.StartActivity(RequireActivity(), intent, requestCode, this);
-        public void RegisterForContextMenu(View view) => view.LongClickable = true;
+        public void RegisterForContextMenu(View view) { view.LongClickable = true; view.ContextMenuOwner = ShowContextMenu; }
+        public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
+        public virtual bool OnContextItemSelected(IMenuItem item) => false;
+        /// <summary>A long press on a registered view: the menu the fragment fills is shown; choosing an item closes it.</summary>
+        bool ShowContextMenu(View v, IContextMenuContextMenuInfo info)
+        {
+            var menu = new MenuImpl(v.Context);
+            menu.Dispatch = i => { ActivityHost.RemovePopup(menu); return OnContextItemSelected(i); };
+            OnCreateContextMenu(menu, v, info);
+            if (menu.Size() == 0) return false;
+            foreach (var i in menu.Items) i.MenuInfo = info;
+            ActivityHost.AddPopup(menu);
+            return true;
+        }
         Activity RequireActivity() => HostActivity ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to Activity");
         public override string ToString() => GetType().Name + (Tag != null ? "{" + Tag + "}" : "");
         // Dialog hosting (DialogFragment of either flavour).
@@ -411,7 +424,7 @@ namespace Android.App
             Dismissed = true;
             if (Manager == null) return;
             if (BackStackId >= 0) Manager.PopBackStackTo(BackStackId);
-            else Manager.Execute(new FragmentManagerCore.Tx(Manager).Op(FragmentManagerCore.OpKind.Remove, 0, this, null), true);
+            else Manager.Commit(new FragmentManagerCore.Tx(Manager).Op(FragmentManagerCore.OpKind.Remove, 0, this, null)); // removed after the caller returns, as Android commits it
         }
         internal virtual void OnDialogDismissed(IDialogInterface d) { }
         internal virtual void OnDialogCancelled(IDialogInterface d) { }
@@ -508,6 +521,7 @@ namespace Android.App
             return Activity.FindViewById(id) ?? ActivityHost.Dialogs.Select(d => d.FindViewById(id)).FirstOrDefault(v => v != null);
         }
         internal FragmentBase FindByTag(string tag) => tag == null ? null : _added.LastOrDefault(f => f.Tag == tag) ?? _backStack.SelectMany(t => t.Ops).Select(o => o.f).LastOrDefault(f => f.Tag == tag && f.Manager == this && !f.Removing);
+        internal FragmentBase FindById(int id) => _added.LastOrDefault(f => f.ContainerId == id);
         internal IEnumerable<FragmentBase> MenuFragments() => _added.Where(f => f.HasOptionsMenu && f.MenuVisibility && !f.Hidden && f.State >= FragmentBase.CREATED).ToList();
         internal int Commit(Tx tx)
         {

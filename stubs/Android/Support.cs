@@ -79,6 +79,7 @@ namespace Android.Support.V4.App
         internal FragmentManager(FragmentManagerCore core) { Core = core; }
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(Core);
         public Fragment FindFragmentByTag(string tag) => Core.FindByTag(tag) as Fragment;
+        public Fragment FindFragmentById(int id) => Core.FindById(id) as Fragment;
         public bool PopBackStackImmediate(string name, int flags) => Core.PopBackStackNamed(name, (flags & 1) != 0);
     }
 
@@ -251,7 +252,7 @@ namespace Android.Support.V7.App
         public string Title { get => Toolbar.Title; set => Toolbar.Title = value; }
         public Context ThemedContext => _ctx;
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { HomeAsUp = showHomeAsUp; if (showHomeAsUp && Toolbar.NavigationIcon == null) Toolbar.NavigationIcon = new BitmapDrawable { Name = "up" }; else if (!showHomeAsUp) Toolbar.NavigationIcon = null; }
-        public void SetDisplayShowTitleEnabled(bool showTitle) => ShowTitle = showTitle;
+        public void SetDisplayShowTitleEnabled(bool showTitle) { ShowTitle = showTitle; Toolbar.Title = showTitle ? (_ctx as Android.App.Activity)?.Title : null; }
         public void SetHomeAsUpIndicator(Android.Graphics.Drawables.Drawable indicator) { if (HomeAsUp) Toolbar.NavigationIcon = indicator; }
     }
 
@@ -504,7 +505,7 @@ namespace Android.Support.Design.Widget
             if (child is EditText e && EditText == null) { EditText = e; if (_hint != null && e.Hint == null) { e.Hint = _hint; } }
             base.AddView(child, index, @params);
         }
-        public string Hint { get => _hint ?? EditText?.Hint; set { _hint = value; } }
+        public string Hint { get => _hint ?? EditText?.Hint; set { _hint = value; if (EditText != null) EditText.Hint = value; } }
         public bool HintAnimationEnabled { get; set; } = true;
         public bool ErrorEnabled { get; set; }
         public string Error { get => _error; set { _error = value; if (value != null) ErrorEnabled = true; } }

@@ -630,12 +630,20 @@ namespace Android.Widget
             if (ItemClick != null) { ItemClick(this, new ItemClickEventArgs(this, view, position, id)); handled = true; }
             return handled;
         }
+        /// <summary>What a context menu shown for a row is about.</summary>
+        public class AdapterContextMenuInfo : Java.Lang.Object, IContextMenuContextMenuInfo
+        {
+            public AdapterContextMenuInfo(View targetView, int position, long id) { TargetView = targetView; Position = position; Id = id; }
+            public View TargetView { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
         /// <summary>A long press on a row.</summary>
         public virtual bool PerformItemLongClick(View view, int position, long id)
         {
             bool handled = OnItemLongClickListener?.OnItemLongClick(this, view, position, id) == true;
             if (!handled && ItemLongClick != null) { var a = new ItemLongClickEventArgs(true, this, view, position, id); ItemLongClick(this, a); handled = a.Handled; }
-            return handled;
+            return handled || ContextMenuOwner?.Invoke(this, new AdapterContextMenuInfo(view, position, id)) == true;
         }
         /// <summary>Host helper: taps the row at an adapter position (scrolled into view first).</summary>
         public bool PerformItemClick(int position) { var v = ShowPosition(position); return PerformItemClick(v, position, GetItemIdAtPosition(position)); }
@@ -707,6 +715,7 @@ namespace Android.Widget
         void UpdateChecked() { for (int i = 0; i < ChildCount; i++) if (GetChildAt(i) is ICheckable c) c.Checked = CheckedPositions.Contains(FirstVisiblePosition + i); }
         public override bool PerformItemClick(View view, int position, long id)
         {
+            if (_adapter != null && !_adapter.IsEnabled(position)) return false; // a touch on a disabled row does nothing
             if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
             else if (ChoiceMode == ChoiceMode.Multiple || ChoiceMode == ChoiceMode.MultipleModal) SetItemChecked(position, !IsItemChecked(position));
             return base.PerformItemClick(view, position, id);
@@ -738,7 +747,8 @@ namespace Android.Widget
             if (FirstVisiblePosition >= count) FirstVisiblePosition = System.Math.Max(0, count - VisibleRows);
             if (SelectedItemPosition >= count) SetSelectedPosition(count > 0 ? count - 1 : InvalidPosition, true);
             CheckedPositions.RemoveWhere(p => p >= count);
-            if (Looper.MainLooper.IsCurrentThread) LayoutRows(); else ScheduleLayout();
+            // A change told while the rows are being laid out (an adapter's own callback) lays them out again afterwards.
+            if (Looper.MainLooper.IsCurrentThread && !_laying) LayoutRows(); else ScheduleLayout();
         }
         void ScheduleLayout() { if (_layoutPosted) return; _layoutPosted = true; Looper.MainLooper.Post(() => { _layoutPosted = false; LayoutRows(); }); }
         protected override void OnAttachedToWindow() { base.OnAttachedToWindow(); ScheduleLayout(); }
@@ -752,7 +762,13 @@ namespace Android.Widget
             }
         }
         /// <summary>Asks the adapter again for the visible rows and tells the scroll listener (as a layout pass does).</summary>
+        bool _laying;
         public void LayoutRows()
+        {
+            _laying = true;
+            try { LayoutRowsNow(); } finally { _laying = false; }
+        }
+        void LayoutRowsNow()
         {
             RemoveAllRows();
             var a = _adapter;

@@ -22,7 +22,7 @@ namespace AndroidHost
     sealed partial class Device
     {
         const string AppAssembly = "Syvatec.Droid";
-        public const string Help = "inputs: tap <id|text> · type <id> <text> · row <list-id> <N> [id] · menu <item-id|home> · long <id|text> · back · dialog <button|item> · wait <text> [seconds] · quit";
+        public const string Help = "inputs: tap <id|text> · type <id> <text> (a DatePicker: type DatePicker yyyy-MM-dd) · row <list-id> <N> [id] · menu <item-id|home [toolbar title]> · long <id|text> · back · dialog <button|item> · wait <text> [seconds] · quit";
         readonly string _dataDir;
         readonly List<string> _events = new List<string>();
         TextWriter _stderr;
@@ -41,6 +41,8 @@ namespace AndroidHost
             _started = true;
             // The app's private folder: its home (personal files) and local application data.
             Directory.CreateDirectory(_dataDir);
+            // .NET gives the personal folder (Personal/MyDocuments, where the app keeps CrashReport.log) only when it exists.
+            Directory.CreateDirectory(Path.Combine(_dataDir, "Documents"));
             _home = Environment.GetEnvironmentVariable("HOME"); _xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             Environment.SetEnvironmentVariable("HOME", _dataDir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataDir);

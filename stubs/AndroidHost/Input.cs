@@ -55,7 +55,10 @@ namespace AndroidHost
                 ?? views.FirstOrDefault(v => TextOf(v) == key || Clean(TextOf(v)) == key)
                 ?? views.FirstOrDefault(v => string.Equals(TextOf(v), key, StringComparison.OrdinalIgnoreCase))
                 ?? views.FirstOrDefault(v => v is TextView t && t.Text.Length == 0 && string.Equals(t.Hint, key, StringComparison.OrdinalIgnoreCase))
-                ?? views.FirstOrDefault(v => v.ContentDescription == key);
+                ?? views.FirstOrDefault(v => v.ContentDescription == key)
+                ?? views.FirstOrDefault(v => v.Id <= 0 && v.GetType().Name == key)
+                // A filled form field by its label (a required one's label ends in " *").
+                ?? views.FirstOrDefault(v => v is EditText t && string.Equals(t.Hint?.TrimEnd(' ', '*'), key, StringComparison.OrdinalIgnoreCase));
         }
 
         string Touch(string key, bool longPress)
@@ -89,7 +92,7 @@ namespace AndroidHost
             var sp = arg.IndexOf(' ');
             var key = sp < 0 ? arg : arg.Substring(0, sp);
             var text = sp < 0 ? "" : arg.Substring(sp + 1);
-            var v = Find(key, x => x is EditText || x is Android.Support.V7.Widget.SearchView);
+            var v = Find(key, x => x is EditText || x is Android.Support.V7.Widget.SearchView || x is DatePicker);
             if (v == null && MenuItem(key) is MenuItemImpl item && item.ActionView != null)
             {
                 if (!item.IsActionViewExpanded) item.Invoke();
@@ -99,6 +102,9 @@ namespace AndroidHost
             {
                 case EditText e: if (!e.Enabled) return $"! {key} is disabled"; e.TypeText(text); return null;
                 case Android.Support.V7.Widget.SearchView s7: s7.SetQuery(text, false); return null;
+                case DatePicker dp:
+                    if (!DateTime.TryParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d)) return "! a date is typed as yyyy-MM-dd";
+                    dp.UpdateDate(d.Year, d.Month - 1, d.Day); return null;
                 default: return $"! no text field \"{key}\" on the screen";
             }
         }
@@ -145,6 +151,13 @@ namespace AndroidHost
                 var bar = a == null ? null : All(a.Window.DecorView).OfType<Toolbar>().FirstOrDefault(t => t.NavigationIcon != null);
                 if (bar != null && bar.PerformNavigationClick()) return null;
                 return a != null && a.PerformHomeSelected() ? null : "! nothing took the home button";
+            }
+            if (key.StartsWith("home ") || key.StartsWith("up "))
+            {
+                // The navigation button of the toolbar with that title (a panel's own bar below the activity's).
+                var title = key.Substring(key.IndexOf(' ') + 1);
+                var own = a == null ? null : All(a.Window.DecorView).OfType<Toolbar>().FirstOrDefault(t => t.NavigationIcon != null && t.Title == title);
+                return own != null && own.PerformNavigationClick() ? null : $"! no toolbar \"{title}\" with a working navigation button";
             }
             var item = MenuItem(key);
             if (item == null) return $"! no menu item \"{key}\" showing";

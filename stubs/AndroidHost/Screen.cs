@@ -162,6 +162,8 @@ namespace AndroidHost
                         break;
                     case TextView tv:
                         if (!string.IsNullOrEmpty(tv.Text)) { show = true; sb.Append(" \"" + Clean(tv.Text) + "\""); }
+                        // An icon glyph alone (e.g. a status light) is told apart by its colour.
+                        if (tv.Text?.Length == 1 && tv.Text[0] >= '\ue000' && tv.Text[0] <= '\uf8ff') sb.Append($" (color #{tv.CurrentTextColor:X8})");
                         break;
                     case AbsSpinner s:
                         show = true;
@@ -179,6 +181,8 @@ namespace AndroidHost
                         show = true;
                         sb.Append(" menu: " + Items(bn.Menu));
                         break;
+                    case DatePicker dp:
+                        show = true; sb.Append($" \"{dp.Year:D4}-{dp.Month + 1:D2}-{dp.DayOfMonth:D2}\""); break;
                     case Android.Support.V7.Widget.SearchView sv:
                         show = true; sb.Append(" \"" + sv.Query + "\""); break;
                     case Android.Webkit.WebView w:
@@ -191,6 +195,7 @@ namespace AndroidHost
                 if (v is ICheckable ch) { show = true; sb.Append(ch.Checked ? " [x]" : " [ ]"); }
                 if (!v.Enabled && show) sb.Append(" [disabled]");
                 if (v is TextView etv && etv.Error != null) sb.Append(" error: \"" + Clean(etv.Error) + "\"");
+                if (v is EditText && v.Parent is Android.Support.Design.Widget.TextInputLayout til && !string.IsNullOrEmpty(til.Error)) sb.Append(" error: \"" + Clean(til.Error) + "\"");
                 if (!show && v.HasOnClickListeners) show = true;
                 return show ? sb.ToString() : null;
             }

@@ -243,7 +243,8 @@ namespace SyvatecServer
         }).ToArray());
 
         /// <summary>A function definition; call parameters go into its model object. For the search-panel variant the
-        /// list form gains a panel with one field per property of the custom search panels the user may see.</summary>
+        /// list form gains a panel with one field per property of the custom search panels the user may see; a change of
+        /// a field reloads the list, whose service call passes the fields on (see View).</summary>
         JsonObject Function(Session s, Cmd c, bool searchPanels)
         {
             var app = App(s, c["app"]);
@@ -258,18 +259,29 @@ namespace SyvatecServer
                 var props = panels.SelectMany(p => p["properties"]?.AsArray() ?? new JsonArray()).Select(p => p.AsObject()).ToList();
                 var form = f["view"].AsArray().Select(v => v["component_form"]).First(v => (string)v["name"] == (string)f["searchform"]);
                 var vm = f["viewmodel"].AsArray().First(v => (string)v["name"] == (string)f["searchviewmodel"]);
+                var reload = (string)vm["oncreate"];
+                var load = f["controller"].AsArray().Select(a => a["action"]).FirstOrDefault(a => (string)a["name"] == reload)?["statements"].AsArray()
+                    .Select(st => st["servicecall"]).FirstOrDefault(sc => sc != null)?["parameters"] as JsonObject;
                 var fields = new JsonArray();
-                foreach (var p in props)
+                foreach (var name in props.Select(PanelField).Distinct())
                 {
-                    var name = "csp_" + ((string)p["property"] ?? (string)p["name"]).Replace('.', '_');
-                    fields.Add(new JsonObject { ["itemEdit_String"] = new JsonObject { ["name"] = name, ["bind"] = "&" + name, ["title"] = (string)p["description"] ?? (string)p["name"] } });
-                    vm["properties"].AsArray().Add(new JsonObject { ["name"] = name, ["primitive"] = "string" });
+                    var p = props.First(x => PanelField(x) == name);
+                    fields.Add(new JsonObject { ["itemEdit_String"] = new JsonObject { ["actions"] = new JsonArray(), ["name"] = name, ["bind"] = "&" + name, ["title"] = (string)p["description"] ?? (string)p["name"] } });
+                    vm["properties"].AsArray().Add(new JsonObject { ["name"] = name, ["primitive"] = "string", ["onchange"] = reload });
+                    if (load != null) load[name] = "&" + name;
                 }
-                form["formfields"].AsArray().Insert(0, new JsonObject { ["component_panel"] = new JsonObject { ["name"] = "customsearch", ["title"] = "Custom search", ["collapsable"] = true, ["formfields"] = fields } });
+                if (fields.Count > 0)
+                    form["formfields"].AsArray().Insert(0, new JsonObject { ["component_panel"] = new JsonObject { ["actions"] = new JsonArray(), ["name"] = "customsearch", ["title"] = "Custom search", ["collapsable"] = true, ["status"] = "expanded", ["formfields"] = fields } });
             }
             foreach (var k in new[] { "searchclass", "searchform", "searchviewmodel" }) f.Remove(k);
             return f;
         }
+
+        /// <summary>The form field a search panel property becomes, e.g. csp_country_description.</summary>
+        static string PanelField(JsonObject p) => "csp_" + ((string)p["property"] ?? (string)p["name"]).Replace('.', '_');
+
+        /// <summary>The search modes of getfiltertypelist as filter operators (between: contains).</summary>
+        static readonly string[] PanelOps = { "eq", "ne", "sw", "ct", "gt", "lt", "ct" };
 
         bool Visible(Session s, JsonObject panel)
         {

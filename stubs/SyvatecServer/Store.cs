@@ -100,7 +100,9 @@ namespace SyvatecServer
             if (value == null || (value.Length == 0 && type != "string")) return null;
             switch (type)
             {
-                case "string": case "time": return value;
+                case "string": return value;
+                // A time of day travels as a date-time on 1899-12-30; the client sends it as "HH:mm:ss.fff" (quoted).
+                case "time": return TimeSpan.TryParse(value.Trim('"'), Inv, out var tod) || (ParseDate(value) is DateTime dtt && (tod = dtt.TimeOfDay) >= TimeSpan.Zero) ? Iso(new DateTime(1899, 12, 30) + tod) : throw new Exception($"{label}: '{value}' is not a time");
                 case "int": return long.TryParse(value, NumberStyles.Any, Inv, out var l) ? l : throw new Exception($"{label}: '{value}' is not a whole number");
                 case "decimal": return decimal.TryParse(value, NumberStyles.Any, Inv, out var d) ? d : throw new Exception($"{label}: '{value}' is not a number");
                 case "bool": return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
@@ -199,6 +201,16 @@ namespace SyvatecServer
             foreach (var (k, v) in c.Args)
                 if (!Reserved.Contains(k) && Prop(def, k) != null && !string.IsNullOrEmpty(Cmd.Decode(v)))
                     rows = rows.Where(r => string.Equals(Cmd.Decode(v), r[k] is JsonObject o ? (string)o["id"] : Text(r[k]), StringComparison.OrdinalIgnoreCase)).ToList();
+            // Search panel fields (csp_...): the panel property's path compared in its search mode.
+            foreach (var (k, v) in c.Args.Where(a => a.Key.StartsWith("csp_", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(Cmd.Decode(a.Value))))
+            {
+                JsonObject p;
+                lock (s.Env) p = s.Env.Panels.Where(x => cls.Equals((string)x["classname"], StringComparison.OrdinalIgnoreCase)).SelectMany(x => x["properties"]?.AsArray() ?? new JsonArray())
+                    .Select(x => x.AsObject()).FirstOrDefault(x => (string)x["property"] != null && PanelField(x).Equals(k, StringComparison.OrdinalIgnoreCase));
+                if (p == null) continue;
+                int sm = (int?)p["searchmode"] ?? 0;
+                rows = rows.Where(r => Match(Flat(((string)p["property"]).Split('.').Aggregate((JsonNode)r, (n, seg) => (n as JsonObject)?[seg])), PanelOps[sm >= 0 && sm < PanelOps.Length ? sm : 0], Cmd.Decode(v))).ToList();
+            }
             if (c.Sub("filter") is Cmd f && f["field"] is string field)
                 foreach (var (op, v) in f.Args.Where(a => !a.Key.Equals("field", StringComparison.OrdinalIgnoreCase)))
                     rows = rows.Where(r => Match(Flat(r[field]), op, Cmd.Decode(v))).ToList();

@@ -140,7 +140,7 @@ namespace Syvatec.Droid.Tests
             again.Send("back");
             again.Send("menu home");
             var s = again.Send("row right_drawer 1");
-            Has("settings_debug \"DebugMode\" [x]", s);
+            Has("settings_debug \"Debug mode\" [x]", s);
             Has("settings_email \"dev@example.com\"", s);
         }
 

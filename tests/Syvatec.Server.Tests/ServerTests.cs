@@ -90,7 +90,7 @@ namespace Syvatec.Server.Tests
             var rows = Fields(list.formfields).OfType<jsonObjectList>().Single();
             Assert.Equal(new[] { "open", "rowhistory" }, rows.actions.Select(a => a.action));
             Assert.Equal("^[A-Z0-9-]+$", Fields(edit.formfields).OfType<jsonItemEdit_String>().First(f => f.name == "code").regex.ToString());
-            Assert.Equal(12, function.viewmodel["vmEdit"].properties.Length);
+            Assert.Equal(13, function.viewmodel["vmEdit"].properties.Length);
 
             Assert.IsType<jsonShowform>(function.controller["init"].statements.Single());
             var statements = function.controller.Values.SelectMany(a => a.statements).Select(s => s.GetType().Name).Distinct().ToList();

@@ -123,6 +123,9 @@ namespace Syvatec.Droid.Adapter
         // Define the number of cell types that will need to be reused
         public override int ViewTypeCount => 2;
 
+        // Headers are not boards: a tap on one does nothing.
+        public override bool IsEnabled(int position) => GetRawItem(position) is jsonWsBoard;
+
         //use extra GetBindableView method here to get the correct layout
         protected override View GetBindableView(
             View convertView,

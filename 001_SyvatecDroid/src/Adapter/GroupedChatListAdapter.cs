@@ -230,6 +230,9 @@ namespace Syvatec.Droid.Adapter
         /// </summary>
         public override int ViewTypeCount { get { return 13; } }
 
+        // Date and unread headers are not messages: a tap on one does nothing.
+        public override bool IsEnabled(int position) => GetRawItem(position) is jsonWsMessage;
+
         private ISyvatecService SyvatecService => _syvatecService ?? (_syvatecService = Mvx.Resolve<ISyvatecService>());
 
         /// <summary>
@@ -392,7 +395,9 @@ namespace Syvatec.Droid.Adapter
                     int minHeight = _listView.DipsToPixels(126);
                     // Only the last item gets a callback, which redraws the list once its picture
                     // has loaded.
-                    if (ItemsSource is List<object> items && items.Last() == dataContext)
+                    // The redraw binds the last item again; it asks for one redraw per message, or the callback
+                    // (told at once when the picture is cached) would redraw for ever.
+                    if (ItemsSource is List<object> items && items.Last() == dataContext && _redrawn != message && (_redrawn = message) != null)
                         global::Square.Picasso.Picasso.With(_listView.Context).Load(message.AttachmentURL).Transform(new BitmapTransform(maxWidth, minHeight)).Into(
                             iv, new PicassoCallback() { ListView = _listView });
                     else
@@ -413,6 +418,8 @@ namespace Syvatec.Droid.Adapter
         }
 
         public bool IsCompact { get; set; }
+
+        private jsonWsMessage _redrawn;
     }
 
     /// <summary>

@@ -51,6 +51,8 @@ namespace Syvatec.Droid.Adapter
         public SpinnerAdapterEx(Context context, IMvxAndroidBindingContext bindingContext) : base(context, bindingContext)
         {
             _context = context;
+            // The selected/hint row is inflated from these, in the same layout as the bound rows.
+            ItemTemplateId = DropDownItemTemplateId = Android.Resource.Layout.SimpleDropDownItem1Line;
         }
 
         /// <summary>
@@ -62,6 +64,7 @@ namespace Syvatec.Droid.Adapter
             ItemsSource = itemsSource.Clone() as DynamicObject;
             Owner = owner;
             _context = Owner.Context;
+            ItemTemplateId = DropDownItemTemplateId = Android.Resource.Layout.SimpleDropDownItem1Line;
         }
 
         #endregion

@@ -87,7 +87,7 @@ namespace Syvatec.Droid.Components
 
             bollayout.AddView(text);
 
-            var check = new Switch(SyvatecActivity.Activity)
+            var check = new Syvatec.Droid.MaterialDesign.SwitchEx(SyvatecActivity.Activity)
             {
                 LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent)
                 {

@@ -49,7 +49,7 @@ namespace Syvatec.Droid.Components
                 (_layout_parent as ViewGroup).AddView(_layout);
             }
 
-            EditText _item = new EditText(SyvatecActivity.Activity)
+            EditText _item = new EditTextEx(SyvatecActivity.Activity)
             {
                 InputType = InputTypes.TextFlagNoSuggestions,
                 ImeOptions = ImeAction.Next

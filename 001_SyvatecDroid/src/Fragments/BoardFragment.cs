@@ -354,6 +354,30 @@ namespace Syvatec.Droid.Fragments
             return _view;
         }
 
+        /// <summary>
+        /// A long press on one's own chat message offers to edit it (the text goes back into the
+        /// message box and the next send updates it) or to delete it.
+        /// </summary>
+        public override void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo)
+        {
+            if (v == _listViewChat && _listViewChat.Adapter.GetRawItem(((AdapterView.AdapterContextMenuInfo)menuInfo).Position) is jsonWsMessage m && m.IsMine)
+            {
+                menu.Add(0, 1, 0, ViewModel.TextSource.GetText("Edit"));
+                menu.Add(0, 2, 1, ViewModel.TextSource.GetText("Delete"));
+            }
+        }
+
+        public override bool OnContextItemSelected(IMenuItem item)
+        {
+            if (!(_listViewChat?.Adapter.GetRawItem(((AdapterView.AdapterContextMenuInfo)item.MenuInfo).Position) is jsonWsMessage m))
+                return false;
+            if (item.ItemId == 1)
+                ViewModel.Updating(m);
+            else
+                SyvatecService.DeleteMessageAsync(m.vbid);
+            return true;
+        }
+
         private void _vm_SendCamera(object sender, EventArgs e)
         {
             TakePicture();

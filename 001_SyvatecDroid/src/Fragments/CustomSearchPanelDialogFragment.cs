@@ -16,6 +16,8 @@ using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
 using System.Threading.Tasks;
 using Syvatec.Droid.Listeners;
+using Syvatec.Droid.Adapter;
+using Syvatec.Core.Services.Messages;
 using Syvatec.Core.Services;
 
 namespace Syvatec.Droid.Fragments
@@ -126,6 +128,8 @@ namespace Syvatec.Droid.Fragments
             };
 
             _listView = view.FindViewById<MvxListView>(Resource.Id.panel_list);
+            // A row's swipe delete asks the view model to delete its property.
+            _listView.Adapter = new SwipeDeleteAdapter<jsonSearchPanelProperty>(Activity, (IMvxAndroidBindingContext)BindingContext, p => new DeleteSearchPanelMessage(this, p));
             _touchListener = new SwipeDismissListViewTouchListener(_listView, null);
             _scrollProperty = view.FindViewById<ScrollView>(Resource.Id.svProperty);
             _propertyDescription = view.FindViewById<EditText>(Resource.Id.pt_description);

@@ -15,6 +15,9 @@ using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
 using System.Threading.Tasks;
 using Syvatec.Core.ViewModels;
+using Syvatec.Core.Rest.Objects;
+using Syvatec.Core.Services.Messages;
+using Syvatec.Droid.Adapter;
 using Syvatec.Droid.Listeners;
 
 namespace Syvatec.Droid.Fragments
@@ -51,6 +54,8 @@ namespace Syvatec.Droid.Fragments
 
             View view = this.BindingInflate(Resource.Layout.custom_searchpanels_selectview, null);
             _listView = view.FindViewById<MvxListView>(Resource.Id.cs_list);
+            // A row's swipe delete asks the view model to delete its panel.
+            _listView.Adapter = new SwipeDeleteAdapter<jsonCustomSearchPanel>(Activity, (IMvxAndroidBindingContext)BindingContext, p => new DeleteCustomSearchPanelMessage(this, p));
             _touchListener = new SwipeDismissListViewTouchListener(_listView, null);
 
             // register events

@@ -127,7 +127,7 @@ namespace Syvatec.Droid.Fragments
         public void OnDateSet(DatePicker view, int year, int monthOfYear, int dayOfMonth)
         {
             // First pick: store the start date and open a second picker for the end date. Second
-            // pick: apply both dates at once.
+            // pick: apply both dates at once, the end date up to its last second (as the default range).
             if (!range[1].HasValue)
             {
                 range[0] = new DateTime(year, monthOfYear + 1, dayOfMonth);
@@ -136,7 +136,7 @@ namespace Syvatec.Droid.Fragments
             }
             else
             {
-                range[1] = new DateTime(year, monthOfYear + 1, dayOfMonth);
+                range[1] = new DateTime(year, monthOfYear + 1, dayOfMonth).AddDays(1).AddSeconds(-1);
                 ViewModel.SetDateRange(range[0], range[1]);
             }
         }

@@ -217,6 +217,13 @@ namespace Syvatec.Droid.MaterialDesign
       /// </summary>
       private void SwitchEx_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
       {
+         // A plain on/off switch (vbSwitch) has no entries and is bound through Checked only:
+         // a toggle by the user is written back here.
+         if (ItemsSource == null)
+         {
+            InverseBind(EBindingProperties.Checked, Checked);
+            return;
+         }
          object v = null;
          if (!this.Checked)
          {

@@ -1868,6 +1868,9 @@ namespace Syvatec.Core.Services
         {
             // The callback stays on the stack while it runs, so EngageAction's cleanup sees it as
             // the top entry and does not dispose its view model.
+            // Only the callback pushed by the caller now active (execfunction with a callback) runs.
+            if (CallbackStack.Count == 0 || CallbackStack.Peek().Function != ActiveFunction?.Functions)
+                return;
             CallbackClass callback = CallbackStack.Peek();
             // We get the native collect from the current
             this.NativeCollector = callback.ViewModel.NativeCollector;
@@ -1883,6 +1886,9 @@ namespace Syvatec.Core.Services
             finally
             {
                 this.NativeCollector = null;
+                // Run once: the entry goes when its action has finished.
+                if (CallbackStack.Count > 0 && CallbackStack.Peek() == callback)
+                    CallbackStack.Pop().Dispose();
             }
         }
     }

@@ -50,6 +50,10 @@ namespace Syvatec.Core.ViewModels
             // White is the starting color, before any socket state arrives. DoShowNewMessage uses
             // it as a sign that no state has been received yet.
             this.WebSocketStateColor = MvxColors.White;
+            // A socket opened before this view model existed does not publish its state again.
+            var socket = Mvx.Resolve<IWebSocketService>();
+            if (socket.State != ConnectionState.Disconnected)
+                this.WebSocketState = socket.State;
         }
 
         public void Refresh()

@@ -23,7 +23,8 @@ namespace Syvatec.Core.ViewModels
         private readonly MvxSubscriptionToken _tokenUnsubscribe;
         private readonly MvxSubscriptionToken _tokenWebSocketStatus;
 
-        public enum EBoardStory { All, Board, Message, Unknown, Chat };
+        // The fragment's names for the panel modes: Unknown (both panes) is All, Chat (one pane) is Message.
+        public enum EBoardStory { All, Board, Message, Unknown = All, Chat = Message };
         public EBoardStory Story { get; set; }
 
         public event AsyncEventHandler CloseContextMenu;
@@ -206,6 +207,10 @@ namespace Syvatec.Core.ViewModels
 
                 try
                 {
+                    // Unread messages changed or deleted since are shown as they are now.
+                    var still = unread_messageList.Where(i => _syvatecService.MessagesById.ContainsKey(i.vbid)).Select(i => _syvatecService.MessagesById[i.vbid]).ToList();
+                    unread_messageList.Clear();
+                    unread_messageList.AddRange(still);
                     if (_syvatecService.Messages.ContainsKey(id))
                     {
                         if (unread_messageList.Count > 0)
@@ -340,7 +345,7 @@ namespace Syvatec.Core.ViewModels
             CurrentBoard = item;
             CloseContextMenu?.Invoke(this, new EventArgs());
             ShowChat?.Invoke(this, new EventArgs());
-            RefreshChat(item.id);
+            RefreshChat(item.id ?? string.Empty);
         }
 
         private int unread_messages;
@@ -365,7 +370,8 @@ namespace Syvatec.Core.ViewModels
                     {
                         _currentBoard.Selected = true;
                     }
-                    if (string.IsNullOrEmpty(_currentBoard.Recipients))
+                    // A board type not created yet (no id) gets its recipients once created (InsertBoardAsync).
+                    if (string.IsNullOrEmpty(_currentBoard.Recipients) && _currentBoard.id != null)
                     {
                         _syvatecService.BoardRecipientsAsync(_currentBoard);
                     }
@@ -449,7 +455,10 @@ namespace Syvatec.Core.ViewModels
         {
             if (CurrentBoard is jsonWsNewBoardType)
             {
+                // Setting CurrentBoard empties the message box; the text typed is sent to the new board.
+                var text = _messageText;
                 CurrentBoard = await _syvatecService.InsertBoardAsync(CurrentBoard as jsonWsNewBoardType);
+                _messageText = text;
                 Refresh();
                 RefreshChat(CurrentBoard.id);
             }

@@ -130,6 +130,8 @@ namespace Syvatec.Core.ViewModels
                 Tasks.Add(Task.Run(() =>
                 {
                     Validate(key);
+                    // The form's error texts are bound to the view model: they show the new result.
+                    _dynamicViewModel?.RaiseAllPropertiesChanged();
                 }));
             }
         }
@@ -228,7 +230,7 @@ namespace Syvatec.Core.ViewModels
                     if (!errors.ContainsKey(validator.Name))
                         errors.Add(validator.Name, error);
                     else
-                        errors[validator.Name] = ((string.IsNullOrEmpty(errors[validator.Name])) ? error : $"{errors[validator.Name]}, {error}");
+                        errors[validator.Name] = ((string.IsNullOrEmpty(errors[validator.Name])) ? error : string.IsNullOrEmpty(error) ? errors[validator.Name] : $"{errors[validator.Name]}, {error}");
                 }
                 foreach (var validationValue in errors)
                     Sender[$"{validationValue.Key}_error"] = validationValue.Value;
@@ -255,7 +257,7 @@ namespace Syvatec.Core.ViewModels
                     if (!errors.ContainsKey(validator.Name))
                         errors.Add(validator.Name, error);
                     else
-                        errors[validator.Name] = ((string.IsNullOrEmpty(errors[validator.Name])) ? error : $"{errors[validator.Name]}, {error}");
+                        errors[validator.Name] = ((string.IsNullOrEmpty(errors[validator.Name])) ? error : string.IsNullOrEmpty(error) ? errors[validator.Name] : $"{errors[validator.Name]}, {error}");
                 }
                 foreach (var validationValue in errors)
                     Sender[$"{validationValue.Key}_error"] = validationValue.Value;

@@ -62,14 +62,17 @@ namespace Syvatec.Core.ViewModels
             Interlocked.Increment(ref _count);
             // ID and the collector registration are set on a thread-pool task. Right after the
             // constructor returns, ID can still be null and the object may not be in the collector
-            // yet. An exception while registering is caught and ignored, and NativeCollector then
-            // stays null.
+            // yet. The collector is the one current now (e.g. the list's while a refresh clones
+            // records into it), not the one current when the task runs. An exception while
+            // registering is caught and ignored, and NativeCollector then stays null.
+            DynamicCollector collector = null;
+            try { collector = SyvatecService.Service?.CurrentCollector; } catch (Exception) { }
             Task.Run(() =>
             {
                 ID = Guid.NewGuid().ToString();
                 try
                 {
-                    NativeCollector = SyvatecService.Service?.CurrentCollector;
+                    NativeCollector = collector;
                     NativeCollector?.Add(this);
                 }
                 catch (Exception)

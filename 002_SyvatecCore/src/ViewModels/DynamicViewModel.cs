@@ -142,6 +142,7 @@ namespace Syvatec.Core.ViewModels
 				if (view == null || _dynamicStack.Peek().ViewName == view)
 				{
 					var next = false;
+					var returned = false;
 					while (!next)
 					{
 						next = true;
@@ -180,6 +181,7 @@ namespace Syvatec.Core.ViewModels
 						if (_syvatecService.ActiveFunction.Functions != _dynamicStack.Peek().Functions)
 						{
 							_syvatecService.ActiveFunction.FunctionsStack.Pop().Dispose();
+							returned = true;
 						}
 					}
 
@@ -187,6 +189,9 @@ namespace Syvatec.Core.ViewModels
 					// dynamic view left.
 					var args = new DynamicArgs(_dynamicStack.Count > 0 ? _syvatecService.ActiveFunction : null);
 					_syvatecService.DisplayDynamicView(args, false);
+					// Back in the caller of a sub-function: the callback its execfunction named runs now.
+					if (returned)
+						(_syvatecService as SyvatecService)?.EngageCallback(null);
 
 					// True while forms remain, false once the root was popped.
 					return _dynamicStack.Count > 0;

@@ -87,9 +87,9 @@ namespace Syvatec.Droid.Components.Families
                 context.Concat(BindingParameters(field, layout));
 
             var source2 = $"{field.BindingSource}{indexText}";
-            _vm.Current.AddBind(source2, bindable, EBindingProperties.Target);
-            bindable.DirectBind(EBindingProperties.Target, _vm.Current.Value[source2]);
-            bindable.SetBind(EBindingProperties.Target, source2);
+            _vm.Current.AddBind(source2, bindable, EBindingProperties.SelectedObject);
+            bindable.DirectBind(EBindingProperties.SelectedObject, _vm.Current.Value[source2]);
+            bindable.SetBind(EBindingProperties.SelectedObject, source2);
 
             if (field.mandatory != null)
             {

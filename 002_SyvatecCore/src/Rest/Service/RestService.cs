@@ -141,7 +141,11 @@ namespace Syvatec.Core.Rest.Service
 
 				// Headers-only completion lets large PDF or JSON bodies be read as a stream
 				// instead of buffered first.
-				using (var response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
+				// An unreachable server is reported through errorAction like any other failure.
+				HttpResponseMessage sent;
+				try { sent = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead); }
+				catch (HttpRequestException e) { errorAction?.Invoke(e); return; }
+				using (var response = sent)
 				{
 					if (response.IsSuccessStatusCode)
 					{

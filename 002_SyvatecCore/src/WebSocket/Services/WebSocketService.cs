@@ -275,8 +275,8 @@ namespace Syvatec.Core.WebSocket.Services
         {
             get
             {
-                // _client is set only between Connect and Close.
-                return _client.State;
+                // _client is set only between Connect and Close; without one nothing is connected.
+                return _client?.State ?? ConnectionState.Disconnected;
             }
         }
 

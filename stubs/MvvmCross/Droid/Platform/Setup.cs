@@ -45,6 +45,7 @@ namespace MvvmCross.Platforms.Android.Core
             Mvx.IoCProvider.RegisterSingleton<IMvxAndroidGlobals>(this);
             Mvx.IoCProvider.RegisterSingleton<IMvxAndroidCurrentTopActivity>(MvxAndroidActivityTracker.Instance);
             MvxBindingThreading.RunOnUi = MvxAndroidMainThreadDispatcher.RunOnUi;
+            Mvx.IoCProvider.RegisterSingleton<MvvmCross.Plugin.ResourceLoader.IMvxResourceLoader>(new MvxAndroidAssetResourceLoader(ApplicationContext));
         }
 
         protected override void InitializeApp(IMvxApplication app)
@@ -66,6 +67,18 @@ namespace MvvmCross.Platforms.Android.Core
         }
 
         protected virtual void FillTargetFactories(IMvxTargetBindingFactoryRegistry registry) => MvxAndroidBindingBuilder.FillTargetFactories(registry);
+    }
+
+    /// <summary>The ResourceLoader plugin on Android: resources are the app's assets (e.g. Text/AddViewModel.json).</summary>
+    public class MvxAndroidAssetResourceLoader : MvvmCross.Plugin.ResourceLoader.IMvxResourceLoader
+    {
+        readonly Context _context;
+        public MvxAndroidAssetResourceLoader(Context context) { _context = context; }
+        public string GetTextResource(string resourcePath)
+        {
+            try { using var reader = new System.IO.StreamReader(_context.Assets.Open(resourcePath)); return reader.ReadToEnd(); }
+            catch (Java.IO.FileNotFoundException) { return null; }
+        }
     }
 
     /// <summary>Creates the setup (the type the application registered, else the app assembly's MvxAndroidSetup

@@ -1,0 +1,153 @@
+// Message boards (J7), notification messages (J8), the web message dialog (J9) and board attachments (J13), run
+// through the start as a user would. Each test has a server of its own: reading and writing messages changes the
+// unread state the others start from.
+using System;
+using System.IO;
+using System.Linq;
+using AndroidHost;
+using Xunit;
+
+namespace Syvatec.Droid.Tests
+{
+    public sealed partial class AppTests
+    {
+        static Microsoft.AspNetCore.Builder.WebApplication BoardServer()
+        {
+            var app = SyvatecServer.ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            app.StartAsync().Wait();
+            return app;
+        }
+
+        static string[] LogInSteps(Microsoft.AspNetCore.Builder.WebApplication server, string user) => new[]
+        {
+            "type conn_name " + user, "type conn_host " + new Uri(server.Urls.First()).Authority, "type conn_user " + user, "menu action_save",
+            "tap " + user, "type login_password " + user, "tap login_button"
+        };
+
+        /// <summary>Alice (PROD) on a fresh server, on the chat of "Customer discussion: ACME Corp." through her notification.</summary>
+        string AliceOnTheAcmeBoard(Microsoft.AspNetCore.Builder.WebApplication server)
+        {
+            Do(LogInSteps(server, "alice"));
+            Do("dialog PROD", "wait app_list", "wait app_badge \"1\" 5", "tap app_badge");
+            return Do("row idNotifyMessageList 0");
+        }
+
+        static bool Gone(Func<string> screen)
+        {
+            for (int i = 0; i < 50 && screen().Contains("Shipment is late"); i++) System.Threading.Thread.Sleep(100);
+            return !screen().Contains("Shipment is late");
+        }
+
+        [Fact]
+        public void Board_SendEditDelete_ArePushedToAnotherSession()
+        {
+            using var server = BoardServer();
+            AliceOnTheAcmeBoard(server);
+            var dir = Path.Combine(Path.GetTempPath(), "syvatec-droid-" + Guid.NewGuid().ToString("N"));
+            var bob = new Host(dir);
+            try { BobSeesAlice(bob, server); }
+            finally { bob.Dispose(); try { Directory.Delete(dir, true); } catch (IOException) { } }
+        }
+
+        void BobSeesAlice(Host bob, Microsoft.AspNetCore.Builder.WebApplication server)
+        {
+            string B(string input) { var s = bob.Send(input); Assert.False(("\n" + s).Contains("\n! "), $"bob: {input} gave:\n{s}"); return s; }
+            bob.Start();
+            foreach (var i in LogInSteps(server, "bob")) B(i);
+            B("wait app_badge \"2\" 5"); B("tap app_badge");
+            Has("toolbar_chat \"Customer discussion: ACME Corp.\"", B("tap <b>Approved</b> up to 50.000."));
+
+            var s = Do("type layout_chat_message_text Shipment is late", "tap layout_chat_send", "wait Shipment is late 5");
+            Has("Shipment is late |", s);
+            Has("Shipment is late |", B("wait Shipment is late 5"));
+
+            Has("-- menu: \"Edit\", \"Delete\"", Do("long Shipment is late"));
+            Has("layout_chat_message_text \"Shipment is late\"", Do("dialog Edit"));
+            Do("type layout_chat_message_text Shipment is late (Friday)", "tap layout_chat_send", "wait (Friday) 5");
+            s = B("wait (Friday) 5");
+            Has("Shipment is late (Friday) |", s);
+            HasNot("Shipment is late |", s);
+
+            Do("long Shipment is late (Friday)", "dialog Delete");
+            Assert.True(Gone(bob.Screen), "bob still sees the deleted message:\n" + bob.Screen());
+            Assert.True(Gone(_host.Screen), "alice still sees the deleted message:\n" + _host.Screen());
+        }
+
+        [Fact]
+        public void Notifications_ListJumpsToTheBoard()
+        {
+            using var server = BoardServer();
+            Do(LogInSteps(server, "alice"));
+            var s = Do("dialog PROD", "wait app_list", "wait app_badge \"1\" 5", "tap app_badge");
+            Has("[0] ACME asked for a higher credit limit.", s);
+            s = Do("row idNotifyMessageList 0");
+            Has("toolbar_chat \"Customer discussion: ACME Corp.\"", s);
+            Has("1 unread message", s);
+            Has("app_badge \"0\"", s);
+        }
+
+        [Fact]
+        public void Notifications_EraseAll_ClosesTheList()
+        {
+            using var server = BoardServer();
+            Do(LogInSteps(server, "alice"));
+            Do("dialog PROD", "wait app_list", "wait app_badge \"1\" 5", "tap app_badge");
+            var s = Do("tap notify_erase");
+            HasNot("idNotifyMessageList", s);
+            Has("app_badge \"0\"", s);
+        }
+
+        [Fact]
+        public void HtmlMessage_OpensTheWebMessageDialog()
+        {
+            using var server = BoardServer();
+            AliceOnTheAcmeBoard(server);
+            var s = Do("tap <b>Approved</b> up to 50.000.");
+            Has("-- dialog", s);
+            Has("WebViewEx web \"Approved up to 50.000.\"", s);
+        }
+
+        [Fact]
+        public void ChatAndBoardHeaders_TakeNoTap()
+        {
+            using var server = BoardServer();
+            AliceOnTheAcmeBoard(server);
+            Has("toolbar_chat \"Customer discussion: ACME Corp.\"", Do("row layout_chat_listView 0", "row layout_chat_listView 2"));
+            Has("board_spinner", Do("back", "back", "row layout_board_listView 0"));
+        }
+
+        [Fact]
+        public void Board_PictureAttachment_ShowsInTheChatAndTheGallery()
+        {
+            using var server = BoardServer();
+            AliceOnTheAcmeBoard(server);
+            var png = Path.Combine(_data, "shot.png");
+            File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            Has("Gallery", Do("tap layout_chat_attachment"));
+            Has("request for another app: android.intent.action.GET_CONTENT", Do("dialog Gallery"));
+            var s = Do("dialog " + png);
+            Has("layout_chat_listView (5 rows)", s);
+            s = Do("tap layout_chat_gallery");
+            Has("image_gallery_grid (1 rows)", s);
+            s = Do("row image_gallery_grid 0");
+            Has("android.intent.action.VIEW image/png", s);
+            Has("/shot.png", s);
+            // Back leaves the viewer, closes the drawer (open since the login), then the gallery.
+            Has("toolbar_chat \"Customer discussion: ACME Corp.\"", Do("back", "back", "back"));
+        }
+
+        [Fact]
+        public void NewBoard_FirstMessageIsSentToIt()
+        {
+            using var server = BoardServer();
+            Do(LogInSteps(server, "alice"));
+            Do("dialog PROD", "wait app_list", "tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait Pays on time. 5", "menu Board");
+            Do("menu home Customer discussion: ACME Corp.", "row board_spinner 1");
+            var s = Do("row layout_board_listView 1");
+            Has("toolbar_chat \"Credit approval: ACME Corp.\"", s);
+            Has("layout_chat_listView (0 rows)", s);
+            s = Do("type layout_chat_message_text Please approve", "tap layout_chat_send", "wait Please approve 5");
+            Has("] Please approve |", s);
+        }
+    }
+}
