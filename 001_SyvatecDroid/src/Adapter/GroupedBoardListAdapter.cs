@@ -15,10 +15,10 @@ using Syvatec.Core.WebSocket.Objects;
 namespace Syvatec.Droid.Adapter
 {
     /// <summary>
-    /// Flattens groups into one list of header strings followed by their boards, and serves the
+    /// Flattens groups into one list of header strings followed by their items, and serves the
     /// fast-scroll index.
     /// </summary>
-    public class GroupedBoardListAdapter : MvxAdapter, ISectionIndexer
+    public abstract class GroupedListAdapter<TItem> : MvxAdapter, ISectionIndexer where TItem : class
     {
         #region Private Data Members
 
@@ -34,7 +34,7 @@ namespace Syvatec.Droid.Adapter
 
         #region Constructor(s)
 
-        public GroupedBoardListAdapter(Context context, IMvxAndroidBindingContext bindingContext, IMvxValueConverter keyConverter) : base(context, bindingContext)
+        protected GroupedListAdapter(Context context, IMvxAndroidBindingContext bindingContext, IMvxValueConverter keyConverter) : base(context, bindingContext)
         {
             _keyConverter = keyConverter;
         }
@@ -61,7 +61,7 @@ namespace Syvatec.Droid.Adapter
         protected override void SetItemsSource(IEnumerable list)
         {
             // Any source other than this exact collection type clears the list and the index.
-            var baseList = list as ObservableCollection<IGrouping<string, jsonWsBoard>>;
+            var baseList = list as ObservableCollection<IGrouping<string, TItem>>;
             if (baseList == null)
             {
                 _sectionHeaders = null;
@@ -88,7 +88,7 @@ namespace Syvatec.Droid.Adapter
 
                 string header = GetGroupHeader(group);
                 headerList.Add(header);
-                // Uses <= so one entry is added for the header plus one per board; for groups of 2
+                // Uses <= so one entry is added for the header plus one per item; for groups of 2
                 // and 3 the entries are 0,0,0,1,1,1,1.
                 for (var i = 0; i <= group.Count(); i++)
                 {
@@ -112,9 +112,9 @@ namespace Syvatec.Droid.Adapter
         /// </summary>
         public override int GetItemViewType(int position)
         {
-            if (GetRawItem(position) is jsonWsBoard)
+            if (GetRawItem(position) is TItem)
             {
-                return 0; //it actually was a board item
+                return 0; //it actually was an item
             }
 
             return 1; //this was a header
@@ -122,21 +122,6 @@ namespace Syvatec.Droid.Adapter
 
         // Define the number of cell types that will need to be reused
         public override int ViewTypeCount => 2;
-
-        // Headers are not boards: a tap on one does nothing.
-        public override bool IsEnabled(int position) => GetRawItem(position) is jsonWsBoard;
-
-        //use extra GetBindableView method here to get the correct layout
-        protected override View GetBindableView(
-            View convertView,
-            object dataContext,
-            ViewGroup parent,
-            int templateId)
-        {
-            return (dataContext is jsonWsBoard) ?
-                base.GetBindableView(convertView, dataContext, parent, Resource.Layout.board_iplist_item_grouped) :
-                base.GetBindableView(convertView, dataContext, parent, Resource.Layout.board_iplist_item_header);
-        }
 
         #endregion
 
@@ -168,7 +153,7 @@ namespace Syvatec.Droid.Adapter
             return _sectionHeaders;
         }
 
-        private string GetGroupHeader(IGrouping<string, jsonWsBoard> group)
+        private string GetGroupHeader(IGrouping<string, TItem> group)
         {
             // Without a converter the group key is used as is.
             return _keyConverter == null ?
@@ -193,5 +178,30 @@ namespace Syvatec.Droid.Adapter
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// The grouped board list: board rows under their group headers.
+    /// </summary>
+    public class GroupedBoardListAdapter : GroupedListAdapter<jsonWsBoard>
+    {
+        public GroupedBoardListAdapter(Context context, IMvxAndroidBindingContext bindingContext, IMvxValueConverter keyConverter) : base(context, bindingContext, keyConverter)
+        {
+        }
+
+        // Headers are not boards: a tap on one does nothing.
+        public override bool IsEnabled(int position) => GetRawItem(position) is jsonWsBoard;
+
+        //use extra GetBindableView method here to get the correct layout
+        protected override View GetBindableView(
+            View convertView,
+            object dataContext,
+            ViewGroup parent,
+            int templateId)
+        {
+            return (dataContext is jsonWsBoard) ?
+                base.GetBindableView(convertView, dataContext, parent, Resource.Layout.board_iplist_item_grouped) :
+                base.GetBindableView(convertView, dataContext, parent, Resource.Layout.board_iplist_item_header);
+        }
     }
 }

@@ -6,6 +6,9 @@ namespace Syvatec.Core.Filters.Evaluation
 {
     internal class _Max : _EvaluationBase
     {
+        /// <summary>1 keeps the larger of two operands, -1 (in _Min) the smaller.</summary>
+        protected virtual int Direction => 1;
+
         /// <summary>
         /// The largest operand after CastValues aligns each pair; a single operand that evaluates to an
         /// array is taken element by element. Null operands are skipped, and no operand gives null.
@@ -30,7 +33,7 @@ namespace Syvatec.Core.Filters.Evaluation
                 }
                 var candidate = result;
                 CastValues(ref candidate, ref current);
-                if (current is IComparable && (current as IComparable).CompareTo(candidate) > 0)
+                if (current is IComparable && (current as IComparable).CompareTo(candidate) * Direction > 0)
                     result = current;
             }
             return result;

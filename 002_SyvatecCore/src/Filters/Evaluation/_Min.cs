@@ -1,39 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-
 namespace Syvatec.Core.Filters.Evaluation
 {
-    internal class _Min : _EvaluationBase
+    /// <summary>
+    /// The smallest operand, by the same rules as _Max.
+    /// </summary>
+    internal class _Min : _Max
     {
-        /// <summary>
-        /// The smallest operand after CastValues aligns each pair; a single operand that evaluates to an
-        /// array is taken element by element. Null operands are skipped, and no operand gives null.
-        /// </summary>
-        public override object Eval(IDictionary<string, object> viewModel, IBase parent = null)
-        {
-            IEnumerable<object> items = array.Select(i => i.Eval(viewModel, parent)).ToList();
-            if (array.Count == 1 && items.First() is object[] list)
-                items = list;
-
-            object result = null;
-            foreach (var item in items)
-            {
-                var current = item;
-                if (current == null)
-                    continue;
-                if (result == null)
-                {
-                    result = current;
-                    _ComparisonBase.ComparisonPriority(ref result);
-                    continue;
-                }
-                var candidate = result;
-                CastValues(ref candidate, ref current);
-                if (current is IComparable && (current as IComparable).CompareTo(candidate) < 0)
-                    result = current;
-            }
-            return result;
-        }
+        protected override int Direction => -1;
     }
 }
