@@ -970,7 +970,6 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f090030
 			public const int wrap_content = 2131296304;
 			
-			// Added with the resources written for this project.
 			public const int AdaptDrawerMenu = 0x7f090140;
 			public const int Closeclipart = 0x7f090141;
 			public const int Closeclipart1 = 0x7f090142;
@@ -1599,7 +1598,6 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f040085
 			public const int WebMessageDialog = 2130968709;
 			
-			// Added with the resources written for this project.
 			public const int ActivityFormConnection = 0x7f040086;
 			public const int ActivityLogin = 0x7f040087;
 			public const int ActivityPlayView = 0x7f040088;
@@ -1694,7 +1692,6 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f100006
 			public const int search = 2131755014;
 			
-			// Added with the resources written for this project.
 			public const int FormConnection = 0x7f100007;
 			public const int appbar = 0x7f100008;
 			public const int board_menu = 0x7f100009;
@@ -1961,7 +1958,6 @@ namespace Syvatec.Droid {
 			// aapt resource value: 0x7f0c0028
 			public const int view_scroll_translation_autohide_behavior = 2131492904;
 			
-			// Added with the resources written for this project.
 			public const int drawer_open = 0x7f0c004f;
 			public const int drawer_close = 0x7f0c0050;
 			public const int abc_warning_outline = 0x7f0c0051;

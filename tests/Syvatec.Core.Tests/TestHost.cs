@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,25 +17,24 @@ namespace Syvatec.Core.Tests
 {
     /// <summary>
     /// Starts the core as the platform does: the MvvmCross setup creates App, then the repository
-    /// over a fresh connection.sql in a temporary folder is registered last. Views are recorded by
-    /// a presenter that shows nothing.
+    /// over a fresh connection.sql in a temporary folder is registered last. Views go to a presenter
+    /// that shows nothing.
     /// </summary>
     internal class TestHost : MvxSetup
     {
-        public readonly RecordingPresenter Presenter = new RecordingPresenter();
-        public readonly string DatabasePath = Path.Combine(Path.GetTempPath(), $"syvatec-{Guid.NewGuid():N}", "connection.sql");
+        readonly string _databasePath = Path.Combine(Path.GetTempPath(), $"syvatec-{Guid.NewGuid():N}", "connection.sql");
 
         public static TestHost Start()
         {
             var host = new TestHost();
-            Directory.CreateDirectory(Path.GetDirectoryName(host.DatabasePath));
+            Directory.CreateDirectory(Path.GetDirectoryName(host._databasePath));
             host.Initialize();
             return host;
         }
 
         protected override IMvxApplication CreateApp() => new App();
-        protected override IMvxViewPresenter CreateViewPresenter() => Presenter;
-        protected override void InitializeLastChance() => Mvx.RegisterSingleton<IRepository>(new Repository(DatabasePath));
+        protected override IMvxViewPresenter CreateViewPresenter() => new SilentPresenter();
+        protected override void InitializeLastChance() => Mvx.RegisterSingleton<IRepository>(new Repository(_databasePath));
 
         /// <summary>
         /// Waits for work the code leaves running in the background.
@@ -52,21 +50,9 @@ namespace Syvatec.Core.Tests
         }
     }
 
-    internal class RecordingPresenter : IMvxViewPresenter
+    internal class SilentPresenter : IMvxViewPresenter
     {
-        public readonly List<IMvxViewModel> Shown = new List<IMvxViewModel>();
-        public readonly List<IMvxViewModel> Closed = new List<IMvxViewModel>();
-
-        public Task<bool> Show(MvxViewModelRequest request)
-        {
-            lock (Shown) Shown.Add(((MvxViewModelInstanceRequest)request).ViewModelInstance);
-            return Task.FromResult(true);
-        }
-
-        public Task<bool> Close(IMvxViewModel viewModel)
-        {
-            lock (Closed) Closed.Add(viewModel);
-            return Task.FromResult(true);
-        }
+        public Task<bool> Show(MvxViewModelRequest request) => Task.FromResult(true);
+        public Task<bool> Close(IMvxViewModel viewModel) => Task.FromResult(true);
     }
 }

@@ -5,30 +5,24 @@ using System;
 using System.IO;
 using System.Linq;
 using AndroidHost;
+using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace Syvatec.Droid.Tests
 {
     public sealed partial class AppTests
     {
-        static Microsoft.AspNetCore.Builder.WebApplication BoardServer()
+        /// <summary>Alice (PROD) on a fresh server, on her notification list.</summary>
+        string AliceOnTheNotifications(WebApplication server)
         {
-            var app = SyvatecServer.ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
-            app.StartAsync().Wait();
-            return app;
+            LogIn("alice", Authority(server));
+            return Do("wait app_badge \"1\" 5", "tap app_badge");
         }
 
-        static string[] LogInSteps(Microsoft.AspNetCore.Builder.WebApplication server, string user) => new[]
+        /// <summary>Alice on the chat of "Customer discussion: ACME Corp." through her notification.</summary>
+        string AliceOnTheAcmeBoard(WebApplication server)
         {
-            "type conn_name " + user, "type conn_host " + new Uri(server.Urls.First()).Authority, "type conn_user " + user, "menu action_save",
-            "tap " + user, "type login_password " + user, "tap login_button"
-        };
-
-        /// <summary>Alice (PROD) on a fresh server, on the chat of "Customer discussion: ACME Corp." through her notification.</summary>
-        string AliceOnTheAcmeBoard(Microsoft.AspNetCore.Builder.WebApplication server)
-        {
-            Do(LogInSteps(server, "alice"));
-            Do("dialog PROD", "wait app_list", "wait app_badge \"1\" 5", "tap app_badge");
+            AliceOnTheNotifications(server);
             return Do("row idNotifyMessageList 0");
         }
 
@@ -41,7 +35,7 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void Board_SendEditDelete_ArePushedToAnotherSession()
         {
-            using var server = BoardServer();
+            using var server = StartServer();
             AliceOnTheAcmeBoard(server);
             var dir = Path.Combine(Path.GetTempPath(), "syvatec-droid-" + Guid.NewGuid().ToString("N"));
             var bob = new Host(dir);
@@ -49,11 +43,11 @@ namespace Syvatec.Droid.Tests
             finally { bob.Dispose(); try { Directory.Delete(dir, true); } catch (IOException) { } }
         }
 
-        void BobSeesAlice(Host bob, Microsoft.AspNetCore.Builder.WebApplication server)
+        void BobSeesAlice(Host bob, WebApplication server)
         {
             string B(string input) { var s = bob.Send(input); Assert.False(("\n" + s).Contains("\n! "), $"bob: {input} gave:\n{s}"); return s; }
             bob.Start();
-            foreach (var i in LogInSteps(server, "bob")) B(i);
+            foreach (var i in LogInSteps(Authority(server), "bob")) B(i);
             B("wait app_badge \"2\" 5"); B("tap app_badge");
             Has("toolbar_chat \"Customer discussion: ACME Corp.\"", B("tap <b>Approved</b> up to 50.000."));
 
@@ -76,9 +70,8 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void Notifications_ListJumpsToTheBoard()
         {
-            using var server = BoardServer();
-            Do(LogInSteps(server, "alice"));
-            var s = Do("dialog PROD", "wait app_list", "wait app_badge \"1\" 5", "tap app_badge");
+            using var server = StartServer();
+            var s = AliceOnTheNotifications(server);
             Has("[0] ACME asked for a higher credit limit.", s);
             s = Do("row idNotifyMessageList 0");
             Has("toolbar_chat \"Customer discussion: ACME Corp.\"", s);
@@ -89,9 +82,8 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void Notifications_EraseAll_ClosesTheList()
         {
-            using var server = BoardServer();
-            Do(LogInSteps(server, "alice"));
-            Do("dialog PROD", "wait app_list", "wait app_badge \"1\" 5", "tap app_badge");
+            using var server = StartServer();
+            AliceOnTheNotifications(server);
             var s = Do("tap notify_erase");
             HasNot("idNotifyMessageList", s);
             Has("app_badge \"0\"", s);
@@ -100,7 +92,7 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void HtmlMessage_OpensTheWebMessageDialog()
         {
-            using var server = BoardServer();
+            using var server = StartServer();
             AliceOnTheAcmeBoard(server);
             var s = Do("tap <b>Approved</b> up to 50.000.");
             Has("-- dialog", s);
@@ -110,7 +102,7 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void ChatAndBoardHeaders_TakeNoTap()
         {
-            using var server = BoardServer();
+            using var server = StartServer();
             AliceOnTheAcmeBoard(server);
             Has("toolbar_chat \"Customer discussion: ACME Corp.\"", Do("row layout_chat_listView 0", "row layout_chat_listView 2"));
             Has("board_spinner", Do("back", "back", "row layout_board_listView 0"));
@@ -119,7 +111,7 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void Board_PictureAttachment_ShowsInTheChatAndTheGallery()
         {
-            using var server = BoardServer();
+            using var server = StartServer();
             AliceOnTheAcmeBoard(server);
             var png = Path.Combine(_data, "shot.png");
             File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
@@ -139,9 +131,9 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void NewBoard_FirstMessageIsSentToIt()
         {
-            using var server = BoardServer();
-            Do(LogInSteps(server, "alice"));
-            Do("dialog PROD", "wait app_list", "tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait Pays on time. 5", "menu Board");
+            using var server = StartServer();
+            LogIn("alice", Authority(server));
+            Do("tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait Pays on time. 5", "menu Board");
             Do("menu home Customer discussion: ACME Corp.", "row board_spinner 1");
             var s = Do("row layout_board_listView 1");
             Has("toolbar_chat \"Credit approval: ACME Corp.\"", s);

@@ -22,13 +22,13 @@ namespace Syvatec.Droid.Tests
             Has("Toolbar toolbar \"Customer\"", s);
             Has("(hint: Name *) error: \"Required\"", s);
             HasNot("Required, ", s);
-            s = Do("type Code t6 x", "type Name Test Six", "type Credit 2000000", "menu Save");
+            s = Do("type Code t6 x", "type Name Test \"Six\"", "type Credit 2000000", "menu Save");
             Has("error: \"Bad format\"", s);
             Has("error: \"Please enter a number between 0 and 1000000\"", s);
             HasNot("error:", Do("type Code T6", "type Credit 100"));
             s = Do("menu Save");
             Has("Toolbar toolbar \"Customers\"", s);
-            Has("Test Six | 100 | T6", s);
+            Has("Test \"Six\" | 100 | T6", s);
         }
 
         /// <summary>J6: a row opens its record with every field filled; a change is saved; the sub-function returns to it.</summary>

@@ -11,8 +11,8 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void History_ShowsTheChange_AndTrashTheDeletedRecord()
         {
-            LogIn("alice");
-            Do("tap CRM", "tap Master data", "tap Customers", "wait Hispania", "type Search Hispania", "tap Open", "type 5000 7500", "menu Save", "wait Open");
+            OpenCustomers();
+            Do("type Search Hispania", "tap Open", "type 5000 7500", "menu Save", "wait Open");
             Has("History - Hispania Textil S.L.", Do("tap History"));
             Has("credit | 5000 | 7500", Do("row history_list 0"));
             Do("tap history_back", "tap history_range_bottom", "type DatePicker " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), "dialog OK");
@@ -27,8 +27,8 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void SearchPanels_CreateRunAndDelete()
         {
-            LogIn("alice");
-            Do("tap CRM", "tap Master data", "tap Customers", "wait ACME", "menu Search panels", "tap Add Custom Search Panel", "type cs_description By name",
+            OpenCustomers();
+            Do("menu Search panels", "tap Add Custom Search Panel", "type cs_description By name",
                 "tap Add property", "tap Name", "tap csp_save");
             Has("| By name", Do("tap csp_save"));
             var s = Do("tap cs_close", "type Name Veneta Ceramiche S.r.l.");

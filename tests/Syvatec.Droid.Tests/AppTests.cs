@@ -13,13 +13,15 @@ namespace Syvatec.Droid.Tests
 {
     public sealed partial class AppTests : IDisposable
     {
-        static readonly Lazy<WebApplication> _server = new Lazy<WebApplication>(() =>
+        static WebApplication StartServer()
         {
             var app = SyvatecServer.ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
             app.StartAsync().Wait();
             return app;
-        });
-        static string Server => new Uri(_server.Value.Urls.First()).Authority;
+        }
+        static readonly Lazy<WebApplication> _server = new Lazy<WebApplication>(StartServer);
+        static string Server => Authority(_server.Value);
+        static string Authority(WebApplication server) => new Uri(server.Urls.First()).Authority;
 
         readonly string _data = Path.Combine(Path.GetTempPath(), "syvatec-droid-" + Guid.NewGuid().ToString("N"));
         readonly Host _host;
@@ -50,10 +52,15 @@ namespace Syvatec.Droid.Tests
             return Do("menu action_save");
         }
 
-        string LogIn(string user)
+        static string[] LogInSteps(string server, string user) => new[]
         {
-            AddConnection(user, user);
-            Do("tap " + user, "type login_password " + user, "tap login_button");
+            "type conn_name " + user, "type conn_host " + server, "type conn_user " + user, "menu action_save",
+            "tap " + user, "type login_password " + user, "tap login_button"
+        };
+
+        string LogIn(string user, string server = null)
+        {
+            Do(LogInSteps(server ?? Server, user));
             return Do("dialog PROD", "wait app_list");
         }
 
@@ -157,8 +164,7 @@ namespace Syvatec.Droid.Tests
         [Fact]
         public void Function_OpensItsForm()
         {
-            LogIn("alice");
-            var s = Do("tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.");
+            var s = OpenCustomers();
             Has("dynamic_content", s);
             Has("Veneta Ceramiche", s);
             HasNot("-- dialog", s);

@@ -524,7 +524,7 @@ namespace Syvatec.Droid.Components
                 {
                     switch (item.title.Type)
                     {
-                        // A Void-type title is cloned into the record under "<list>_<item>_text"
+                        // A filter-type title is cloned into the record under "<list>_<item>_text"
                         // and bound to it, so the header follows later changes to that value.
                         case SyvatecFilter.ESyvatecFilterType.filter:
                             var title = string.Format("{0}_{1}_text", listview.BindingSource, item.BindingSource);
@@ -532,7 +532,7 @@ namespace Syvatec.Droid.Components
                             _dynamicView.ViewModel.Current.AddBind(title, column, EBindingProperties.HeaderText);
                             column.DirectBind(EBindingProperties.HeaderText, _dynamicView.ViewModel.Current.Value[title]);
                             break;
-                        // A Variable-type title is stored with a one-character prefix. The prefix
+                        // A reference-type title is stored with a one-character prefix. The prefix
                         // is dropped to get the record key the header binds to.
                         case SyvatecFilter.ESyvatecFilterType.reference:
                             var title2 = item.title.Value.ToString().Substring(1);

@@ -4,15 +4,13 @@ namespace Syvatec.Droid.Listeners
   using Android.Animation;
 
   /// <summary>
-  /// Forwards the four animator events to optional delegates. An unset delegate makes its event
-  /// do nothing.
+  /// Forwards the start and end animator events to optional delegates. An unset delegate, and
+  /// cancel and repeat, do nothing.
   /// </summary>
   public class AnimatorListener : Java.Lang.Object, Animator.IAnimatorListener
   {
     public Action<Animator> OnAnimationStartAction;
     public Action<Animator> OnAnimationEndAction;
-    public Action<Animator> OnAnimationCancelAction;
-    public Action<Animator> OnAnimationRepeatAction;
 
     public void OnAnimationStart(Animator animation)
     {
@@ -26,12 +24,10 @@ namespace Syvatec.Droid.Listeners
 
     public void OnAnimationCancel(Animator animation)
     {
-      OnAnimationCancelAction?.Invoke(animation);
     }
 
     public void OnAnimationRepeat(Animator animation)
     {
-      OnAnimationRepeatAction?.Invoke(animation);
     }
   }
 }

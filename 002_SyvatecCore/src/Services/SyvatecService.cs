@@ -1613,8 +1613,6 @@ namespace Syvatec.Core.Services
         // Close Function
         public async Task CloseFunctionAsync(FunctionAction action)
         {
-            if (action == null)
-                return;
             App.DebugOutput?.StartRoutine(DebugItem.EDebugItemType.Service, "CloseFunction");
             if (action!=null)
             {

@@ -370,8 +370,7 @@ namespace Syvatec.Core.ViewModels
                     {
                         _currentBoard.Selected = true;
                     }
-                    // A board type not created yet (no id) gets its recipients once created (InsertBoardAsync).
-                    if (string.IsNullOrEmpty(_currentBoard.Recipients) && _currentBoard.id != null)
+                    if (string.IsNullOrEmpty(_currentBoard.Recipients))
                     {
                         _syvatecService.BoardRecipientsAsync(_currentBoard);
                     }

@@ -1430,16 +1430,16 @@ namespace Syvatec.Core.ViewModels
         /// <summary>
         /// Returns the raw wrapper of a local entry, or null. Owner and Sender are not searched.
         /// </summary>
-        public T ToValue<T>() => (T)(object)this;
-
-        public T[] ToArray<T>() => new[] { (T)(object)this };
-
         public krnlItem GetItem(string key)
         {
             if (_items.ContainsKey(key))
                 return _items[key];
             return null;
         }
+
+        public T ToValue<T>() => (T)(object)this;
+
+        public T[] ToArray<T>() => new[] { (T)(object)this };
 
         /// <summary>
         /// Runs only when Dispose was not called; Dispose(false) skips Clear.
