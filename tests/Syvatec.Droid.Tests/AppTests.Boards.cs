@@ -32,22 +32,31 @@ namespace Syvatec.Droid.Tests
             return !screen().Contains("Shipment is late");
         }
 
+        /// <summary>Runs <paramref name="run"/> with bob logged in, in a second session on the same server.</summary>
+        static void AsBob(WebApplication server, Action<Host, Func<string, string>> run)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "syvatec-droid-" + Guid.NewGuid().ToString("N"));
+            var bob = new Host(dir);
+            try
+            {
+                string B(string input) { var s = bob.Send(input); Assert.False(("\n" + s).Contains("\n! "), $"bob: {input} gave:\n{s}"); return s; }
+                bob.Start();
+                foreach (var i in LogInSteps(Authority(server), "bob")) B(i);
+                run(bob, B);
+            }
+            finally { bob.Dispose(); try { Directory.Delete(dir, true); } catch (IOException) { } }
+        }
+
         [Fact]
         public void Board_SendEditDelete_ArePushedToAnotherSession()
         {
             using var server = StartServer();
             AliceOnTheAcmeBoard(server);
-            var dir = Path.Combine(Path.GetTempPath(), "syvatec-droid-" + Guid.NewGuid().ToString("N"));
-            var bob = new Host(dir);
-            try { BobSeesAlice(bob, server); }
-            finally { bob.Dispose(); try { Directory.Delete(dir, true); } catch (IOException) { } }
+            AsBob(server, BobSeesAlice);
         }
 
-        void BobSeesAlice(Host bob, WebApplication server)
+        void BobSeesAlice(Host bob, Func<string, string> B)
         {
-            string B(string input) { var s = bob.Send(input); Assert.False(("\n" + s).Contains("\n! "), $"bob: {input} gave:\n{s}"); return s; }
-            bob.Start();
-            foreach (var i in LogInSteps(Authority(server), "bob")) B(i);
             B("wait app_badge \"2\" 5"); B("tap app_badge");
             Has("toolbar_chat \"Customer discussion: ACME Corp.\"", B("tap <b>Approved</b> up to 50.000."));
 
