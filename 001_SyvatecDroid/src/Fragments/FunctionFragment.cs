@@ -343,6 +343,23 @@ namespace Syvatec.Droid.Fragments
             base.OnCreateOptionsMenu(menu, menuInflater);
         }
 
+        /// <summary>
+        /// A long press on a row of the Running tab offers to close that running function.
+        /// </summary>
+        public override void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo)
+        {
+            if (!ViewModel.ShowAllMenu)
+                menu.Add(0, Resource.Id.menu_close, 0, ViewModel.TextSource.GetText("Close"));
+        }
+
+        public override bool OnContextItemSelected(IMenuItem item)
+        {
+            if (item.ItemId != Resource.Id.menu_close)
+                return false;
+            ViewModel.Items[((AdapterView.AdapterContextMenuInfo)item.MenuInfo).Position].Action.ViewModel.RemoveCommand.Execute();
+            return true;
+        }
+
         private void Fab_back_Click(object sender, EventArgs e)
         {
             // Back means drill up in the dev list and opening applications everywhere else.

@@ -245,8 +245,9 @@ namespace Syvatec.Core.ViewModels
             Task.Run(() => Task.Delay(200).ContinueWith(e => click_action = false));
 
             // Closing runs off the UI thread; the 200 ms guard is independent of how long closing
-            // takes.
-            await Task.Run(async () =>await _syvatecService.CloseFunctionAsync(_action));
+            // takes. The active function is closed as its own last form closes it, so no disposed
+            // function stays active.
+            await Task.Run(async () =>await (_syvatecService.ActiveFunction == _action ? _syvatecService.CloseActiveFunctionAsync() : _syvatecService.CloseFunctionAsync(_action)));
         }
 
         public MvxCommand<jsonComponent_Command> ActionCommand
