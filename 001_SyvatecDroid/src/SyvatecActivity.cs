@@ -45,6 +45,7 @@ namespace Syvatec.Droid
         private FrameLayout _fragmentFrame;
         private FrameLayout _dynamicFrame;
         private FrameLayout _contentFrame;
+        private DebugOutput _debugOutput;
 
         /// <summary>
         /// The form on screen; null while no function shows a form.
@@ -96,6 +97,8 @@ namespace Syvatec.Droid
             _drawerToggle = null;
             if (Activity == this)
                 Activity = null;
+            if (Core.App.DebugOutput == _debugOutput)
+                Core.App.DebugOutput = null;
             CurrentDynamicFragment = null;
             base.OnDestroy();
         }
@@ -196,10 +199,19 @@ namespace Syvatec.Droid
             _syvatecService.ShowApplications();
         }
 
+        /// <summary>
+        /// Debug on, the trace of services and statements is collected; off, nothing is traced.
+        /// </summary>
         public void SetDebug(bool on)
         {
             ViewModel.IsDebug = on;
+            Core.App.DebugOutput = on ? DebugOutput : null;
         }
+
+        /// <summary>
+        /// The session's trace, kept while debug is switched off and on again.
+        /// </summary>
+        public DebugOutput DebugOutput => _debugOutput ?? (_debugOutput = new DebugOutput(this));
 
         public void OpenDrawer(bool animate)
         {

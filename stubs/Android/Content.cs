@@ -70,10 +70,10 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW", ActionGetContent = "android.intent.action.GET_CONTENT"
 ,
-            ActionChooser = "android.intent.action.CHOOSER",
+            ActionChooser = "android.intent.action.CHOOSER", ActionSendto = "android.intent.action.SENDTO",
             CategoryOpenable = "android.intent.category.OPENABLE"
 , ExtraIntent = "android.intent.extra.INTENT",
-            ExtraTitle = "android.intent.extra.TITLE";
+            ExtraTitle = "android.intent.extra.TITLE", ExtraText = "android.intent.extra.TEXT";
         public Intent(string action) { Action = action; }
         public Intent(Context context, Type type) { SetClass(context, type); }
         public string Action { get; set; }

@@ -76,8 +76,12 @@ namespace AndroidHost
                 foreach (var d in ActivityHost.Dialogs.Where(d => d.IsShowing)) Dialog(d);
                 foreach (var p in ActivityHost.Popups) Popup(p);
                 foreach (var r in ActivityHost.ExternalRequests)
+                {
                     _sb.AppendLine("-- request for another app: " + r.Intent.Action + (r.Intent.Type != null ? " " + r.Intent.Type : "")
                         + (r.Intent.Data != null ? " " + (ContentResolver.GetFilePath(r.Intent.Data) ?? r.Intent.Data.ToString()) : "") + (r.ForResult ? " (answer: dialog <file> | dialog cancel)" : ""));
+                    // The text handed over (e.g. an e-mail's body), a line each.
+                    foreach (var t in r.Intent.GetStringExtra(Intent.ExtraText)?.TrimEnd().Split('\n') ?? new string[0]) _sb.AppendLine("   " + Clean(t.TrimEnd('\r')));
+                }
                 return _sb.ToString();
             }
 

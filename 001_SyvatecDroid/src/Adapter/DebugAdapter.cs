@@ -44,8 +44,9 @@ namespace Syvatec.Droid.Adapter
                     n.Text = line.Item.Name;
                     v.Text = string.Empty;
                     break;
-                // A continuation row leaves type and name blank so the extra message lines up
-                // under the one above.
+                // A footer or continuation row leaves type and name blank so its message lines
+                // up under the one above.
+                case DebugLine.EDebugLineType.Footer:
                 case DebugLine.EDebugLineType.Continue:
                     t.Text = string.Empty;
                     n.Text = string.Empty;

@@ -92,6 +92,7 @@ namespace Syvatec.Droid.Fragments
             {
                 SyvatecActivity.Activity?.SetDebug(e.IsChecked);
             };
+            _debug.Click += (s, e) => SyvatecActivity.Activity?.DebugOutput.Show();
 
             _fab_back.Click += Fab_back_Click;
 
