@@ -92,6 +92,7 @@ namespace Syvatec.Droid.Fragments
             {
                 SyvatecActivity.Activity?.SetDebug(e.IsChecked);
             };
+            _debug.Click += (s, e) => SyvatecActivity.Activity?.DebugOutput.Show();
 
             _fab_back.Click += Fab_back_Click;
 
@@ -341,6 +342,23 @@ namespace Syvatec.Droid.Fragments
             }
 
             base.OnCreateOptionsMenu(menu, menuInflater);
+        }
+
+        /// <summary>
+        /// A long press on a row of the Running tab offers to close that running function.
+        /// </summary>
+        public override void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo)
+        {
+            if (!ViewModel.ShowAllMenu)
+                menu.Add(0, Resource.Id.menu_close, 0, ViewModel.TextSource.GetText("Close"));
+        }
+
+        public override bool OnContextItemSelected(IMenuItem item)
+        {
+            if (item.ItemId != Resource.Id.menu_close)
+                return false;
+            ViewModel.Items[((AdapterView.AdapterContextMenuInfo)item.MenuInfo).Position].Action.ViewModel.RemoveCommand.Execute();
+            return true;
         }
 
         private void Fab_back_Click(object sender, EventArgs e)
