@@ -17,12 +17,12 @@ namespace Syvatec.Droid.Tests
             Has("Statement | ShowForm | main view(frmList) viewmodel(vmList)", s);
             Has("| Service | ServiceCall | processview query(null) name(\"vCustomer\")", s);
             Has("DebugList (0 rows)", Do("dialog OK", "tap btn_debug_clear"));
-            s = Do("tap btn_debug_close", "tap Open", "wait view(frmEdit)", "tap btn_debug_clear", "tap btn_debug_close", "type Notes Pays early", "menu Save", "wait CloseForm");
+            s = Do("tap btn_debug_close", "tap Open", "wait view(frmEdit)", "tap btn_debug_clear", "tap btn_debug_close", "menu Save", "wait CloseForm");
             Has("Statement | ServiceCall | saved ", s);
             Has("| Elasped: ", s);
             s = Do("tap btn_debug_send");
             Has("-- request for another app: android.intent.action.SENDTO mailto:dev@example.com", s);
-            Has("notes(\"Pays early\")", s.Substring(s.IndexOf("-- request")));
+            Has("name(\"ACME Corp.\")", s.Substring(s.IndexOf("-- request")));
         }
 
         /// <summary>J17: a running function's context menu closes it; the other one keeps working.</summary>

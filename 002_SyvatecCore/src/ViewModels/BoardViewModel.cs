@@ -370,7 +370,8 @@ namespace Syvatec.Core.ViewModels
                     {
                         _currentBoard.Selected = true;
                     }
-                    if (string.IsNullOrEmpty(_currentBoard.Recipients))
+                    // A board type not created yet (no id) gets its recipients once created (InsertBoardAsync).
+                    if (string.IsNullOrEmpty(_currentBoard.Recipients) && _currentBoard.id != null)
                     {
                         _syvatecService.BoardRecipientsAsync(_currentBoard);
                     }
