@@ -1001,8 +1001,8 @@ namespace Android.Widget
         public interface IOnDismissListener : IJavaObject { void OnDismiss(); }
         // Java field name: the app reaches the drop-down through Java reflection (GetDeclaredField("mPopup")).
         ListPopupWindow mPopup;
-        IListAdapter _adapter; Filter _filter; bool _blockCompletion;
-        IOnDismissListener _dismiss;
+        IListAdapter _adapter; Filter _filter; bool _blockCompletion, _popupCanBeUpdated = true;
+        IOnDismissListener _dismiss; PopupObserver _observer;
         public AutoCompleteTextView(Context context) : base(context) { Init(); }
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { Init(); if (int.TryParse(A.Get(attrs, "completionThreshold"), out var t)) Threshold = t; }
         protected AutoCompleteTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Init(); }
@@ -1021,13 +1021,28 @@ namespace Android.Widget
             public void OnTextChanged(ICharSequence s, int start, int before, int count) { }
             public void AfterTextChanged(IEditable s) { if (!_v._blockCompletion) _v.DoAfterTextChanged(); }
         }
+        /// <summary>A change of the adapter's data updates the drop-down with the adapter's count (results filtered elsewhere).</summary>
+        sealed class PopupObserver : DataSetObserver
+        {
+            readonly AutoCompleteTextView _v; public PopupObserver(AutoCompleteTextView v) { _v = v; }
+            public override void OnChanged() => _v.Post(() => { if (_v._adapter != null) _v.UpdateDropDownForFilter(_v._adapter.Count); });
+        }
         void DoAfterTextChanged()
         {
             if (!HasFocus && !IsFocused) return;
-            if (EnoughToFilter()) { if (_filter != null) PerformFiltering(TextFormatted, 0); }
+            if (EnoughToFilter()) { if (_filter != null) { _popupCanBeUpdated = true; PerformFiltering(TextFormatted, 0); } }
             else { if (!DropDownAlwaysVisible) DismissDropDown(); _filter?.InvokeFilter((ICharSequence)null); }
         }
-        public IListAdapter Adapter { get => _adapter; set { _adapter = value; _filter = (value as IFilterable)?.Filter; mPopup.SetAdapter(value); } }
+        public IListAdapter Adapter
+        {
+            get => _adapter;
+            set
+            {
+                _adapter?.UnregisterDataSetObserver(_observer);
+                _adapter = value; _filter = (value as IFilterable)?.Filter; mPopup.SetAdapter(value);
+                value?.RegisterDataSetObserver(_observer ?? (_observer = new PopupObserver(this)));
+            }
+        }
         public void SetAdapter<T>(T adapter) where T : IListAdapter, IFilterable => Adapter = adapter;
         public int Threshold { get; set; } = 2;
         public bool DropDownAlwaysVisible { get; set; }
@@ -1037,14 +1052,14 @@ namespace Android.Widget
         public event EventHandler DismissEvent;
         public virtual bool EnoughToFilter() => Text.Length >= Threshold;
         protected virtual void PerformFiltering(ICharSequence text, int keyCode) => _filter.InvokeFilter(text, this);
-        public virtual void OnFilterComplete(int count)
+        public virtual void OnFilterComplete(int count) => UpdateDropDownForFilter(count);
+        void UpdateDropDownForFilter(int count)
         {
-            if (!HasFocus && !IsFocused) return;
-            if ((count > 0 || DropDownAlwaysVisible) && EnoughToFilter()) { if (IsAttachedToWindow) ShowDropDown(); }
-            else if (!DropDownAlwaysVisible && IsPopupShowing) DismissDropDown();
+            if ((count > 0 || DropDownAlwaysVisible) && EnoughToFilter()) { if (HasFocus && IsAttachedToWindow && _popupCanBeUpdated) ShowDropDown(); }
+            else if (!DropDownAlwaysVisible && IsPopupShowing) { DismissDropDown(); _popupCanBeUpdated = true; }
         }
         public virtual void ShowDropDown() { mPopup.Show(); }
-        public virtual void DismissDropDown() => mPopup.Dismiss();
+        public virtual void DismissDropDown() { mPopup.Dismiss(); _popupCanBeUpdated = false; }
         protected virtual ICharSequence ConvertSelectionToStringFormatted(Java.Lang.Object selectedItem) => _filter?.ConvertResultToStringFormatted(selectedItem) ?? new Java.Lang.String(selectedItem?.ToString() ?? "");
         protected virtual void ReplaceText(ICharSequence text) { _blockCompletion = true; try { Text = text?.ToString(); SetSelection(Text.Length); } finally { _blockCompletion = false; } }
         public void SetText(ICharSequence text, bool filter) { if (filter) Text = text?.ToString(); else ReplaceText(text); }

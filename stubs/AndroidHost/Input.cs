@@ -72,9 +72,16 @@ namespace AndroidHost
                 if (item != null) { item.Invoke(); return null; }
                 return $"! nothing named \"{key}\" on the screen";
             }
-            // The touch goes to the view under the finger, then up to whoever handles it; a list row goes to its list.
+            return Press(v, longPress);
+        }
+
+        /// <summary>The touch goes to the view under the finger, then up to whoever handles it; a row that takes no touch
+        /// itself goes to its list.</summary>
+        static string Press(View v, bool longPress)
+        {
             for (var x = v; x != null; x = x.Parent as View)
             {
+                if (longPress ? x.PerformLongClick() : x.Tap()) return null;
                 if (x.Parent is AdapterView list && !(list is AbsSpinner))
                 {
                     var pos = list.GetPositionForView(x);
@@ -82,7 +89,6 @@ namespace AndroidHost
                     else list.PerformItemClick(x, pos, list.GetItemIdAtPosition(pos));
                     return null;
                 }
-                if (longPress ? x.PerformLongClick() : x.Tap()) return null;
             }
             return null;
         }
@@ -92,7 +98,7 @@ namespace AndroidHost
             var sp = arg.IndexOf(' ');
             var key = sp < 0 ? arg : arg.Substring(0, sp);
             var text = sp < 0 ? "" : arg.Substring(sp + 1);
-            var v = Find(key, x => x is EditText || x is Android.Support.V7.Widget.SearchView || x is DatePicker);
+            var v = Find(key, x => x is EditText || x is Android.Support.V7.Widget.SearchView || x is DatePicker || x is TimePicker);
             if (v == null && MenuItem(key) is MenuItemImpl item && item.ActionView != null)
             {
                 if (!item.IsActionViewExpanded) item.Invoke();
@@ -105,6 +111,9 @@ namespace AndroidHost
                 case DatePicker dp:
                     if (!DateTime.TryParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d)) return "! a date is typed as yyyy-MM-dd";
                     dp.UpdateDate(d.Year, d.Month - 1, d.Day); return null;
+                case TimePicker tp:
+                    if (!DateTime.TryParseExact(text, "HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var t)) return "! a time is typed as HH:mm";
+                    tp.Hour = t.Hour; tp.Minute = t.Minute; return null;
                 default: return $"! no text field \"{key}\" on the screen";
             }
         }
@@ -117,9 +126,16 @@ namespace AndroidHost
             if (!(Find(parts[0], x => x is AdapterView) is AdapterView list)) return $"! no list \"{parts[0]}\" on the screen";
             if (n < 0 || n >= list.Count) return $"! {parts[0]} has {list.Count} rows";
             if (list is AbsSpinner s) { s.SetSelection(n); return null; }
-            if (parts.Length < 3) { list.PerformItemClick(n); return null; }
             if (list is AbsListView l) l.ScrollToRow(n);
             var row = list.GetChildAt(n - list.FirstVisiblePosition);
+            if (parts.Length < 3)
+            {
+                // The finger lands on the row's centre: on the one view a row wraps, down to the innermost.
+                var under = row;
+                while (under is ViewGroup g && !(under is AdapterView) && Children(g).Count() == 1) under = Children(g).First();
+                if (under == null) list.PerformItemClick(n); else Press(under, false);
+                return null;
+            }
             var v = row == null ? null : All(row).FirstOrDefault(x => IdName(x.Id) == parts[2]);
             if (v == null) return $"! no {parts[2]} in row {n}";
             for (var x = v; x != row; x = x.Parent as View) if (x.Tap()) return null;

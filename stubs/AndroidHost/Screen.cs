@@ -183,6 +183,8 @@ namespace AndroidHost
                         break;
                     case DatePicker dp:
                         show = true; sb.Append($" \"{dp.Year:D4}-{dp.Month + 1:D2}-{dp.DayOfMonth:D2}\""); break;
+                    case TimePicker tp:
+                        show = true; sb.Append($" \"{tp.Hour:D2}:{tp.Minute:D2}\""); break;
                     case Android.Support.V7.Widget.SearchView sv:
                         show = true; sb.Append(" \"" + sv.Query + "\""); break;
                     case Android.Webkit.WebView w:

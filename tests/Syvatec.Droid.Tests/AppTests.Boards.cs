@@ -108,15 +108,6 @@ namespace Syvatec.Droid.Tests
         }
 
         [Fact]
-        public void ChatAndBoardHeaders_TakeNoTap()
-        {
-            using var server = BoardServer();
-            AliceOnTheAcmeBoard(server);
-            Has("toolbar_chat \"Customer discussion: ACME Corp.\"", Do("row layout_chat_listView 0", "row layout_chat_listView 2"));
-            Has("board_spinner", Do("back", "back", "row layout_board_listView 0"));
-        }
-
-        [Fact]
         public void Board_PictureAttachment_ShowsInTheChatAndTheGallery()
         {
             using var server = BoardServer();

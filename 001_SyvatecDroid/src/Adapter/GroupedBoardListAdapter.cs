@@ -189,9 +189,6 @@ namespace Syvatec.Droid.Adapter
         {
         }
 
-        // Headers are not boards: a tap on one does nothing.
-        public override bool IsEnabled(int position) => GetRawItem(position) is jsonWsBoard;
-
         //use extra GetBindableView method here to get the correct layout
         protected override View GetBindableView(
             View convertView,

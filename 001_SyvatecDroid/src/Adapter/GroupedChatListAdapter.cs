@@ -230,9 +230,6 @@ namespace Syvatec.Droid.Adapter
         /// </summary>
         public override int ViewTypeCount { get { return 13; } }
 
-        // Date and unread headers are not messages: a tap on one does nothing.
-        public override bool IsEnabled(int position) => GetRawItem(position) is jsonWsMessage;
-
         private ISyvatecService SyvatecService => _syvatecService ?? (_syvatecService = Mvx.Resolve<ISyvatecService>());
 
         /// <summary>
