@@ -87,6 +87,21 @@ namespace Android.Widget
             Gravity = A.Gravity(A.Get(a, "gravity"));
             float.TryParse(A.Get(a, "weightSum"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var ws); WeightSum = ws;
         }
+        /// <summary>Vertically with no height limit: its padding and its shown children's heights (an exact height as set).</summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+            if (Orientation != Orientation.Vertical || MeasureSpec.GetMode(heightMeasureSpec) != MeasureSpecMode.Unspecified) return;
+            int h = PaddingTop + PaddingBottom;
+            for (int i = 0; i < ChildCount; i++)
+            {
+                var c = GetChildAt(i);
+                if (c.Visibility == ViewStates.Gone) continue;
+                c.Measure(widthMeasureSpec, heightMeasureSpec);
+                h += c.LayoutParameters?.Height >= 0 ? c.LayoutParameters.Height : c.MeasuredHeight;
+            }
+            SetMeasuredDimension(MeasuredWidth, System.Math.Max(MeasuredHeight, h));
+        }
         public Orientation Orientation { get; set; }
         public float WeightSum { get; set; }
         public GravityFlags Gravity { get; set; }
@@ -245,6 +260,12 @@ namespace Android.Widget
         public int CurrentTextColor => _textColors.DefaultColor;
         public int CurrentHintTextColor => _hintColors.DefaultColor;
         internal float TextSizePx = 14;
+        /// <summary>With no height limit: one line of text and the padding.</summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+            if (MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.Unspecified) SetMeasuredDimension(MeasuredWidth, System.Math.Max(MeasuredHeight, PaddingTop + PaddingBottom + (int)System.Math.Ceiling(TextSizePx * 1.2f)));
+        }
         /// <summary>Text size in pixels (set in sp, like the device).</summary>
         public float TextSize { get => TextSizePx; set => SetTextSize(ComplexUnitType.Sp, value); }
         public virtual void SetTextSize(ComplexUnitType unit, float size) { TextSizePx = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics); Paint.TextSize = TextSizePx; RequestLayout(); }

@@ -39,10 +39,10 @@ namespace AndroidHost
         /// <summary>Private-use glyphs (icon fonts) are shown as &lt;f0xx&gt;.</summary>
         internal static string Clean(string s) => s == null ? null : new string(s.SelectMany(c => c >= '\ue000' && c <= '\uf8ff' ? $"<{(int)c:x4}>" : c == '\n' ? "⏎" : c.ToString()).ToArray());
 
-        /// <summary>Views drawn on the screen: visible, and drawers only while open.</summary>
+        /// <summary>Views drawn on the screen: visible, and drawers only while open; none inside a height set to 0.</summary>
         internal static IEnumerable<View> Children(View v)
         {
-            if (!(v is ViewGroup g) || v is AdapterView) yield break;
+            if (!(v is ViewGroup g) || v is AdapterView || v.LayoutParameters is { Height: 0 } lp && !(lp is LinearLayout.LayoutParams { Weight: > 0 })) yield break;
             var dl = v as Android.Support.V4.Widget.DrawerLayout;
             for (int i = 0; i < g.ChildCount; i++)
             {

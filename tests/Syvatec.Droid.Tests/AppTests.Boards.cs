@@ -132,7 +132,7 @@ namespace Syvatec.Droid.Tests
         {
             using var server = BoardServer();
             Do(LogInSteps(server, "alice"));
-            Do("dialog PROD", "wait app_list", "tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait Pays on time. 5", "menu Board");
+            Do("dialog PROD", "wait app_list", "tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait toolbar \"Customer\" 5", "menu Board");
             Do("menu home Customer discussion: ACME Corp.", "row board_spinner 1");
             var s = Do("row layout_board_listView 1");
             Has("toolbar_chat \"Credit approval: ACME Corp.\"", s);

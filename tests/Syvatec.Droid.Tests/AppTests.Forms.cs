@@ -17,7 +17,7 @@ namespace Syvatec.Droid.Tests
         public void Form_NewCustomer_IsValidatedThenSavedIntoTheList()
         {
             OpenCustomers();
-            Do("menu New");
+            Do("menu New", "tap Details");
             var s = Do("menu Save");
             Has("Toolbar toolbar \"Customer\"", s);
             Has("(hint: Name *) error: \"Required\"", s);
@@ -36,7 +36,7 @@ namespace Syvatec.Droid.Tests
         public void Form_OpenRow_ShowsTheRecordAndSavesIt()
         {
             OpenCustomers();
-            var s = Do("tap Open");
+            var s = Do("tap Open", "tap Details");
             Has("EditTextEx \"ACME Corp.\"", s);
             Has("SpinnerView \"Key account\"", s);
             Has("AutoCompleteTextViewEx \"United States\"", s);
@@ -45,7 +45,7 @@ namespace Syvatec.Droid.Tests
             Has("EditTextEx \"1200\"", s);
             Has("SwitchEx [x]", s);
             Has("[0] ACME Corp.", Do("type Notes Pays early", "tap SwitchEx", "menu Save"));
-            s = Do("tap Open");
+            s = Do("tap Open", "tap Details");
             Has("EditTextEx \"Pays early\"", s);
             Has("SwitchEx [ ]", s);
             Has("ListViewEx (3 rows)", Do("menu Orders"));
@@ -82,7 +82,7 @@ namespace Syvatec.Droid.Tests
             Directory.CreateDirectory(_data);
             File.WriteAllText(file, "contract");
             OpenCustomers();
-            Do("tap Open");
+            Do("tap Open", "tap Details");
             Has("-- request for another app", Do("tap <f03e>"));
             var s = Do("dialog " + file);
             Has("/files/PROD/", s);

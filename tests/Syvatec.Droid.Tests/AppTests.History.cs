@@ -12,7 +12,7 @@ namespace Syvatec.Droid.Tests
         public void History_ShowsTheChange_AndTrashTheDeletedRecord()
         {
             LogIn("alice");
-            Do("tap CRM", "tap Master data", "tap Customers", "wait Hispania", "type Search Hispania", "tap Open", "type 5000 7500", "menu Save", "wait Open");
+            Do("tap CRM", "tap Master data", "tap Customers", "wait Hispania", "type Search Hispania", "tap Open", "tap Details", "type 5000 7500", "menu Save", "wait Open");
             Has("History - Hispania Textil S.L.", Do("tap History"));
             Has("credit | 5000 | 7500", Do("row history_list 0"));
             Do("tap history_back", "tap history_range_bottom", "type DatePicker " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), "dialog OK");

@@ -152,6 +152,9 @@ namespace Syvatec.Droid.Fragments
                 // added.
                 foreach (var action in ComponentBase._postActions.Reverse())
                     action();
+                // The expansion panels, built into the form, take their places and open or close as defined.
+                while (ComponentBase._stackExpansionPanel.TryPop(out var panel))
+                    panel.InitPanel();
                 // FAB menus cover the whole fragment, so their sheets can open over the form.
                 foreach (var menu in ComponentBase._fabMenus)
                     _rootContent.AddView(menu, new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));

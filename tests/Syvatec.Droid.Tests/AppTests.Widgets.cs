@@ -1,0 +1,34 @@
+// Lookup fields and the search panel's user and group pickers, driven through the start as a user would.
+using Xunit;
+
+namespace Syvatec.Droid.Tests
+{
+    public sealed partial class AppTests
+    {
+        /// <summary>Part of a country typed drops down the server's matches; the one picked is saved with the record.</summary>
+        [Fact]
+        public void Lookup_PickedCountry_IsSaved()
+        {
+            LogIn("alice");
+            Do("tap CRM", "tap Master data", "tap Customers", "wait Nordic", "type Search Nordic", "tap Open");
+            Has("[0] Germany", Do("type Country Ger"));
+            Has("| NRD | Germany |", Do("dialog Germany", "menu Save", "wait Open"));
+            Has("AutoCompleteTextViewEx \"Germany\"", Do("tap Open"));
+        }
+
+        /// <summary>Users and user groups typed in part are picked from the server's suggestions; the saved panel keeps them.</summary>
+        [Fact]
+        public void SearchPanel_UserAndGroupPickers_KeepThePicked()
+        {
+            LogIn("alice");
+            Do("tap CRM", "tap Master data", "tap Customers", "wait ACME", "menu New search panel", "type cs_description Mine");
+            Has("[0] bob - Bob Brown", Do("type cs_user bo"));
+            Has("[0] SALES - Sales", Do("dialog bob - Bob Brown", "type cs_group Sa"));
+            Do("dialog SALES - Sales", "tap Add property", "tap Name", "tap csp_save", "tap csp_save", "menu Search panels");
+            var s = Do("tap Mine");
+            Has("cs_description \"Mine\"", s);
+            Has("cs_user \" \"", s);
+            Has("cs_group \" \"", s);
+        }
+    }
+}
