@@ -72,6 +72,7 @@ namespace SyvatecServer
         sealed class Client { public string User, Env; public readonly SemaphoreSlim Lock = new SemaphoreSlim(1, 1); }
 
         public Server(Store store) { _store = store; _store.Push = Push; }
+        public Store Store => _store;
 
         public async Task Handle(HttpContext ctx)
         {

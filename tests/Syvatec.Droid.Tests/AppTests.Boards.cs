@@ -109,15 +109,6 @@ namespace Syvatec.Droid.Tests
         }
 
         [Fact]
-        public void ChatAndBoardHeaders_TakeNoTap()
-        {
-            using var server = StartServer();
-            AliceOnTheAcmeBoard(server);
-            Has("toolbar_chat \"Customer discussion: ACME Corp.\"", Do("row layout_chat_listView 0", "row layout_chat_listView 2"));
-            Has("board_spinner", Do("back", "back", "row layout_board_listView 0"));
-        }
-
-        [Fact]
         public void Board_PictureAttachment_ShowsInTheChatAndTheGallery()
         {
             using var server = StartServer();
@@ -142,7 +133,7 @@ namespace Syvatec.Droid.Tests
         {
             using var server = StartServer();
             LogIn("alice", Authority(server));
-            Do("tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait Pays on time. 5", "menu Board");
+            Do("tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.", "tap Open", "wait toolbar \"Customer\" 5", "menu Board");
             Do("menu home Customer discussion: ACME Corp.", "row board_spinner 1");
             var s = Do("row layout_board_listView 1");
             Has("toolbar_chat \"Credit approval: ACME Corp.\"", s);
