@@ -1623,6 +1623,8 @@ namespace Syvatec.Core.Services
                     RunningFunctionsItems.Remove(action);
                 }
             }
+            // A null action is skipped by the guard above but still reaches the calls below, which
+            // dereference it.
             this.ActiveFunctions.Remove(action);
             await action.Application.CloseFunctionAsync(action);
             action.Dispose();
