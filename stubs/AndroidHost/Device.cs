@@ -22,7 +22,7 @@ namespace AndroidHost
     sealed partial class Device
     {
         const string AppAssembly = "Syvatec.Droid";
-        public const string Help = "inputs: tap <id|text> · type <id> <text> (a DatePicker: type DatePicker yyyy-MM-dd; a TimePicker: type TimePicker HH:mm) · row <list-id> <N> [id] · menu <item-id|home [toolbar title]> · long <id|text> · back · dialog <button|item> · wait <text> [seconds] · quit";
+        public const string Help = "inputs: tap <id|text> (a field's drop-down icon: tap <field> @icon) · type <id> <text> (a DatePicker: type DatePicker yyyy-MM-dd; a TimePicker: type TimePicker HH:mm) · row <list-id> <N> [id] · menu <item-id|home [toolbar title]> · long <id|text> · back · dialog <button|item> · wait <text> [seconds] · quit";
         readonly string _dataDir;
         readonly List<string> _events = new List<string>();
         TextWriter _stderr;

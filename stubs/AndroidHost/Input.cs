@@ -63,6 +63,15 @@ namespace AndroidHost
 
         string Touch(string key, bool longPress)
         {
+            // "<key> @icon": the finger lands on the first icon a field draws in its right padding (a lookup's drop-down
+            // icon); the field is laid across the screen, as the form lays out its fields.
+            if (key.EndsWith(" @icon") && Find(key.Substring(0, key.Length - 6)) is View field)
+            {
+                field.Measure(0, 0);
+                field.Layout(0, 0, field.Resources.DisplayMetrics.WidthPixels, field.MeasuredHeight);
+                field.Tap((field.Width - field.PaddingRight + 2f) / field.Width);
+                return null;
+            }
             var v = Find(key);
             if (v == null)
             {
