@@ -100,6 +100,8 @@ namespace AndroidHost
         {
             if (_stderr != null) { Console.SetError(_stderr); _stderr = null; }
             _net?.Dispose();
+            // The app's failed tasks already dropped are told now, not during a later run in this process.
+            GC.Collect(); GC.WaitForPendingFinalizers();
             TaskScheduler.UnobservedTaskException -= Unobserved;
             Looper.UncaughtException = null; Android.Util.Log.Listener = null;
             Environment.SetEnvironmentVariable("HOME", _home); Environment.SetEnvironmentVariable("XDG_DATA_HOME", _xdg);

@@ -208,9 +208,12 @@ namespace Syvatec.Core.ViewModels
                 try
                 {
                     // Unread messages changed or deleted since are shown as they are now.
-                    var still = unread_messageList.Where(i => _syvatecService.MessagesById.ContainsKey(i.vbid)).Select(i => _syvatecService.MessagesById[i.vbid]).ToList();
-                    unread_messageList.Clear();
-                    unread_messageList.AddRange(still);
+                    if (unread_messageList.Any(i => !_syvatecService.MessagesById.TryGetValue(i.vbid, out var now) || now != i))
+                    {
+                        var still = unread_messageList.Where(i => _syvatecService.MessagesById.ContainsKey(i.vbid)).Select(i => _syvatecService.MessagesById[i.vbid]).ToList();
+                        unread_messageList.Clear();
+                        unread_messageList.AddRange(still);
+                    }
                     if (_syvatecService.Messages.ContainsKey(id))
                     {
                         if (unread_messageList.Count > 0)
