@@ -1,7 +1,6 @@
 using Android.Animation;
 using Android.Views;
 using Android.Views.Animations;
-using Syvatec.Droid.Listeners;
 
 namespace Syvatec.Droid
 {
@@ -36,11 +35,7 @@ namespace Syvatec.Droid
             anim.SetDuration(duration);
             anim.SetInterpolator(interpolator);
             if (listener != null)
-                anim.AddListener(new AnimatorListener()
-                {
-                    OnAnimationStartAction = (animation) => listener.OnAnimationStart(animation),
-                    OnAnimationEndAction = (animation) => listener.OnAnimationEnd(animation),
-                });
+                anim.AddListener(listener);
             anim.Start();
         }
     }

@@ -87,7 +87,7 @@ namespace Android.Widget
             Gravity = A.Gravity(A.Get(a, "gravity"));
             float.TryParse(A.Get(a, "weightSum"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var ws); WeightSum = ws;
         }
-        /// <summary>Vertically with no height limit: its padding and its shown children's heights (an exact height as set).</summary>
+        /// <summary>Vertically with no height limit: its padding and its shown children's heights.</summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
@@ -98,7 +98,7 @@ namespace Android.Widget
                 var c = GetChildAt(i);
                 if (c.Visibility == ViewStates.Gone) continue;
                 c.Measure(widthMeasureSpec, heightMeasureSpec);
-                h += c.LayoutParameters?.Height >= 0 ? c.LayoutParameters.Height : c.MeasuredHeight;
+                h += c.MeasuredHeight;
             }
             SetMeasuredDimension(MeasuredWidth, System.Math.Max(MeasuredHeight, h));
         }
