@@ -507,12 +507,12 @@ namespace Syvatec.Droid.Adapter
 
                         token.ThrowIfCancellationRequested();
 
-                        if (search != string.Empty)
+                        if (search != string.Empty && text.StartsWith(search, StringComparison.OrdinalIgnoreCase))
                         {
                             // Keeps the characters the user typed and proposes the rest of the
                             // first record's text as a suffix. With "Ab" and "Abcde", the prefix
-                            // is "Ab" and the suffix is "cde". This assumes the record text is at
-                            // least as long as the search.
+                            // is "Ab" and the suffix is "cde". This applies only when the record
+                            // text starts with the search.
                             _owner.Owner.SetMyText(text.Substring(0, search.Length), text.Substring(search.Length), c);
                         }
                         else
@@ -585,40 +585,60 @@ namespace Syvatec.Droid.Adapter
                 // the last one finishes and some row was requested before its page arrived.
                 Interlocked.Increment(ref _backgroundLoading);
 
-                DynamicController.DisableEvent = true;
+                // Each load sends its own parameters, so a search started meanwhile cannot mix
+                // its values into this request.
+                var param = new DynamicObject();
                 try
                 {
-                    _param["ap_start"] = index;
-                    _param["ap_pagesize"] = pagesize;
-                    _param["ap_totalrecord"] = totalItemsCount;
-                    _param["ap_order"] = string.Empty;
+                    var source = _owner.ItemsSource;
 
-                    _param["ap_searchstring"] = _owner.PartialText;
+                    DynamicController.DisableEvent = true;
+                    try
+                    {
+                        param["ap_start"] = index;
+                        param["ap_pagesize"] = pagesize;
+                        param["ap_totalrecord"] = totalItemsCount;
+                        param["ap_order"] = string.Empty;
 
-                    _param["ap_searchprop"] = _owner.Owner.SearchField;
-                    _param["ap_searchmode"] = _owner.Owner.SearchMode;
+                        param["ap_searchstring"] = _owner.PartialText;
+
+                        param["ap_searchprop"] = _owner.Owner.SearchField;
+                        param["ap_searchmode"] = _owner.Owner.SearchMode;
+                    }
+                    finally
+                    {
+                        DynamicController.DisableEvent = false;
+                    }
+
+                    SyvatecService.IsBusyVisible = false;
+                    await _syvatecService.EngageAction(_owner._autocomplete.onneednewpage, param);
+                    SyvatecService.IsBusyVisible = true;
+
+                    // A page that belongs to an older search is dropped.
+                    if (ReferenceEquals(source, _owner.ItemsSource))
+                    {
+                        var res = _syvatecService.ActiveFunction.ViewModel.Current.Value;
+
+                        _owner.TotalRecord = (int)res["_TotalRecord"];
+
+                        if (source is ConcurrentDictionary<int, DynamicObject> IncrementalItems)
+                        {
+                            foreach (var value in res[_owner._autocomplete.temppages.Substring(1)] as DynamicObject[])
+                            {
+                                // Records are keyed by absolute position, starting at the requested index.
+                                // TryAdd keeps an existing entry if a page is loaded twice.
+                                IncrementalItems.TryAdd(index++, value);
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    SyvatecService.IsBusyVisible = true;
                 }
                 finally
                 {
-                    DynamicController.DisableEvent = false;
-                }
-
-                SyvatecService.IsBusyVisible = false;
-                await _syvatecService.EngageAction(_owner._autocomplete.onneednewpage, _param);
-                SyvatecService.IsBusyVisible = true;
-
-                var res = _syvatecService.ActiveFunction.ViewModel.Current.Value;
-
-                _owner.TotalRecord = (int)res["_TotalRecord"];
-
-                if (_owner.ItemsSource is ConcurrentDictionary<int, DynamicObject> IncrementalItems)
-                {
-                    foreach (var value in res[_owner._autocomplete.temppages.Substring(1)] as DynamicObject[])
-                    {
-                        // Records are keyed by absolute position, starting at the requested index.
-                        // TryAdd keeps an existing entry if a page is loaded twice.
-                        IncrementalItems.TryAdd(index++, value);
-                    }
+                    param.Dispose();
                 }
 
                 if (Interlocked.Decrement(ref _backgroundLoading) == 0 && _updateCells)

@@ -726,7 +726,7 @@ namespace Syvatec.Droid.Adapter
 						
 							item_content = _owner.ConvertToString (record, out item_code);
 							token.ThrowIfCancellationRequested ();
-							if (search != string.Empty)
+							if (search != string.Empty && item_content.StartsWith (search, StringComparison.CurrentCultureIgnoreCase))
 							{
 								// The first row's text is split at the typed length into the typed
 								// part and the suggested suffix. Example: typing "ab" with first
@@ -797,37 +797,56 @@ namespace Syvatec.Droid.Adapter
 			public async void LoadMore(int index, int pagesize, int totalItemsCount, Action onEnd) 
 			{
 				System.Threading.Interlocked.Increment(ref _backgroundLoading);
+				// Each load sends its own parameters, so a search started meanwhile cannot mix its
+				// values into this request.
+				var param = new DynamicObject ();
+				var source = _owner.ItemsSource;
 				DynamicController.DisableEvent = true;
 				try
 				{
-					_param ["ap_start"] = index;
-					_param ["ap_pagesize"] = pagesize;
-					_param ["ap_totalrecord"] = totalItemsCount;
-					_param ["ap_order"] = string.Empty;
-					_param ["ap_searchstring"] = _owner.PartialText;
-					_param ["ap_searchprop"] = _owner.Owner.SearchField;
-					_param ["ap_searchmode"] = _owner.Owner.SearchMode;
+					param ["ap_start"] = index;
+					param ["ap_pagesize"] = pagesize;
+					param ["ap_totalrecord"] = totalItemsCount;
+					param ["ap_order"] = string.Empty;
+					param ["ap_searchstring"] = _owner.PartialText;
+					param ["ap_searchprop"] = _owner.Owner.SearchField;
+					param ["ap_searchmode"] = _owner.Owner.SearchMode;
 				}
 				finally
 				{
 					DynamicController.DisableEvent = false;
 				}
 
-				SyvatecService.IsBusyVisible = false;
-				await _syvatecService.EngageAction (_owner._autocomplete.onneednewpage, _param, function: null);
-				SyvatecService.IsBusyVisible = true;
-
-				var c = _syvatecService.ActiveFunction.ViewModel.Current.Value;
-				_owner.TotalRecord = (int)c["_TotalRecord"];
-				ConcurrentDictionary<int, DynamicObject> observable = _owner.ItemsSource as ConcurrentDictionary<int, DynamicObject>;
-				if (observable != null)
+				try
 				{
-					foreach(var p in c[_owner._autocomplete.temppages.Substring(1)] as DynamicObject[])
+					SyvatecService.IsBusyVisible = false;
+					await _syvatecService.EngageAction (_owner._autocomplete.onneednewpage, param, function: null);
+					SyvatecService.IsBusyVisible = true;
+
+					// A page that belongs to an older search is dropped.
+					if (ReferenceEquals (source, _owner.ItemsSource))
 					{
-						// Rows are keyed by absolute position. Example: index 100 with 50 rows
-						// fills keys 100 to 149, which is what GetRawItem and FreeMore look up.
-						observable.TryAdd (index++, p);
+						var c = _syvatecService.ActiveFunction.ViewModel.Current.Value;
+						_owner.TotalRecord = (int)c["_TotalRecord"];
+						ConcurrentDictionary<int, DynamicObject> observable = source as ConcurrentDictionary<int, DynamicObject>;
+						if (observable != null)
+						{
+							foreach(var p in c[_owner._autocomplete.temppages.Substring(1)] as DynamicObject[])
+							{
+								// Rows are keyed by absolute position. Example: index 100 with 50 rows
+								// fills keys 100 to 149, which is what GetRawItem and FreeMore look up.
+								observable.TryAdd (index++, p);
+							}
+						}
 					}
+				}
+				catch (Exception)
+				{
+				}
+				finally
+				{
+					SyvatecService.IsBusyVisible = true;
+					param.Dispose ();
 				}
 				// Only the load that brings the pending count back to zero redraws the popup, so
 				// overlapping page loads cause one invalidation instead of one each.
