@@ -48,7 +48,7 @@ namespace Syvatec.Droid.Adapter
         {
             try
             {
-                (SyvatecActivity.Activity as global::Android.App.Activity)?.RunOnUiThread(() => { NotifyDataSetChanged(); _list.InvalidateViews(); });
+                (SyvatecActivity.Activity as global::Android.App.Activity)?.RunOnUiThread(() => { NotifyDataSetChanged(); _list?.InvalidateViews(); });
             }
             catch (Exception)
             {
@@ -117,10 +117,10 @@ namespace Syvatec.Droid.Adapter
                 }
                 catch (Exception)
                 {
-                    // If counting throws, the current scope is reloaded and the count is read
-                    // again; this repeats for as long as counting keeps failing.
+                    // If counting throws, the current scope is reloaded and no rows are reported
+                    // until the next change notice.
                     Refresh();
-                    return Count;
+                    return 0;
                 }
             }
         }
