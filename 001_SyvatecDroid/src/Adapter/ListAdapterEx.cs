@@ -82,7 +82,7 @@ namespace Syvatec.Droid.Adapter
                     ?.OfType<jsonComponent_Command>()
                     .Where(i => (i.source == jsonComponent_Command.EActionLinkSource.UI_List_Action || i.source == jsonComponent_Command.EActionLinkSource.UI_Table_Action)
                             && (i.visible == null || ((bool?)(new SyvatecFilter<bool>(i.visible.ToString(), _syvatecService.ActiveFunction.ViewModel.Current.Value))?.Value) == true)
-                    ).ToList();
+                    ).ToList() ?? new List<jsonComponent_Command>();
 
                 if (type == jsonObjectList.EObjectSelectorType.MultiSelect)
                 {
@@ -283,7 +283,7 @@ namespace Syvatec.Droid.Adapter
                     return (base.ItemsSource as ConcurrentDictionary<int, DynamicObject>)[position];
                 }
                 loading.Reset();
-                System.Threading.Tasks.Task.Run(async () => { await LoadFromPosition(position); });
+                System.Threading.Tasks.Task.Run(async () => { try { await LoadFromPosition(position); } catch (Exception) { loading.Set(); } });
                 loading.WaitOne();
                 if ((base.ItemsSource as ConcurrentDictionary<int, DynamicObject>)?.ContainsKey(position) == true)
                 {
@@ -308,7 +308,7 @@ namespace Syvatec.Droid.Adapter
                 base.ItemsSource = new ConcurrentDictionary<int, DynamicObject>();
             }
             loading.Reset();
-            System.Threading.Tasks.Task.Run(async () => { await LoadFromPosition(_listviewex.FirstVisiblePosition); });
+            System.Threading.Tasks.Task.Run(async () => { try { await LoadFromPosition(_listviewex.FirstVisiblePosition); } catch (Exception) { loading.Set(); } });
             loading.WaitOne();
             this.NotifyDataSetInvalidated();
         }
@@ -1506,7 +1506,7 @@ namespace Syvatec.Droid.Adapter
                 // iniciales
                 if (!string.IsNullOrEmpty(_listviewex.AvatarText))
                 {
-                    _text = source[_listviewex.AvatarText].ToString();
+                    _text = source[_listviewex.AvatarText]?.ToString();
                 }
 
                 if (string.IsNullOrEmpty(_text))
