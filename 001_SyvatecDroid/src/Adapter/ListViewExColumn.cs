@@ -234,12 +234,12 @@ namespace Syvatec.Droid.Adapter
                 {
                     case EModelviewPropPrimitive.@long:
                     case EModelviewPropPrimitive.@int:
-                        _format = "#,#";
+                        _format = "#,0";
                         TextAlignment = IsDataTable ? LayoutRules.AlignParentRight : LayoutRules.AlignParentLeft;
                         HeaderTextAlignment = GravityFlags.Right | GravityFlags.CenterVertical;
                         break;
                     case EModelviewPropPrimitive.@decimal:
-                        _format = "#,#.##";
+                        _format = "#,0.##";
                         TextAlignment = IsDataTable ? LayoutRules.AlignParentRight : LayoutRules.AlignParentLeft;
                         HeaderTextAlignment = GravityFlags.Right | GravityFlags.CenterVertical;
                         break;
