@@ -140,9 +140,8 @@ namespace Syvatec.Droid.Adapter
         {
             position = _selectedItem != null ? position - 1 : position;
 
-            // Position is shifted here, and GetRawItem shifts it again, so the pair returned for a
-            // position comes from two slots further on.
-            KeyValuePair<string, object> kvp = position != -1 ? (KeyValuePair<string, object>)GetRawItem(position) : (KeyValuePair<string, object>)_selectedItem;
+            // Position is shifted here, so the pair is read from the base source at that slot.
+            KeyValuePair<string, object> kvp = position != -1 ? (KeyValuePair<string, object>)base.GetRawItem(position) : (KeyValuePair<string, object>)_selectedItem;
 
             // Returns the pair's value as text, or null when the value isn't a string.
             return new Java.Lang.String(kvp.Value as string);
