@@ -28,9 +28,11 @@ namespace Syvatec.Droid
 
             mStart = arcmetric.StartDegree;
 
-            // Only weak references are held to the animator and the target; once the target is
-            // collected, TryGetTarget fails and updates are dropped.
-            mAnimator = new WeakReference<ValueAnimator>(ValueAnimator.OfFloat(new float[] { arcmetric.StartDegree, arcmetric.EndDegree }));
+            // The animator is also held strongly so it lives as long as this object; only a weak
+            // reference is held to the target, so once it is collected, TryGetTarget fails and
+            // updates are dropped.
+            mAnimatorHold = ValueAnimator.OfFloat(new float[] { arcmetric.StartDegree, arcmetric.EndDegree });
+            mAnimator = new WeakReference<ValueAnimator>(mAnimatorHold);
             mAnimator.TryGetTarget(out ValueAnimator animator);
             animator.AddUpdateListener(new AnimatorUpdateListener
             {
@@ -181,6 +183,8 @@ namespace Syvatec.Droid
         private WeakReference<View> mTarget;
 
         private WeakReference<ValueAnimator> mAnimator;
+
+        private ValueAnimator mAnimatorHold;
 
         private float mValue;
 

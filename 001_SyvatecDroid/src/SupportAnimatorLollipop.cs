@@ -7,14 +7,18 @@ namespace Syvatec.Droid
 {
     /// <summary>
     /// Wraps the platform circular reveal: every animator call goes to the native animator, which
-    /// is held only weakly, as ArcAnimator does with its ValueAnimator.
+    /// is also held strongly, as ArcAnimator does with its ValueAnimator, so it lives as long as
+    /// this object.
     /// </summary>
     public class SupportAnimatorLollipop : SupportAnimator
     {
         private WeakReference<Animator> _native;
 
+        private Animator _nativeHold;
+
         public SupportAnimatorLollipop(Animator native, IRevealAnimator target) : base(target)
         {
+            _nativeHold = native;
             _native = new WeakReference<Animator>(native);
         }
 
