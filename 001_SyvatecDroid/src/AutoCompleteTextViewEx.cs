@@ -308,6 +308,7 @@ namespace Syvatec.Droid
                 {
                     string displayPrefix;
                   string displayTest = ((AutocompleteAdapterEx)this.Adapter).ConvertToString(SelectedObject as DynamicObject, out displayPrefix);
+                  base.SetText(displayTest, false);
                   SetMyText(displayTest, string.Empty, displayPrefix);
                 }
                 else
