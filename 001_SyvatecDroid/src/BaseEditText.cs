@@ -572,7 +572,7 @@ namespace Syvatec.Droid
             if (!string.IsNullOrEmpty(_prefix))
             {
                 InternalPaddingLeft = _padding.Left;
-                InternalPaddingRight = _prefixWidth + _suffixWidth + _iconWidth + _rightPaddingWidth;
+                InternalPaddingRight = _prefixWidth + _suffixWidth + _iconWidth + _menuWidth + _rightPaddingWidth;
             }
             else if (_internalPaddingLeft != 0)
             {
