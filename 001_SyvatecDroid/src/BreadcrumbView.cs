@@ -83,9 +83,9 @@ namespace Syvatec.Droid
                 {
                     this._path = pathValue;
                 }
-                this._labelColor = a.GetColor(Resource.Styleable.BreadcrumbView_labelColor, (int)this._labelColor);
+                this.LabelColor = a.GetColor(Resource.Styleable.BreadcrumbView_labelColor, (int)this._labelColor);
                 this._textColor = a.GetColor(Resource.Styleable.BreadcrumbView_textColor, (int)this._textColor);
-                this._textSize = a.GetDimensionPixelSize(Resource.Styleable.BreadcrumbView_textSize, this._textSize);
+                this._textSize = (int)Math.Round(a.GetDimension(Resource.Styleable.BreadcrumbView_textSize, this._textSize * this.Resources.DisplayMetrics.ScaledDensity) / this.Resources.DisplayMetrics.ScaledDensity);
                 // 0 gives a closed first label. Any other value gives an open one.
                 int value = a.GetInt(Resource.Styleable.BreadcrumbView_start, 0);
                 if (value == 0)

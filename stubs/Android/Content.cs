@@ -393,6 +393,7 @@ namespace Android.Content.Res
         }
         public Color GetColor(int index, int def) { var s = Resolved(index); try { return s != null && s.StartsWith("#") ? Color.ParseColor(s) : new Color(def); } catch { return new Color(def); } }
         float Dim(int index, float def) { var s = Resolved(index); var m = _ctx?.Resources.DisplayMetrics ?? Resources.App.DisplayMetrics; return s != null && s.Length > 0 && (char.IsDigit(s[0]) || s[0] == '-' || s[0] == '.') ? ResourceIdManager.ParseDimension(s, m.Density, m.ScaledDensity) : def; }
+        public float GetDimension(int index, float def) => Dim(index, def);
         public int GetDimensionPixelSize(int index, int def) { var v = Dim(index, float.NaN); return float.IsNaN(v) ? def : (int)(v + 0.5f); }
         public int GetLayoutDimension(int index, int def)
         {
