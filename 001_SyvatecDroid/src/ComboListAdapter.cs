@@ -325,8 +325,8 @@ public class ComboListAdapter : MvxAdapter, IFilterable
 
             /// <summary>
             /// This runs only while the searched text still equals the current PartialText, so
-            /// results for text the user has since changed never drive the edit box. With at least
-            /// one match, the box shows the first match split into the typed part and its
+            /// results for text the user has since changed never drive the edit box. When the first
+            /// match starts with the typed text, the box shows it split into the typed part and its
             /// completion. For example, search "ro" against "Rome" gives "Ro" plus "me", with the
             /// code passed alongside.
             /// </summary>
@@ -340,10 +340,10 @@ public class ComboListAdapter : MvxAdapter, IFilterable
                     string code = string.Empty;
                     if (count > 0)
                     {
-                        var first = _owner.ItemsSource.ElementAt(0) as DynamicObject;
+                        var first = _owner.GetRawItem(0) as DynamicObject;
                         target = _owner.ConvertToString(first, out code);
                         token.ThrowIfCancellationRequested();
-                        if (search != string.Empty)
+                        if (search != string.Empty && target.StartsWith(search, StringComparison.CurrentCultureIgnoreCase))
                         {
                             this._owner._textView.SetMyText(
                             target.Substring(0, search.Length), target.Substring(search.Length), code);
@@ -424,38 +424,57 @@ public class ComboListAdapter : MvxAdapter, IFilterable
                 // back to zero redraws the list, and only if a missing row was requested
                 // meanwhile.
                 System.Threading.Interlocked.Increment(ref _backgroundLoading);
+                // Each load sends its own parameters, so a search started meanwhile cannot mix
+                // its values into this request.
+                var param = new DynamicObject();
+                var source = _owner.ItemsSource;
                 try
                 {
                     DynamicController.DisableEvent = true;
 
-                    _param["ap_start"] = index;
-                    _param["ap_pagesize"] = pagesize;
-                    _param["ap_totalrecord"] = totalItemsCount;
-                    _param["ap_order"] = string.Empty;
-                    _param["ap_searchstring"] = _owner.PartialText;
-                    _param["ap_searchprop"] = _owner._textView.SearchField;
-                    _param["ap_searchmode"] = _owner._textView.SearchMode;
+                    param["ap_start"] = index;
+                    param["ap_pagesize"] = pagesize;
+                    param["ap_totalrecord"] = totalItemsCount;
+                    param["ap_order"] = string.Empty;
+                    param["ap_searchstring"] = _owner.PartialText;
+                    param["ap_searchprop"] = _owner._textView.SearchField;
+                    param["ap_searchmode"] = _owner._textView.SearchMode;
                 }
                 finally
                 {
                     DynamicController.DisableEvent = false;
                 }
 
-                SyvatecService.IsBusyVisible = false;
-                await _syvatecService.EngageAction(
-                    _owner._combolist.onneednewpage, _param);
-                SyvatecService.IsBusyVisible = true;
-
-                var current = _syvatecService.ActiveFunction.ViewModel.Current.Value;
-                _owner.TotalRecord = (int)current["_TotalRecord"];
-                if (_owner.ItemsSource is ConcurrentDictionary<int, DynamicObject> dic)
+                try
                 {
-                    foreach (var i in current[_owner._combolist.temppages.Substring(1)] as DynamicObject[])
+                    SyvatecService.IsBusyVisible = false;
+                    await _syvatecService.EngageAction(
+                        _owner._combolist.onneednewpage, param);
+                    SyvatecService.IsBusyVisible = true;
+
+                    // A page that belongs to an older search is dropped.
+                    if (ReferenceEquals(source, _owner.ItemsSource))
                     {
-                        // Rows are keyed by absolute position, starting at the requested index.
-                        // Existing keys are kept, because TryAdd does not overwrite.
-                        dic.TryAdd(index++, i);
+                        var current = _syvatecService.ActiveFunction.ViewModel.Current.Value;
+                        _owner.TotalRecord = (int)current["_TotalRecord"];
+                        if (source is ConcurrentDictionary<int, DynamicObject> dic)
+                        {
+                            foreach (var i in current[_owner._combolist.temppages.Substring(1)] as DynamicObject[])
+                            {
+                                // Rows are keyed by absolute position, starting at the requested index.
+                                // Existing keys are kept, because TryAdd does not overwrite.
+                                dic.TryAdd(index++, i);
+                            }
+                        }
                     }
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    SyvatecService.IsBusyVisible = true;
+                    param.Dispose();
                 }
 
                 if (System.Threading.Interlocked.Decrement(ref _backgroundLoading) == 0 && _updateCells)
@@ -741,7 +760,7 @@ public class ComboListAdapter : MvxAdapter, IFilterable
                         LeftMargin = ml,
                     },
                     Gravity = GravityFlags.CenterVertical,
-                    Text = string.Join(" - ", DisplayFields.Select(i => (string)source[i]).Where(i => i != null).ToArray()),
+                    Text = source == null ? string.Empty : string.Join(" - ", DisplayFields.Select(i => (string)source[i]).Where(i => i != null).ToArray()),
                 };
                 text.SetTextSize(Android.Util.ComplexUnitType.Dip, 16);
 
@@ -750,7 +769,7 @@ public class ComboListAdapter : MvxAdapter, IFilterable
                 var ss = this.Context.GetString(Resource.String.fa_square_o);
                 // The box is shown checked when the row's id is indexed and its "_ischecked" value
                 // is true.
-                if (ExternalIndex.ContainsKey(source["id"] as string) && (bool)ExternalIndex[source["id"] as string]["_ischecked"])
+                if (source != null && ExternalIndex.ContainsKey(source["id"] as string) && (bool)ExternalIndex[source["id"] as string]["_ischecked"])
                 {
                     ss = this.Context.GetString(Resource.String.fa_check_square_o);
                 }
@@ -773,9 +792,9 @@ public class ComboListAdapter : MvxAdapter, IFilterable
             else
             {
                 var views = (convertView.Tag as JavaWrapper<Dictionary<string, Android.Views.View>>)!.Item;
-                (views["text"] as TextView)!.Text = string.Join(" - ", DisplayFields.Select(i => (string)source[i]).Where(i => i != null).ToArray());
+                (views["text"] as TextView)!.Text = source == null ? string.Empty : string.Join(" - ", DisplayFields.Select(i => (string)source[i]).Where(i => i != null).ToArray());
                 var ss = this.Context.GetString(Resource.String.fa_square_o);
-                if (ExternalIndex.ContainsKey(source["id"] as string) && (bool)ExternalIndex[source["id"] as string]["_ischecked"])
+                if (source != null && ExternalIndex.ContainsKey(source["id"] as string) && (bool)ExternalIndex[source["id"] as string]["_ischecked"])
                 {
                     ss = this.Context.GetString(Resource.String.fa_check_square_o);
                 }

@@ -301,6 +301,8 @@ namespace Syvatec.Droid.Adapter
 			// with " - ". Null values are skipped.
 			templateId = Android.Resource.Layout.SimpleListItem1;
 			var record = dataContext as DynamicObject;
+			if ((object)record == null)
+				return base.GetBindableView(convertView, string.Empty, parent, templateId);
 			var content = string.Join(" - ", DisplayFields.Select(i => (string)record[i]).Where(i => i != null).ToArray());
 			return base.GetBindableView(convertView, content, parent, templateId);
 		}
