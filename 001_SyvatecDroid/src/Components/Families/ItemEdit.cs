@@ -43,7 +43,7 @@ namespace Syvatec.Droid.Components.Families
             // them.
             bool _ishint = field.title != null && (field.title.IsFilter || field.title.IsReference);
 
-            String _hint = _ishint ? String.Empty : field.title.ToString();
+            String _hint = _ishint ? String.Empty : (field.title?.ToString() ?? String.Empty);
 
 
             switch (index)
@@ -163,7 +163,7 @@ namespace Syvatec.Droid.Components.Families
             // Parameters are bound only for a field that is not one half of a From/To range.
             if (_idstring == string.Empty)
             {
-                _validationTags.Concat(BindingParameters(field, layout, _addidvalidation));
+                _validationTags = _validationTags.Concat(BindingParameters(field, layout, _addidvalidation)).ToList();
             }
             var _bindingsource = string.Format("{0}{1}", _binding, _idstring);
             // The field class picks the binding kind; anything not matched below is bound as a
