@@ -55,7 +55,7 @@ namespace Syvatec.Droid.Components.Families
 
             if (_idstring == string.Empty)
             {
-                _validationTags.Concat(BindingParameters(field, layout, false));
+                _validationTags = _validationTags.Concat(BindingParameters(field, layout, false)).ToList();
             }
             string _binding = string.Format("{0}{1}", _itemssource, _idstring);
             // Dynamic lists bind the loaded record set; otherwise the items key is cleared and
