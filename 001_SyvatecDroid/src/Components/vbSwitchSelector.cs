@@ -74,7 +74,7 @@ namespace Syvatec.Droid.Components
 
             var text = new TextView(SyvatecActivity.Activity)
             {
-                Text = _field.title.ToString(),
+                Text = _field.title?.ToString(),
                 LayoutParameters = new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent)
                 {
                     TopMargin = _internalEdge,

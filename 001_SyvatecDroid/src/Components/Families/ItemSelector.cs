@@ -22,7 +22,7 @@ namespace Syvatec.Droid.Components.Families
             var _bindable = component as IBindable;
             String _idstring = String.Empty;
 
-            string _hint = field.title.ToString();
+            string _hint = field.title?.ToString() ?? String.Empty;
             switch (index)
             {
                 case 0:

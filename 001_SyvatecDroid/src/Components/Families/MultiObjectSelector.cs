@@ -26,7 +26,7 @@ namespace Syvatec.Droid.Components.Families
             var _recyclerview = component as ListViewEx;
             var _bindable = component as IBindable;
             string _idstring = string.Empty;
-            string _hint = field.title.ToString();
+            string _hint = field.title?.ToString() ?? String.Empty;
             switch (index)
             {
                 case 0:

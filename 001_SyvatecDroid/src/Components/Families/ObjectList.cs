@@ -23,7 +23,7 @@ namespace Syvatec.Droid.Components.Families
             var listView = component as ListViewEx;
 
             var indexText = string.Empty;
-            var label = field.title.ToString();
+            var label = field.title?.ToString() ?? string.Empty;
 
             // A range half appends ":0" or ":1" to every binding name, so "orders" becomes
             // "orders:0" and "orders:1", and its label is replaced by the localized From or To
@@ -47,10 +47,9 @@ namespace Syvatec.Droid.Components.Families
             if (validationContext == null)
                 validationContext = new List<string>();
             var context = validationContext;
-            // Concat returns a new sequence and its result is not assigned here, so context still
-            // holds only the panel's entries.
+            // The field's own binding parameters are added to the panel's entries.
             if (indexText == string.Empty)
-                context.Concat(BindingParameters(field, layout));
+                context = context.Concat(BindingParameters(field, layout)).ToList();
 
             var source = $"{field.BindingSource}{indexText}";
 

@@ -22,10 +22,10 @@ namespace Syvatec.Droid.Components.Families
             var bindable = component as IBindable;
 
             var indexText = string.Empty;
-            // Title is only dereferenced when non-null here, but ToString runs on it in the else
-            // branch, so a null title fails there.
+            // Title is only dereferenced when non-null here, and a null title yields an empty
+            // label in the else branch.
             var isFilter = field.title != null && (field.title.IsFilter || field.title.IsReference);
-            string label = isFilter ? string.Empty : field.title.ToString();
+            string label = isFilter ? string.Empty : field.title?.ToString() ?? string.Empty;
 
             switch (index)
             {
@@ -84,7 +84,7 @@ namespace Syvatec.Droid.Components.Families
                 validationContext = new List<string>();
             var context = validationContext;
             if (indexText == string.Empty)
-                context.Concat(BindingParameters(field, layout));
+                context = context.Concat(BindingParameters(field, layout)).ToList();
 
             var source2 = $"{field.BindingSource}{indexText}";
             _vm.Current.AddBind(source2, bindable, EBindingProperties.SelectedObject);
