@@ -419,7 +419,7 @@ namespace Syvatec.Droid.Components
                 pad_scroll.SetOnScrollChangeListener(new ViewOnScrollChangeListener()
                                                          {
                         OnScrollChangeAction = (v, scrollX, scrollY, oldScrollX, oldScrollY) =>
-                        { Parallel.ForEach(adapter.Scrolls.Skip(1), (view) => { view.ScrollX = scrollX; }); }
+                        { foreach (var view in adapter.Scrolls.Skip(1)) { view.ScrollX = scrollX; } }
                     });
             }
             #endregion
@@ -500,7 +500,7 @@ namespace Syvatec.Droid.Components
 
                 string unique_mapping = mapping;
                 var i = 0;
-                while (adapter.Columns.Where(i2=>i2.MappingName == unique_mapping).Count() > 0)
+                while (adapter.Columns.Where(i2=>i2.UniqueMapping == unique_mapping).Count() > 0)
                     unique_mapping = $"{mapping}:{++i}";
 
                 var column = new ListViewExColumn
