@@ -51,12 +51,9 @@ namespace Syvatec.Droid.Components
 
             EditText _item = new EditTextEx(SyvatecActivity.Activity)
             {
-                InputType = InputTypes.TextFlagNoSuggestions,
+                InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine | InputTypes.TextFlagNoSuggestions,
                 ImeOptions = ImeAction.Next
             };
-            // A single line together with ImeAction.Next makes the enter key move focus to the
-            // next field instead of adding a line break.
-            _item.SetMaxLines(1);
             _item.SetTextSize(ComplexUnitType.Sp, 16);
             _layout.AddView(_item);
             SetBinding(_f, _layout, _layout, _item, index, parent as Syvatec.Droid.Interfaces.IContents);
