@@ -48,7 +48,10 @@ namespace Syvatec.Droid.Fragments
             // the field is then cleared so the tree is not walked twice.
             base.OnDestroy();
 
-            UnbindDrawables(_view);
+            if (_view != null)
+            {
+                UnbindDrawables(_view);
+            }
             _view = null;
         }
 

@@ -197,7 +197,10 @@ namespace Syvatec.Droid.Fragments
             base.OnDestroy();
             // Runs after OnDestroyView, so the view tree is still held by _view and released only
             // now.
-            UnbindDrawables(_view, true, true);
+            if (_view != null)
+            {
+                UnbindDrawables(_view, true, true);
+            }
             _view = null;
         }
 
