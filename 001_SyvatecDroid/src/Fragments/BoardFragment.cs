@@ -85,6 +85,7 @@ namespace Syvatec.Droid.Fragments
                 // again, so they are never attached twice.
                 _toolbar.NavigationClick -= _toolbar_NavigationClick;
                 _toolbarChat.NavigationClick -= _toolbarChat_NavigationClick;
+                _toolbar.NavigationClick -= _toolbar_OpenDrawerClick;
 
                 switch (status)
                 {
@@ -119,7 +120,7 @@ namespace Syvatec.Droid.Fragments
                                 _chatLayout.LayoutParameters = new LinearLayout.LayoutParams(size.X - (int)Resources.GetDimension(Resource.Dimension.board_list_width), LinearLayout.LayoutParams.MatchParent);
                                 ((_listViewChat.Adapter as GroupedChatListAdapter)).IsCompact = true;
                                 _toolbar.NavigationIcon = SyvatecActivity.Activity?.IconDrawer;
-                                _toolbar.NavigationClick += (e, s) => { SyvatecActivity.Activity?.OpenDrawer(false); }; 
+                                _toolbar.NavigationClick += _toolbar_OpenDrawerClick;
                             }
 
                             _toolbarChat.NavigationIcon = null;
@@ -149,6 +150,7 @@ namespace Syvatec.Droid.Fragments
                             _leftBorder.Visibility = ViewStates.Visible;
                             _internalBorder.Visibility = ViewStates.Gone;
                             _sendCamera.Visibility = ViewStates.Gone;
+                            _chatLayout.Visibility = ViewStates.Visible;
                             _toolbar.NavigationClick += _toolbar_NavigationClick;
                             _toolbarChat.NavigationClick += _toolbarChat_NavigationClick;
                             ((_listViewChat.Adapter as GroupedChatListAdapter)).IsCompact = true;
@@ -171,6 +173,7 @@ namespace Syvatec.Droid.Fragments
                             _leftBorder.Visibility = ViewStates.Visible;
                             _internalBorder.Visibility = ViewStates.Gone;
                             _sendCamera.Visibility = ViewModel.IsEmpty ? ViewStates.Visible : ViewStates.Gone; ;
+                            _chatLayout.Visibility = ViewStates.Visible;
                             _toolbar.NavigationClick += _toolbar_NavigationClick;
                             _toolbarChat.NavigationClick += _toolbarChat_NavigationClick;
                             ((_listViewChat.Adapter as GroupedChatListAdapter)).IsCompact = true;
@@ -201,7 +204,7 @@ namespace Syvatec.Droid.Fragments
                             _toolbar.SetNavigationIcon(Resource.Drawable.arrow_left);
                             // In this mode the back arrow closes the whole board screen rather
                             // than switching panes.
-                            _toolbar.NavigationClick += (e, s) => { Close(); };
+                            _toolbar.NavigationClick += _toolbar_NavigationClick;
 
                             _toolbarChat.NavigationIcon = null;
                             _chatLayout.Visibility = ViewStates.Visible;
@@ -438,6 +441,11 @@ namespace Syvatec.Droid.Fragments
         private void _toolbar_NavigationClick(object sender, Android.Support.V7.Widget.Toolbar.NavigationClickEventArgs e)
         {
             Close();
+        }
+
+        private void _toolbar_OpenDrawerClick(object sender, Android.Support.V7.Widget.Toolbar.NavigationClickEventArgs e)
+        {
+            SyvatecActivity.Activity?.OpenDrawer(false);
         }
 
         /// <summary>
@@ -725,25 +733,34 @@ namespace Syvatec.Droid.Fragments
                                     // gets a separate id.
                                     string vbid = Guid.NewGuid().ToString();
 
-                                    await SyvatecService.SendMessageAsync(new jsonWsMessage()
+                                    try
                                     {
-                                        vbid = vbid,
-                                        attachments = result,
-                                        detailconcatattachments = new jsonWsAttachment[]
-                                       {
-                                                 new jsonWsAttachment()
-                                                 {
-                                                          id =  Guid.NewGuid().ToString(),
-                                                            Document = result,
-                                                            vbparentid = vbid
+                                        await SyvatecService.SendMessageAsync(new jsonWsMessage()
+                                        {
+                                            vbid = vbid,
+                                            attachments = result,
+                                            detailconcatattachments = new jsonWsAttachment[]
+                                           {
+                                                     new jsonWsAttachment()
+                                                     {
+                                                              id =  Guid.NewGuid().ToString(),
+                                                                Document = result,
+                                                                vbparentid = vbid
 
-                                                 }
-                                       },
-                                        board_vbid = ViewModel.CurrentBoard.id
-                                    });
-
-                                    message = new SetIsBusyMessage(this, false);
-                                    messenger.Publish(message);
+                                                     }
+                                           },
+                                            board_vbid = ViewModel.CurrentBoard.id
+                                        });
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Mvx.Resolve<IDisplayDialog>().DisplayAlert("Exception", e.Message, "OK");
+                                    }
+                                    finally
+                                    {
+                                        message = new SetIsBusyMessage(this, false);
+                                        messenger.Publish(message);
+                                    }
 
                                 });
                             }
@@ -778,25 +795,34 @@ namespace Syvatec.Droid.Fragments
 
                                     string vbid = Guid.NewGuid().ToString();
 
-                                    await SyvatecService.SendMessageAsync(new jsonWsMessage()
+                                    try
                                     {
-                                        vbid = vbid,
-                                        attachments = result,
-                                        detailconcatattachments = new jsonWsAttachment[]
-                                       {
-                                                 new jsonWsAttachment()
-                                                 {
-                                                          id =  Guid.NewGuid().ToString(),
-                                                            Document = result,
-                                                            vbparentid = vbid
+                                        await SyvatecService.SendMessageAsync(new jsonWsMessage()
+                                        {
+                                            vbid = vbid,
+                                            attachments = result,
+                                            detailconcatattachments = new jsonWsAttachment[]
+                                           {
+                                                     new jsonWsAttachment()
+                                                     {
+                                                              id =  Guid.NewGuid().ToString(),
+                                                                Document = result,
+                                                                vbparentid = vbid
 
-                                                 }
-                                       },
-                                        board_vbid = ViewModel.CurrentBoard.id
-                                    });
-
-                                    message = new SetIsBusyMessage(this, false);
-                                    messenger.Publish(message);
+                                                     }
+                                           },
+                                            board_vbid = ViewModel.CurrentBoard.id
+                                        });
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Mvx.Resolve<IDisplayDialog>().DisplayAlert("Exception", e.Message, "OK");
+                                    }
+                                    finally
+                                    {
+                                        message = new SetIsBusyMessage(this, false);
+                                        messenger.Publish(message);
+                                    }
                                 });
                             }
                             catch (Exception e)
