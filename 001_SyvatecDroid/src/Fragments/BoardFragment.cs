@@ -346,7 +346,8 @@ namespace Syvatec.Droid.Fragments
 
 
             // The activity gets the fragment only after every view field is set, because it may
-            // call Init right away.
+            // call Init right away. The new views are laid out even when the mode stays the same.
+            _status = EBoardStatus.Unknown;
             SyvatecActivity.Activity?.InitChatPanel(this);
 
             // Both lists get context menus so that a long press on a board or a chat item can show

@@ -29,16 +29,19 @@ namespace Syvatec.Droid.Fragments
         private MvvmCross.Platforms.Android.Binding.Views.MvxGridView _gridview = null;
 
         BoardFragment.EBoardStatus _status;
+        private bool _laidOut = false;
         public BoardFragment.EBoardStatus Status { get { return _status; } }
         /// <summary>
-        /// Lays the panel out for a screen mode. A call with the current mode does nothing. It uses
-        /// views found in OnCreateView, so it must run after that.
+        /// Lays the panel out for a screen mode. A call with the current mode does nothing once the
+        /// current views are laid out. It uses views found in OnCreateView, so it must run after
+        /// that.
         /// </summary>
         public void Init(BoardFragment.EBoardStatus status)
         {
-            if (_status != status)
+            if (_status != status || !_laidOut)
             {
                 _status = status;
+                _laidOut = true;
                 // The root is hidden while it is laid out again and shown once the new parameters
                 // are set.
                 _boardRoot.Visibility = ViewStates.Gone;
@@ -95,6 +98,7 @@ namespace Syvatec.Droid.Fragments
             _galleryLayout = view.FindViewById<LinearLayout>(Resource.Id.galleryLayout);
             _gridview = view.FindViewById<MvvmCross.Platforms.Android.Binding.Views.MvxGridView>(Resource.Id.image_gallery_grid);
             // This call comes after the views are found, because Init dereferences them.
+            _laidOut = false;
             SyvatecActivity.Activity?.InitBoardGalleryPanel(this);
 
             ViewModel.ShowDocument += ViewModel_ShowDocument;
