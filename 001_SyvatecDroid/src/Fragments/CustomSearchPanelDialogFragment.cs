@@ -269,6 +269,8 @@ namespace Syvatec.Droid.Fragments
 
             Android.App.Application.SynchronizationContext.Post((_) =>
             {
+                if (_scrollProperty == null)
+                    return;
                 _scrollProperty.ScrollY = 0;
                 _propertyDescription.RequestFocus();
 
@@ -277,6 +279,8 @@ namespace Syvatec.Droid.Fragments
                 {
                     // The delay lets the new list height get measured first. The content counts as
                     // scrollable only when the scroll child is taller than the viewport.
+                    if (_scrollProperty == null || ViewModel == null)
+                        return;
                     ViewModel.IsScrollable = _scrollProperty.GetChildAt(0).Height > _scrollProperty.Height;
                 },50);
             }, null);
@@ -284,6 +288,8 @@ namespace Syvatec.Droid.Fragments
             // refresh breadcrump path
             Android.App.Application.SynchronizationContext.Post((_) =>
             {
+                if (_breadcrumbView == null || ViewModel == null)
+                    return;
                 _breadcrumbView.Path = ViewModel.BreadCrumb;
             }, null);
         }
@@ -294,11 +300,15 @@ namespace Syvatec.Droid.Fragments
             _listView.LayoutParameters.Height = ViewModel.Items.Count * _cellHeight;
             Android.App.Application.SynchronizationContext.Post((_) =>
             {
+                if (_scrollPanel == null)
+                    return;
                 _scrollPanel.ScrollY = 0;
                 _description.RequestFocus();
                 // fix height issue
                 _listView.PostDelayed(() =>
                 {
+                    if (_scrollPanel == null || ViewModel == null)
+                        return;
                     ViewModel.IsScrollable = _scrollPanel.GetChildAt(0).Height > _scrollPanel.Height;
                 }, 50);
             }, null);

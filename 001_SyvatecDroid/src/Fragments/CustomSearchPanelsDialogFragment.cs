@@ -112,12 +112,16 @@ namespace Syvatec.Droid.Fragments
             _listView.LayoutParameters.Height = ViewModel.Items.Count * _cellHeight;
             Android.App.Application.SynchronizationContext.Post((_) =>
             {
+                if (_listView == null)
+                    return;
                 (_listView.Adapter as MvxAdapter).NotifyDataSetInvalidated();
                 // fix height issue
                 _listView.PostDelayed(() => {
                     // The list counts as scrollable when it has more items than whole rows fit in
                     // its height. For example, 700px / 112px gives 6 rows, so 7 or more items
                     // count as scrollable.
+                    if (_listView == null || ViewModel?.Items == null)
+                        return;
                     ViewModel.IsScrollable = (_listView.Height / _cellHeight) < ViewModel.Items.Count;
                 },50);
             }, null);

@@ -41,6 +41,8 @@ namespace Syvatec.Droid.Fragments
             // The 200ms delay lets the list get measured before checking whether its items need
             // scrolling. Rows that fit are height / 72dp, rounded down.
             _listView.PostDelayed(() => {
+                if (ViewModel == null)
+                    return;
                 ViewModel.IsScrollable = (_listView.Height / cellHeight) < ViewModel.Items.Count;
             },200);
 
