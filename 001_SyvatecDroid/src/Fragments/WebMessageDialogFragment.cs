@@ -14,9 +14,17 @@ namespace Syvatec.Droid.Fragments
 		/// </summary>
 		public string Html { get; set; }
 
+		public override void OnSaveInstanceState(Bundle outState)
+		{
+			base.OnSaveInstanceState(outState);
+			outState.PutString("html", Html);
+		}
+
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			if (savedInstanceState != null && Html == null)
+				Html = savedInstanceState.GetString("html");
 
 			View v = inflater.Inflate(Resource.Layout.view_webmessage, container, false);
 
