@@ -21,27 +21,27 @@ namespace Syvatec.Droid
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ImageViewEx);
 
             // Styleable indexes 0 to 2 are URL, resource id and round flag; resource 0 means none.
-            _imageUrl = a.GetString(0);
-            _imageResource = a.GetInt(1, 0);
             IsCircle = a.GetBoolean(2, false);
+            ImageUrl = a.GetString(0);
+            ImageResource = a.GetInt(1, 0);
         }
 
         public ImageViewEx(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ImageViewEx);
 
-            _imageUrl = a.GetString(0);
-            _imageResource = a.GetInt(1, 0);
             IsCircle = a.GetBoolean(2, false);
+            ImageUrl = a.GetString(0);
+            ImageResource = a.GetInt(1, 0);
         }
 
         public ImageViewEx(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
         {
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ImageViewEx);
 
-            _imageUrl = a.GetString(0);
-            _imageResource = a.GetInt(1, 0);
             IsCircle = a.GetBoolean(2, false);
+            ImageUrl = a.GetString(0);
+            ImageResource = a.GetInt(1, 0);
         }
 
         #endregion
