@@ -302,11 +302,13 @@ namespace Syvatec.Droid.Listeners
         }
         View _open = null, _openMenu = null;
         /// <summary>
-        /// Slides the touched row fully open to -_viewWidth. It needs _downView and _downMenu to
-        /// have been set by a Down.
+        /// Slides the touched row fully open to -_viewWidth. It needs _downView to have been set
+        /// by a Down, and does nothing when the touched row has no menu.
         /// </summary>
         public void OpenSwipe()
         {
+            if (_downMenu == null)
+                return;
             Interlocked.Increment(ref _animating);
             // Floating buttons stay hidden while a row is open.
             SetFloatingActionButtonVisibility(ViewStates.Invisible);
@@ -546,7 +548,7 @@ namespace Syvatec.Droid.Listeners
                                                     8);
                             ListView.OnTouchEvent(cancelEvent);
                         }
-                        if (_swiping && _downView != null && _downMenu.Visibility == ViewStates.Visible)
+                        if (_swiping && _downView != null && _downMenu != null && _downMenu.Visibility == ViewStates.Visible)
                         {
                             // Keeps pull-to-refresh from starting during a horizontal drag.
                             if (_refresh != null)
