@@ -199,6 +199,7 @@ namespace Android.Graphics.Drawables
         public virtual void Draw(Canvas canvas) { }
         public virtual void SetAlpha(int alpha) => Alpha = alpha;
         public virtual void SetColorFilter(ColorFilter cf) => ColorFilter = cf;
+        public Rect Bounds { get; } = new Rect();
         protected virtual void OnBoundsChange(Rect bounds) { }
         public void SetCallback(ICallback cb) => Callback = cb;
         public void InvalidateSelf() => Callback?.InvalidateDrawable(this);

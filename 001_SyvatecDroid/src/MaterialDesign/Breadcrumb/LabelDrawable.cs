@@ -133,6 +133,7 @@ namespace Syvatec.Droid.MaterialDesign.Breadcrumb
       set
       {
         _start = value;
+        UpdatePath(Bounds);
         InvalidateSelf();
       }
     }
@@ -147,6 +148,7 @@ namespace Syvatec.Droid.MaterialDesign.Breadcrumb
       set
       {
         _end = value;
+        UpdatePath(Bounds);
         InvalidateSelf();
       }
     }
@@ -161,6 +163,7 @@ namespace Syvatec.Droid.MaterialDesign.Breadcrumb
       set
       {
         _color = value;
+        UpdatePath(Bounds);
         InvalidateSelf();
       }
     }
