@@ -53,9 +53,8 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
 
       public ExpansionPanel(Context context, IAttributeSet attrs) : base(context, attrs)
       {
-         // attrs is not passed on, so XML attributes are ignored by this constructor and the
-         // defaults apply.
-         Init(context, null, 0);
+         // attrs is passed on, so XML attributes set on the panel take effect.
+         Init(context, attrs, 0);
       }
 
       public ExpansionPanel(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
@@ -225,11 +224,11 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
             return;
          }
 
-         // The value from SetDynamicHeight is not assigned here. When it is non-null, the target
-         // is whatever layoutSize already holds.
-         if (SetDynamicHeight != null && SetDynamicHeight() != null)
+         // When the value from SetDynamicHeight is non-null, it becomes the target layoutSize.
+         int? dynamicHeight = SetDynamicHeight?.Invoke();
+         if (dynamicHeight != null)
          {
-            // nothing to do
+            layoutSize = dynamicHeight.Value;
          }
          else
          {
@@ -251,9 +250,10 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
             return;
          }
 
-         if (SetDynamicHeight != null && SetDynamicHeight() != null)
+         int? dynamicHeight = SetDynamicHeight?.Invoke();
+         if (dynamicHeight != null)
          {
-            // nothing to do
+            layoutSize = dynamicHeight.Value;
          }
 
          // A zero or negative duration jumps through Move without animating. This overload does
@@ -309,9 +309,10 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
       public void SetExpanded(bool expanded)
       {
          var state = CurrentPosition;
-         if (expanded && SetDynamicHeight != null && SetDynamicHeight() != null)
+         int? dynamicHeight = expanded ? SetDynamicHeight?.Invoke() : null;
+         if (dynamicHeight != null)
          {
-            // nothing to do
+            layoutSize = dynamicHeight.Value;
          }
          IsExpanded = expanded;
          // Applies at once, with no animation and no listener callbacks.
@@ -417,8 +418,8 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
       private ValueAnimator CreateExpandAnimator(int from, int to, long duration, ITimeInterpolator interpolator)
       {
 
-         // The per-frame scrolling uses parent, so it needs a LinearLayout parent whenever a
-         // scroll view is found.
+         // The per-frame scrolling uses parent, so it only runs with a LinearLayout parent and a
+         // scroll view.
          LinearLayout parent = Parent as LinearLayout;
          // find scrollview
          var scrollview = SyvatecActivity.Activity?.CurrentDynamicFragment?._scrollview;
@@ -451,7 +452,7 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
                View.RequestLayout();
 
                // keep as much component in focused - does bubble up to the dynamic scrollview
-               if (IsVertical && (scrollview != null))
+               if (IsVertical && (scrollview != null) && (parent != null))
                {
                   // scroll is how far the parent's bottom, plus padding, reaches below the visible
                   // area. Example: drawing rect 100..900, parent at window y 700, scroll view at y
@@ -515,7 +516,7 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
                IsExpanded = to > closePosition;
 
                // move back to where the screen was
-               if (IsVertical && (scrollview != null))
+               if (IsVertical && (scrollview != null) && (parent != null))
                {
                   // Posted so the final scroll is measured after the last layout pass has placed
                   // the parent.
