@@ -172,9 +172,9 @@ namespace Syvatec.Droid.MaterialDesign
                   var item = SyvatecService.Service.ActiveFunction.ViewModel.Current.Value.GetItem(_bind[property]);
                   if (item != null)
                   {
-                     if (_selectedItem != item.Value)
+                     if (!object.Equals(SelectedObject, item.Value))
                      {
-                        item.Value = _selectedItem;
+                        item.Value = SelectedObject;
                      }
                   }
                   break;
