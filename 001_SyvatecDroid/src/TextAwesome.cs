@@ -84,20 +84,14 @@ namespace Syvatec.Droid
 
 		private void SetAutoFit(float w, float h)
 		{
-			Rect bounds = new Rect();
-			
-			// Measured at size 1 so the bounds width is the width per pixel of text size, e.g. 0.6
+			// Measured at size 1 so the measured text width is the width per pixel of text size, e.g. 0.6
 			// in a 30px view gives 50px; the height limit is the view height itself.
 			Paint.TextSize = 1;
-            Paint.GetTextBounds(Text, 0, Text.Length, bounds);
 			// Empty text gives zero width, so wScale becomes infinity and the height limit wins.
-			float wScale = w / bounds.Width();
+			float wScale = w / Paint.MeasureText(Text);
 			float hScale = (float)h;
 
 			SetTextSize(ComplexUnitType.Px, Math.Min(wScale, hScale));
-
-			bounds.Dispose();
-			bounds = null;
 		}
 		
 		protected override void OnTextChanged(Java.Lang.ICharSequence text, int start, int lengthBefore, int lengthAfter)
