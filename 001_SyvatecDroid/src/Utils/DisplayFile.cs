@@ -20,9 +20,9 @@ namespace Syvatec.Droid.Utils
     {
         public async Task ShowAsync(string file_name, string extension, System.IO.Stream file_stream)
         {
-            // If SyvatecActivity.Activity is null, the ?. yields a null task, and awaiting it
-            // throws NullReferenceException.
-            await SyvatecActivity.Activity?.CurrentDynamicFragment.ShowAsync(file_name, extension, file_stream);
+            // If SyvatecActivity.Activity is null, the ?. yields a null task, and a completed
+            // task is awaited instead.
+            await (SyvatecActivity.Activity?.CurrentDynamicFragment.ShowAsync(file_name, extension, file_stream) ?? Task.CompletedTask);
         }
     }
 }
