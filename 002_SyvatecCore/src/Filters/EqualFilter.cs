@@ -21,6 +21,8 @@ namespace Syvatec.Core.Filters
                 foreach (var item in (value as _ArrayValue).array.Skip(1))
                 {
                     var after = item.Eval(viewModel, parent);
+                    if ((first == null) != (after == null))
+                        return false;
                     // first is passed by ref, so it may stay converted for the following elements.
                     CastValues(ref first, ref after);
                     if (first is IComparable)

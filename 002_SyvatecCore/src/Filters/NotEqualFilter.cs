@@ -21,6 +21,8 @@ namespace Syvatec.Core.Filters
                 foreach (var item in (value as _ArrayValue).array.Skip(1))
                 {
                     var after = item.Eval(viewModel, parent);
+                    if (first == null && after == null)
+                        return false;
                     CastValues(ref first, ref after);
                     if (first is IComparable)
                         result &= (first as IComparable).CompareTo(after) != 0;
