@@ -253,6 +253,12 @@ namespace Syvatec.Core.Filters
                                     stack.Peek().value = o;
                                     arrayStack--;
                                 }
+                                else if (arrayStack > 0 && stack.Peek().AcceptArrayValue)
+                                {
+                                    // A first-level array reused the accepting node, so only the
+                                    // counter is lowered.
+                                    arrayStack--;
+                                }
                             }
                             break;
                         case JsonToken.EndObject:
