@@ -58,7 +58,7 @@ namespace Syvatec.Core.Filters
                     // Otherwise the top node is discarded and the one beneath decides how to
                     // attach.
                     stack.Pop();
-                    if (stack.Peek().type == IBaseType.logical)
+                    if (stack.Peek().type == IBaseType.@operator)
                     {
                         var operato = stack.Peek() as _Operator;
                         if (operato.IsCreatedByField == false)
