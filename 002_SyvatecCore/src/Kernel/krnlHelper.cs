@@ -200,7 +200,7 @@ namespace Syvatec.Core.Kernel
 			// A null object sorts before any string.
 			if (obj == null)
 				return 1;
-			return obj.CompareTo(str);
+			return -obj.CompareTo(str);
 		}
 
 		public static bool Compare(object a, object b)
