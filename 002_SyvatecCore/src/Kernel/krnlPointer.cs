@@ -38,7 +38,7 @@ namespace Syvatec.Core.Kernel
             {
                 krnlReference oldv = old as krnlReference;
                 // These copies run while _pointer is still null, so AddChild(string, ...) stores
-                // them here without forwarding them to the new target.
+                // them here; they are forwarded to the new target once it is set.
                 foreach (KeyValuePair<string, ConcurrentDictionary<krnlItem, bool>> x in oldv.Children)
                 {
                     foreach (krnlItem z in x.Value.Keys)
@@ -51,7 +51,9 @@ namespace Syvatec.Core.Kernel
                 {
                     foreach (krnlItem z in x.Value.Keys)
                     {
-                        z.ReplacePointer(this, onChange);
+                        // Rebound under its own key, which also takes it off old, so disposing
+                        // old below does not dispose it.
+                        z.ReplacePointer(x.Key, this, onChange);
                     }
                 }
             }
@@ -71,6 +73,13 @@ namespace Syvatec.Core.Kernel
             }
             _pointer = pointer;
             _pointer.AddChild(this);
+            foreach (KeyValuePair<string, ConcurrentDictionary<krnlItem, bool>> d in _otherPointer)
+            {
+                foreach (krnlItem item in d.Value.Keys)
+                {
+                    _pointer.AddChild(d.Key, item);
+                }
+            }
             OnChange = onChange;
             // When no callback is given, the replaced item's callback is kept.
             if (OnChange == null && old.OnChange != null)
