@@ -137,15 +137,15 @@ namespace Syvatec.Core.Rest.Converters
         }
 
         /// <summary>
-        /// Each element must be an object; non-object elements reach PropertyToDictionary with
-        /// null.
+        /// Each element becomes a DynamicObject; non-object elements become empty ones.
         /// </summary>
         private DynamicObject[] PropertyToDictionary(JArray jsonObject)
         {
             return jsonObject.Children().Select(i =>
                 {
                     var dyn = new DynamicObject();
-                    PropertyToDictionary(dyn, i as JObject);
+                    if (i is JObject)
+                        PropertyToDictionary(dyn, i as JObject);
                     return dyn;
                 }).ToArray();
         }
