@@ -17,7 +17,7 @@ namespace Syvatec.Core.Rest.Objects
             {
 				// This checks the declared element type, so elements of a derived disposable type
 				// under a non-disposable T are only cleared.
-				if (typeof(T).GetInterfaces().Contains(typeof(IDisposable)))
+				if (typeof(IDisposable).IsAssignableFrom(typeof(T)))
 				{
 					for (int i = 0; i < array.Length; i++)
 					{
@@ -49,7 +49,7 @@ namespace Syvatec.Core.Rest.Objects
         {
             if (dict != null)
             {
-                if (typeof(U).GetInterfaces().Contains(typeof(IDisposable)))
+                if (typeof(IDisposable).IsAssignableFrom(typeof(U)))
                 {
                     foreach (var val in dict.Values)
                     {
@@ -73,7 +73,7 @@ namespace Syvatec.Core.Rest.Objects
         {
             if (list != null)
             {
-                if (typeof(T).GetInterfaces().Contains(typeof(IDisposable)))
+                if (typeof(IDisposable).IsAssignableFrom(typeof(T)))
                 {
                     foreach (var entry in list)
                     {
