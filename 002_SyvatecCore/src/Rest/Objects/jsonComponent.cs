@@ -47,20 +47,22 @@ namespace Syvatec.Core.Rest.Objects
                 formatref = other.formatref;
             if (string.IsNullOrEmpty(onchange))
                 onchange = other.onchange;
+            inheritedActions = other.actions;
             // With no local actions the template's array is shared as is.
             if (actions == null)
                 actions = other.actions;
             else
             {
-                // Throws on two local actions with the same title or a null title.
-                var allCommands = actions.ToDictionary(i => i.title.Value.ToString(), i => i);
+                // The first local action with a given title supplies the key; untitled ones add none.
+                var allCommands = actions.Where(i => i.title?.Value != null).GroupBy(i => i.title.Value.ToString()).ToDictionary(g => g.Key, g => g.First());
                 var result = actions.ToList();
                 if (other.actions != null)
                     foreach (var item in other.actions)
                     {
                         // Lookup keys come from title.Value while this check uses
-                        // title.ToString(); a template action is added only when no key matches.
-                        if (!allCommands.ContainsKey(item.title.ToString()))
+                        // title.ToString(); a template action is added when untitled or when no
+                        // key matches.
+                        if (item.title?.Value == null || !allCommands.ContainsKey(item.title.ToString()))
                             result.Add(item);
                     }
                 // Actions without an action name are dropped after merging, both local and
@@ -68,6 +70,8 @@ namespace Syvatec.Core.Rest.Objects
                 actions = result.Where(i => !string.IsNullOrEmpty(i.action)).ToArray();
             }
         }
+
+        private jsonComponent_Command[] inheritedActions;
 
         private bool disposed = false;
 
@@ -83,12 +87,14 @@ namespace Syvatec.Core.Rest.Objects
                     additionalproperties?.Dispose();
                     title?.Dispose();
 
-                    // Each action is disposed before the array, which may be shared with the
-                    // template.
+                    // Each owned action is disposed before the array; those taken from the
+                    // template, and any array holding them, are left to the template.
                     if (actions != null)
                         foreach (var item in actions)
-                            item.Dispose();
-                    actions?.Dispose();
+                            if (inheritedActions == null || !inheritedActions.Contains(item))
+                                item.Dispose();
+                    if (inheritedActions == null)
+                        actions?.Dispose();
                 }
 
                 bind = null;
