@@ -132,9 +132,9 @@ namespace Syvatec.Core.Rest.Objects
                 source = other.source;
             if (icontype==0)
                 icontype = other.icontype;
-            // submit stands for unset here rather than the zero value unknown, so an explicit
-            // submit is replaced by the template's type.
-            if (type== jsonComponent_Command.EActionLinkType.submit)
+            // The zero value unknown stands for unset here, so an explicit
+            // submit is kept and an unset type comes from the template.
+            if (type== jsonComponent_Command.EActionLinkType.unknown)
                 type = other.type;
         }
 
