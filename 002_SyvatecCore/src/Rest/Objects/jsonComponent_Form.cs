@@ -33,7 +33,10 @@ namespace Syvatec.Core.Rest.Objects
 
             // The fields array is shared with the template, not copied.
             if (formfields==null && other.formfields!=null)
+            {
                 formfields = other.formfields;
+                formfieldsShared = true;
+            }
             // Conditions are cloned so each form can dispose its own.
             if (info==null && other.info!=null)
                 info = SyvatecFilter.Clone(other.info);
@@ -42,6 +45,7 @@ namespace Syvatec.Core.Rest.Objects
         }
 
         private bool disposed = false;
+        private bool formfieldsShared = false;
 
         protected override void Dispose(bool disposing)
         {
@@ -49,8 +53,9 @@ namespace Syvatec.Core.Rest.Objects
             {
                 if (disposing)
                 {
-                    // Disposes fields that may still be held by the template.
-                    formfields?.Dispose();
+                    // Fields shared with a template are left for the template to dispose.
+                    if (!formfieldsShared)
+                        formfields?.Dispose();
                     info?.Dispose();
                     _readonly?.Dispose();
                 }
