@@ -49,10 +49,15 @@ namespace Syvatec.Core.Rest.Objects
                 status = other.status;
             if (string.IsNullOrEmpty(format))
                 format = other.format;
-            // Fields are shared with the template, so disposing them here reaches the template.
+            // Fields are shared with the template and are left for the template to dispose.
             if (formfields==null)
+            {
                 formfields = other.formfields;
+                sharedFields = formfields != null;
+            }
         }
+
+        private bool sharedFields = false;
 
         private bool disposed = false;
 
@@ -62,7 +67,8 @@ namespace Syvatec.Core.Rest.Objects
             {
                 if (disposing)
                 {
-                    formfields?.Dispose();
+                    if (!sharedFields)
+                        formfields?.Dispose();
                 }
 
                 format = null;

@@ -54,7 +54,10 @@ namespace Syvatec.Core.Rest.Objects
                 invalidate = other.invalidate;
             // Always replaces search fields with the template's array, shared rather than copied.
             searchablefields = other.searchablefields;
+            sharedFields = searchablefields != null;
         }
+
+        private bool sharedFields = false;
 
         private bool disposed = false;
 
@@ -64,8 +67,9 @@ namespace Syvatec.Core.Rest.Objects
             {
                 if (disposing)
                 {
-                    // May dispose an array the template still holds.
-                    searchablefields?.Dispose();
+                    // An array shared with the template is left for the template to dispose.
+                    if (!sharedFields)
+                        searchablefields?.Dispose();
                 }
 
                 itemssourceref = null;

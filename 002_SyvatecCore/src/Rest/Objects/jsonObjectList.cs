@@ -70,7 +70,10 @@ namespace Syvatec.Core.Rest.Objects
                 dynamic = other.dynamic;
             // The template's array is shared, not copied, so both objects refer to the same items.
             if (viewlistitems==null)
+            {
                 viewlistitems = other.viewlistitems;
+                sharedItems = viewlistitems != null;
+            }
             if (string.IsNullOrEmpty(format))
                 format = other.format;
             // Null check only: an empty string given in JSON is kept and not replaced.
@@ -82,6 +85,8 @@ namespace Syvatec.Core.Rest.Objects
                 lastrecord = other.lastrecord;
         }
 
+        private bool sharedItems = false;
+
         private bool disposed = false;
 
         protected override void Dispose(bool disposing)
@@ -90,9 +95,10 @@ namespace Syvatec.Core.Rest.Objects
             {
                 if (disposing)
                 {
-                    // Items are shared with the template after Clone, so disposing here reaches
-                    // the template too.
-                    viewlistitems?.Dispose();
+                    // Items shared with the template after Clone are left for the template to
+                    // dispose.
+                    if (!sharedItems)
+                        viewlistitems?.Dispose();
                 }
 
                 selected = null;

@@ -58,7 +58,10 @@ namespace Syvatec.Core.Rest.Objects
             // Search fields are always replaced by the template's array, and the same array
             // instance is shared, not copied.
             searchablefields = other.searchablefields;
+            sharedFields = searchablefields != null;
         }
+
+        private bool sharedFields = false;
 
         private bool disposed = false;
 
@@ -68,8 +71,9 @@ namespace Syvatec.Core.Rest.Objects
             {
                 if (disposing)
                 {
-                    // Disposing the shared array also affects the template it came from.
-                    searchablefields?.Dispose();
+                    // An array shared with the template is left for the template to dispose.
+                    if (!sharedFields)
+                        searchablefields?.Dispose();
                 }
 
                 itemssourceref = null;
