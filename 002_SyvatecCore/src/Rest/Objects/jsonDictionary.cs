@@ -126,6 +126,7 @@ namespace Syvatec.Core.Rest.Objects
         {
             Items.Clear();
             Keys.Clear();
+            Interlocked.Exchange(ref internal_index, -1);
         }
 
         public bool Contains(object value)
@@ -137,7 +138,7 @@ namespace Syvatec.Core.Rest.Objects
 
         public int IndexOf(object value)
         {
-            return Keys.Where(i => i.Value == value as string).Select(i => i.Key).First();
+            return Keys.Where(i => i.Value == value as string).Select(i => i.Key).DefaultIfEmpty(-1).First();
         }
 
         public void Insert(int index, object value)
@@ -150,7 +151,12 @@ namespace Syvatec.Core.Rest.Objects
             Items.TryRemove(value as string, out _);
 
             var index = IndexOf(value);
-            Keys.TryRemove(index, out _);
+            if (Keys.TryRemove(index, out _))
+            {
+                for (int i = index + 1; Keys.TryRemove(i, out var key); i++)
+                    Keys[i - 1] = key;
+                Interlocked.Decrement(ref internal_index);
+            }
         }
 
         public void RemoveAt(int index)
