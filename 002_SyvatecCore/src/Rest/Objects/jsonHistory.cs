@@ -73,8 +73,9 @@ namespace Syvatec.Core.Rest.Objects
         {
             if (!disposed)
             {
-                foreach (var item in _object)
-                    item.Dispose();
+                if (_object != null)
+                    foreach (var item in _object)
+                        item.Dispose();
                 _object = null;
                 id = null;
                 _class = null;
@@ -179,6 +180,8 @@ namespace Syvatec.Core.Rest.Objects
                 {
                     foreach (var p in ((JObject)oitem).Properties())
                     {
+                        if (!(p.Value is JObject))
+                            continue;
                         // Overwritten for every section of every element, so the last one wins. It
                         // becomes null if that section has no "_class".
                         item._class = (string)((JObject)p.Value).Properties().Where(i=>i.Name == "_class").FirstOrDefault()?.Value;
