@@ -153,7 +153,7 @@ namespace Syvatec.Core.Rest.Objects
 
                     // Each field read by the expression is registered as a dependency of this
                     // field.
-                    if (filter.Dependencies.Count > 0)
+                    if (filter != null && filter.Dependencies.Count > 0)
                         foreach (string dependency in filter.Dependencies)
                             viewModel.AddDependency(prop.name, dependency);
                 }
