@@ -37,6 +37,7 @@ namespace Syvatec.Core.ViewModels
 
         private jsonCustomSearchPanel _panel;
         private jsonSubProperty _mainSubProperty;
+        private Task _mainSubPropertyLoad;
         private string _description, _descriptionError;
         private DynamicObject[] _users, _userGroups;
         private string _customFilter, _customFilterError;
@@ -157,10 +158,10 @@ namespace Syvatec.Core.ViewModels
 
             IsBusy = true;
             // The root sub-properties load in the background and Prepare does not wait for them.
-            // EditProperty is false here, so the result goes to _mainSubProperty.
-            Task.Run(async () =>
+            // The result always goes to _mainSubProperty; DoShow waits for it before editing.
+            _mainSubPropertyLoad = Task.Run(async () =>
             {
-                await SetPropertyItems(_panel.classname);
+                _mainSubProperty = await _syvatecService.GetSubPropertiesAsync(_panel.classname);
             });
 
             Description = _panel.description;
@@ -506,6 +507,7 @@ namespace Syvatec.Core.ViewModels
                 // from that task.
                 Task.Run(async () =>
                 {
+                    await _mainSubPropertyLoad;
                     EditProperty = true;
 
                     if (!string.IsNullOrEmpty(item.name))
@@ -729,8 +731,8 @@ namespace Syvatec.Core.ViewModels
         }
 
         /// <summary>
-        /// Outside property mode the result is only cached as the root list. Prepare relies on this
-        /// to fill _mainSubProperty while EditProperty is still false.
+        /// Outside property mode the result is only cached as the root list. Prepare fills
+        /// _mainSubProperty directly.
         /// </summary>
         private async Task SetPropertyItems(string _class)
         {
@@ -756,13 +758,13 @@ namespace Syvatec.Core.ViewModels
 
         public MvxCommand BackCommand { get { _backCommand = _backCommand ?? new MvxCommand(DoBack); return _backCommand; } }
 
-        private void DoBack()
+        private async void DoBack()
         {
             IsBusy = true;
 
             try
             {
-                Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     // At the root, or at the depth the edited property opened with, Back ends
                     // editing. Otherwise it pops one level and reloads that level's
@@ -783,7 +785,8 @@ namespace Syvatec.Core.ViewModels
                         _navTitle.Pop();
                         _navProperty.Pop();
                         var _class = _panel.classname + "." + string.Join(".", _navProperty.Reverse().ToArray());
-                        SetPropertyItems(_class);
+                        if (_navProperty.Count == 0) SetPropertyItems(_mainSubProperty);
+                        else await SetPropertyItems(_class);
                     }
                 });
             }
