@@ -139,22 +139,22 @@ namespace Syvatec.Core.ViewModels
         {
             bool MandatoryChanged = false;
 
-            Parallel.ForEach(_notifychange[key], async (name) =>
+            Parallel.ForEach(_notifychange[key], (name) =>
             {
                 try
                 {
-                    await Mvx.Resolve<MvvmCross.Base.IMvxMainThreadAsyncDispatcher>().ExecuteOnMainThreadAsync(() =>
+                    Mvx.Resolve<MvvmCross.Base.IMvxMainThreadAsyncDispatcher>().ExecuteOnMainThreadAsync(() =>
                     {
                         _dynamicViewModel.Current.DirectBind(name, Sender[name], out bool mandatory);
 
                         if (mandatory)
                             MandatoryChanged = true;
-                    }, true);
+                    }, true).GetAwaiter().GetResult();
 
                     // Waits, polling every 25 ms, until the shared Sync counter is back to zero
                     // before following this field's own dependents.
                     while (!Sync.InIdle)
-                        await Task.Delay(25);
+                        Thread.Sleep(25);
                     // Skips the field that triggered this pass so a field listed as its own
                     // dependent does not recurse into itself.
                     if (key != name)
