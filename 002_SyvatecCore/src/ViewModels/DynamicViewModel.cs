@@ -277,12 +277,14 @@ namespace Syvatec.Core.ViewModels
             }
 
             // Every path after this publishes IsBusy false again, so the busy state is cleared on
-            // early returns too; an exception inside the task would leave it set.
+            // early returns and exceptions too.
             var message = new SetIsBusyMessage(this, true);
             Mvx.Resolve<IMvxMessenger>().Publish(message);
 
             Task.Run(async () =>
             {
+                try
+                {
                 // Cancel skips syncing and validation so it still works on an invalid or disabled
                 // form.
                 if (action.type != jsonComponent_Command.EActionLinkType.cancel)
@@ -298,7 +300,7 @@ namespace Syvatec.Core.ViewModels
                     // enabled and IsValid checks read its result.
                     await Mvx.Resolve<IMvxMainThreadAsyncDispatcher>().ExecuteOnMainThreadAsync(async () =>
                     {
-                        await Current?.Controller?.Validate(false);
+                        await (Current?.Controller?.Validate(false) ?? Task.CompletedTask);
                         RaiseAllPropertiesChanged();
                     });
 
@@ -325,6 +327,13 @@ namespace Syvatec.Core.ViewModels
                 await _syvatecService.EngageAction(action.action, action.parameters, null, null);
                 message.IsBusy = false;
                 Mvx.Resolve<IMvxMessenger>().Publish(message);
+                }
+                catch (Exception)
+                {
+                    message.IsBusy = false;
+                    Mvx.Resolve<IMvxMessenger>().Publish(message);
+                    throw;
+                }
             });
         }
 
