@@ -223,7 +223,7 @@ namespace Syvatec.Core.ViewModels
 			{
 				// In this mode the list is the service's running functions, and the empty case
 				// shows its own subtitle.
-				items = _syvatecService.CurrentApplication.RunningFunctions;
+				items = _syvatecService.CurrentApplication?.RunningFunctions ?? new List<FunctionItem>();
 				SubTitle = string.Empty;
 
 				if (items.Count == 0)
