@@ -167,9 +167,8 @@ namespace Syvatec.Core.ViewModels
       {
         foreach (var item in _binding[key])
         {
-          // This is overwritten for each binding, so it holds the result for the last one
-          // enumerated.
-          isMandatory = item.Property == Interfaces.EBindingProperties.ismandatory;
+          // This is set when any binding of the key is the mandatory one.
+          isMandatory |= item.Property == Interfaces.EBindingProperties.ismandatory;
           item.View?.DirectBind(item.Property, value, false);
           App.DebugOutput?.LogRoutine($"{item.Property.ToString()} {item.View?.GetType().Name} {value ?? "null"}");
         }
