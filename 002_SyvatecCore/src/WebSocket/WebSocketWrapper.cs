@@ -106,7 +106,7 @@ namespace Syvatec.Core.WebSocket
                 await _ws.ConnectAsync(_uri, _cancellationToken);
             } catch (Exception ex)
             {
-                var x = ex.Message;
+                CallOnError(ex);
             }
             if (_ws.State == WebSocketState.Open)
             {
@@ -232,15 +232,21 @@ namespace Syvatec.Core.WebSocket
         }
 
         /// <summary>
-        /// Each loop first checks the reconnect window, then asks to enter Reconnecting. A
-        /// DoConnect call that returns ends the loop, whether or not the socket opened; DoConnect
-        /// reports Disconnected itself when it fails. The delay runs only after an error other than
-        /// cancellation.
+        /// Each loop first checks the reconnect window, then asks to enter Reconnecting. If that is
+        /// refused, Disconnected is reported and the loop ends. The loop ends once the socket opens
+        /// or the token is cancelled; DoConnect reports Disconnected itself when it fails. The delay
+        /// runs after a failed connect or an error other than cancellation.
         /// </summary>
         async void DoReconnect()
         {
-            while (await VerifyLastActive() && EnsureReconnecting())
+            while (await VerifyLastActive())
             {
+                if (!EnsureReconnecting())
+                {
+                    if (State != WebSocketService.ConnectionState.Disconnected)
+                        CallOnDisconnected();
+                    break;
+                }
                 try
                 {
                     _ws.Abort();
@@ -248,7 +254,8 @@ namespace Syvatec.Core.WebSocket
                     _ws = null;
 
                     await DoConnect();
-                    break;
+                    if (_ws.State == WebSocketState.Open || _cancellationToken.IsCancellationRequested)
+                        break;
                 }
                 catch (OperationCanceledException) { break; }
                 catch (Exception ex) { CallOnError(ex); }
