@@ -15,6 +15,8 @@ namespace Syvatec.Core.Tests
 
         [Theory]
         [InlineData(@"{""&amount"": {""$gt"": 10}}", true)]
+        [InlineData(@"{""&amount"": {""$gt"": 10, ""$lt"": 11}}", false)]
+        [InlineData(@"{""&amount"": {""$in"": [12, 13]}, ""&count"": {""$in"": [4]}}", true)]
         [InlineData(@"{""$and"": [{""&amount"": {""$lt"": 20}}, {""&name"": {""$regex"": ""^acme"", ""$ne"": ""x""}}]}", false)]
         [InlineData(@"{""&name"": {""$in"": [""/Ltd$/"", ""Other""]}}", true)]
         [InlineData(@"{""$add"": [""&amount"", 3]}", 15.0)]
@@ -33,7 +35,8 @@ namespace Syvatec.Core.Tests
 
         /// <summary>
         /// Pointers read and write through to the object they point at, also into nested objects
-        /// and array slots, and a pointer to a name that does not exist yet is bound once it is added.
+        /// and array slots, a pointer to a name that does not exist yet is bound once it is added, and a pointer
+        /// into a reference follows it when the reference is pointed elsewhere.
         /// </summary>
         [Fact]
         public void References_FollowTheirSource()
@@ -60,6 +63,13 @@ namespace Syvatec.Core.Tests
             TestHost.WaitFor(() => Equals(form["later"], 7));
             form["late"] = 8;
             Assert.Equal(8, form["later"]);
+
+            form.Add("cust", new DynamicObject { { "city", "Bern" } });
+            form.AddPointerOf("custcity", "cust.city");
+            function.Add("fcust", new DynamicObject { { "city", "Basel" } });
+            form.AddPointerOf("cust", "fcust");
+            function["fcust.city"] = "Zug";
+            Assert.Equal("Zug", form["custcity"]);
         }
 
         /// <summary>

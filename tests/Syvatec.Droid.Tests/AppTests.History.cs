@@ -23,13 +23,15 @@ namespace Syvatec.Droid.Tests
             Has("name | Hispania Textil S.L.", Do("type action_search Hispania"));
         }
 
-        /// <summary>A new panel is saved and listed; run, its field filters the list; its row's swipe delete removes it.</summary>
+        /// <summary>A new panel is saved and listed (back from a property's level shows the root properties again); run, its
+        /// field filters the list; its row's swipe delete removes it.</summary>
         [Fact]
         public void SearchPanels_CreateRunAndDelete()
         {
             OpenCustomers();
-            Do("menu Search panels", "tap Add Custom Search Panel", "type cs_description By name",
-                "tap Add property", "tap Name", "tap csp_save");
+            Do("menu Search panels", "tap Add Custom Search Panel", "type cs_description By name", "tap Add property");
+            Has("prop_list (12 rows)", Do("tap Country", "tap csp_back"));
+            Do("tap Name", "tap csp_save");
             Has("| By name", Do("tap csp_save"));
             var s = Do("tap cs_close", "type Name Veneta Ceramiche S.r.l.");
             Has("ListViewEx (1 rows)", s);
