@@ -2116,7 +2116,7 @@ namespace Syvatec.Droid {
 			public const int MyTheme_Splash = 0x7f0d0001;
 		}
 		
-		// Arrays filled in Resource.2.designer.cs; indexes into them as the views read them.
+		// Arrays filled in Resource.Styleable.designer.cs; indexes into them as the views read them.
 		public partial class Styleable {
 			public static int[] ActionBar;
 			public static int[] ActionBarLayout;
