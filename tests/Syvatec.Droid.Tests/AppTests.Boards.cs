@@ -1,4 +1,4 @@
-// Message boards (J7), notification messages (J8), the web message dialog (J9) and board attachments (J13), run
+// Message boards, notification messages, the web message dialog and board attachments, run
 // through the start as a user would. Each test has a server of its own: reading and writing messages changes the
 // unread state the others start from.
 using System;

@@ -1,11 +1,11 @@
-// Jobs 14 and 17: the developer tab's statement trace, and closing a running function from the Running tab.
+// The developer tab's statement trace, and closing a running function from the Running tab.
 using Xunit;
 
 namespace Syvatec.Droid.Tests
 {
     public sealed partial class AppTests
     {
-        /// <summary>J14: with the Dev tab's switch on, the statements each action ran are traced; the trace pauses the form until it
+        /// <summary>With the Dev tab's switch on, the statements each action ran are traced; the trace pauses the form until it
         /// is closed, clears, and is handed to an e-mail app for the debug e-mail.</summary>
         [Fact]
         public void DebugTrace_ShowsTheStatements_PausesAndIsSent()
@@ -25,7 +25,7 @@ namespace Syvatec.Droid.Tests
             Has("name(\"ACME Corp.\")", s.Substring(s.IndexOf("-- request")));
         }
 
-        /// <summary>J17: a running function's context menu closes it; the other one keeps working.</summary>
+        /// <summary>A running function's context menu closes it; the other one keeps working.</summary>
         [Fact]
         public void RunningTab_Close_ClosesThatFunction()
         {

@@ -1,4 +1,4 @@
-// Jobs 6, 12 and 13: the server-defined forms of the functions "customers" and "orders", driven through the start.
+// The server-defined forms of the functions "customers" and "orders", driven through the start.
 using System.IO;
 using Xunit;
 
@@ -12,7 +12,7 @@ namespace Syvatec.Droid.Tests
             return Do("tap CRM", "tap Master data", "tap Customers", "wait ACME Corp.");
         }
 
-        /// <summary>J6: a new record is checked (required, pattern, range) before the save goes out; saved, the list shows it.</summary>
+        /// <summary>A new record is checked (required, pattern, range) before the save goes out; saved, the list shows it.</summary>
         [Fact]
         public void Form_NewCustomer_IsValidatedThenSavedIntoTheList()
         {
@@ -31,7 +31,7 @@ namespace Syvatec.Droid.Tests
             Has("Test \"Six\" | 100 | T6", s);
         }
 
-        /// <summary>J6: a row opens its record with every field filled; a change is saved; the sub-function returns to it.</summary>
+        /// <summary>A row opens its record with every field filled; a change is saved; the sub-function returns to it.</summary>
         [Fact]
         public void Form_OpenRow_ShowsTheRecordAndSavesIt()
         {
@@ -54,7 +54,7 @@ namespace Syvatec.Droid.Tests
             Has("[1] Customers", Do("menu Close"));
         }
 
-        /// <summary>J6: the orders list is paged by the server; scrolling past the first page loads the next one.</summary>
+        /// <summary>The orders list is paged by the server; scrolling past the first page loads the next one.</summary>
         [Fact]
         public void Form_Orders_LoadsTheNextPage()
         {
@@ -64,7 +64,7 @@ namespace Syvatec.Droid.Tests
             Has("[19] 2024-020", s);
         }
 
-        /// <summary>J12: the print call returns a PDF, written to a file and handed to a viewer.</summary>
+        /// <summary>The print call returns a PDF, written to a file and handed to a viewer.</summary>
         [Fact]
         public void Form_Print_HandsThePdfToAViewer()
         {
@@ -74,7 +74,7 @@ namespace Syvatec.Droid.Tests
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(_data, "Documents", "vCustomer.pdf")));
         }
 
-        /// <summary>J13: the file picked for an attachment field is uploaded and the field shows it.</summary>
+        /// <summary>The file picked for an attachment field is uploaded and the field shows it.</summary>
         [Fact]
         public void Form_Attachment_UploadsThePickedFile()
         {

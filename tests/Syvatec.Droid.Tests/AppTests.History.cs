@@ -1,4 +1,4 @@
-// J10 (history of a record, trash of a class) and J11 (custom search panels), driven through the start as a user would.
+// History of a record, trash of a class and custom search panels, driven through the start as a user would.
 using System;
 using Xunit;
 
