@@ -5,7 +5,9 @@ using System;
 using System.IO;
 using System.Linq;
 using AndroidHost;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Syvatec.Droid.Tests
@@ -126,6 +128,12 @@ namespace Syvatec.Droid.Tests
             Has("/shot.png", s);
             // Back leaves the viewer, closes the drawer (open since the login), then the gallery.
             Has("toolbar_chat \"Customer discussion: ACME Corp.\"", Do("back", "back", "back"));
+
+            // A send the server refuses (alice was taken off the board meanwhile) is told, and the app is not left busy.
+            server.Services.GetRequiredService<SyvatecServer.Server>().Store.EnvOf("PROD").Boards.Single(b => (string)b["id"] == "B-2")["recipients"] = new JsonArray("bob");
+            s = Do("tap layout_chat_attachment", "dialog Gallery", "dialog " + png);
+            Has("-- dialog \"Exception\": Unknown board 'B-2'", s);
+            HasNot("syvatec_busy", s);
         }
 
         [Fact]
