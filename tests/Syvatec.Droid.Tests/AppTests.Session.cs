@@ -1,6 +1,9 @@
 // Session jobs run through the start as a user would: stored-token resume, connection light, function search and
 // running functions, the developer tab, and the crash report of the previous run.
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using AndroidHost;
 using Xunit;
 
@@ -41,11 +44,25 @@ namespace Syvatec.Droid.Tests
             HasNot("login_busy", Do("dialog OK"));
         }
 
+        /// <summary>The light is green once the socket is open, red when the server is gone, and green again once it is
+        /// back within the reconnect window.</summary>
         [Fact]
         public void ConnectionLight_TurnsGreenOnceTheSocketIsOpen()
         {
-            LogIn("alice");
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var urls = new[] { "--urls", "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port };
+            probe.Stop();
+            var server = SyvatecServer.ServerApp.Create(urls);
+            server.StartAsync().Wait();
+            LogIn("alice", Authority(server));
             Has("app_connection \"<f111>\" (color #FF00C000)", Do("wait (color #FF00C000)"));
+            server.StopAsync(new CancellationToken(true)).Wait();
+            Do("wait (color #FFC00000)");
+            server = SyvatecServer.ServerApp.Create(urls);
+            server.StartAsync().Wait();
+            Do("wait (color #FF00C000) 20");
+            server.StopAsync(new CancellationToken(true)).Wait();
         }
 
         [Fact]
