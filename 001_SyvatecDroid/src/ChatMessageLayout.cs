@@ -32,11 +32,11 @@ namespace Syvatec.Droid
 
             // IsTitle is set before IsMine, but the IsMine setter clears isTitle, so title layouts
             // declared in XML end up not being titles.
-            IsTitle = a.GetBoolean(3, false);
-            IsMine = a.GetBoolean(2, false);
-            ShapeColor = a.GetColor(0, (int)Color.White);
-            IsFirst = a.GetBoolean(1, false);
-            NoShadow = a.GetBoolean(4, false);
+            IsTitle = a.GetBoolean(Resource.Styleable.ChatMessageLayout_isTitle, false);
+            IsMine = a.GetBoolean(Resource.Styleable.ChatMessageLayout_isMine, false);
+            ShapeColor = a.GetColor(Resource.Styleable.ChatMessageLayout_bubbleColor, (int)Color.White);
+            IsFirst = a.GetBoolean(Resource.Styleable.ChatMessageLayout_isFirst, false);
+            NoShadow = a.GetBoolean(Resource.Styleable.ChatMessageLayout_noShadow, false);
 
             SetWillNotDraw(false);
         }
@@ -47,11 +47,11 @@ namespace Syvatec.Droid
 
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ChatMessageLayout);
 
-            IsTitle = a.GetBoolean(3, false);
-            IsMine = a.GetBoolean(2, false);
-            ShapeColor = a.GetColor(0, (int)Color.White);
-            IsFirst = a.GetBoolean(1, false);
-            NoShadow = a.GetBoolean(4, false);
+            IsTitle = a.GetBoolean(Resource.Styleable.ChatMessageLayout_isTitle, false);
+            IsMine = a.GetBoolean(Resource.Styleable.ChatMessageLayout_isMine, false);
+            ShapeColor = a.GetColor(Resource.Styleable.ChatMessageLayout_bubbleColor, (int)Color.White);
+            IsFirst = a.GetBoolean(Resource.Styleable.ChatMessageLayout_isFirst, false);
+            NoShadow = a.GetBoolean(Resource.Styleable.ChatMessageLayout_noShadow, false);
 
             SetWillNotDraw(false);
         }

@@ -166,7 +166,7 @@ namespace Syvatec.Droid
         {
             _dateFormat = Mvx.Resolve<ISyvatecService>().UserInfo.dateformat;
 
-            DropdownIcon = Context.GetString(2131492917);
+            DropdownIcon = Context.GetString(Resource.String.icon_caret);
 
             SetReadOnly();
         }

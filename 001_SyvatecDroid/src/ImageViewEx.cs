@@ -20,28 +20,28 @@ namespace Syvatec.Droid
         {
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ImageViewEx);
 
-            // Styleable indexes 0 to 2 are URL, resource id and round flag; resource 0 means none.
-            IsCircle = a.GetBoolean(2, false);
-            ImageUrl = a.GetString(0);
-            ImageResource = a.GetInt(1, 0);
+            // Resource 0 means none.
+            IsCircle = a.GetBoolean(Resource.Styleable.ImageViewEx_imageUrlRound, false);
+            ImageUrl = a.GetString(Resource.Styleable.ImageViewEx_imageUrl);
+            ImageResource = a.GetInt(Resource.Styleable.ImageViewEx_imageUrlResource, 0);
         }
 
         public ImageViewEx(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ImageViewEx);
 
-            IsCircle = a.GetBoolean(2, false);
-            ImageUrl = a.GetString(0);
-            ImageResource = a.GetInt(1, 0);
+            IsCircle = a.GetBoolean(Resource.Styleable.ImageViewEx_imageUrlRound, false);
+            ImageUrl = a.GetString(Resource.Styleable.ImageViewEx_imageUrl);
+            ImageResource = a.GetInt(Resource.Styleable.ImageViewEx_imageUrlResource, 0);
         }
 
         public ImageViewEx(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
         {
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ImageViewEx);
 
-            IsCircle = a.GetBoolean(2, false);
-            ImageUrl = a.GetString(0);
-            ImageResource = a.GetInt(1, 0);
+            IsCircle = a.GetBoolean(Resource.Styleable.ImageViewEx_imageUrlRound, false);
+            ImageUrl = a.GetString(Resource.Styleable.ImageViewEx_imageUrl);
+            ImageResource = a.GetInt(Resource.Styleable.ImageViewEx_imageUrlResource, 0);
         }
 
         #endregion

@@ -127,14 +127,14 @@ namespace Syvatec.Droid
         public LinearLayoutEx(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             var ta = context.ObtainStyledAttributes(attrs, Resource.Styleable.LinearLayoutEx);
-            mMaxWidth = ta.GetDimensionPixelSize(0, int.MaxValue);
-            mMaxHeight = ta.GetDimensionPixelSize(1, int.MaxValue);
-            mMaxWidthPerc = ta.GetFraction(2, 1, 1, float.MaxValue);
-            mMaxHeightPerc = ta.GetFraction(3, 1, 1, float.MaxValue);
-            mMinWidth = ta.GetDimensionPixelSize(4, int.MaxValue);
-            mMinHeight = ta.GetDimensionPixelSize(5, int.MaxValue);
-            mMinWidthPerc = ta.GetFraction(6, 1, 1, float.MaxValue);
-            mMinHeightPerc = ta.GetFraction(7, 1, 1, float.MaxValue);
+            mMaxWidth = ta.GetDimensionPixelSize(Resource.Styleable.LinearLayoutEx_llxA_maxWidth, int.MaxValue);
+            mMaxHeight = ta.GetDimensionPixelSize(Resource.Styleable.LinearLayoutEx_llxB_maxHeight, int.MaxValue);
+            mMaxWidthPerc = ta.GetFraction(Resource.Styleable.LinearLayoutEx_llxC_maxWidthPerc, 1, 1, float.MaxValue);
+            mMaxHeightPerc = ta.GetFraction(Resource.Styleable.LinearLayoutEx_llxD_maxHeightPerc, 1, 1, float.MaxValue);
+            mMinWidth = ta.GetDimensionPixelSize(Resource.Styleable.LinearLayoutEx_llxE_minWidth, int.MaxValue);
+            mMinHeight = ta.GetDimensionPixelSize(Resource.Styleable.LinearLayoutEx_llxF_minHeight, int.MaxValue);
+            mMinWidthPerc = ta.GetFraction(Resource.Styleable.LinearLayoutEx_llxG_minWidthPerc, 1, 1, float.MaxValue);
+            mMinHeightPerc = ta.GetFraction(Resource.Styleable.LinearLayoutEx_llxH_minHeightPerc, 1, 1, float.MaxValue);
         }
         #endregion
 

@@ -414,7 +414,7 @@ namespace Syvatec.Droid.Components
             // header on API 23 and above, because the scroll listener needs that level.
             adapter.Scrolls.Add(pad_scroll);
             #region Version
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 pad_scroll.SetOnScrollChangeListener(new ViewOnScrollChangeListener()
                                                          {

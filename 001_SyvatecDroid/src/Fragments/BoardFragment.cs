@@ -617,7 +617,7 @@ namespace Syvatec.Droid.Fragments
 
             // From API 23 the camera permission is requested at run time. If it is not granted
             // yet, the method returns and the user has to start the capture again.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 if (!SyvatecActivity.Activity.RequestPermission(Android.Manifest.Permission.Camera))
                     return;
@@ -846,7 +846,7 @@ namespace Syvatec.Droid.Fragments
         /// </summary>
         public void ShowFile(string url)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 if (!SyvatecActivity.Activity.RequestPermission(Android.Manifest.Permission.ReadExternalStorage))
                     return;

@@ -542,7 +542,7 @@ namespace Syvatec.Droid.Fragments
         /// </summary>
         public void TakePicture(string bind)
         {
-            if ((int)Build.VERSION.SdkInt >= 23 && !SyvatecActivity.Activity.RequestPermission(Android.Manifest.Permission.Camera))
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M && !SyvatecActivity.Activity.RequestPermission(Android.Manifest.Permission.Camera))
                 return;
             _pictureBind = bind;
             _pictureUri = Activity.ContentResolver.Insert(MediaStore.Images.Media.ExternalContentUri, new ContentValues());

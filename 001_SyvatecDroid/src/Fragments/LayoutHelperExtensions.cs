@@ -156,8 +156,7 @@ namespace Syvatec.Droid.Fragments
                     (text.LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.CenterVertical);
 
                     text.SetIncludeFontPadding(false);
-                    // The label colour comes from a theme attribute given by this number.
-                    text.SetTextColor(GetColorFromAttribute(view.Context, 16843270));
+                    text.SetTextColor(GetColorFromAttribute(view.Context, Android.Resource.Attribute.ColorForegroundInverse));
                     text.SetTextSize(ComplexUnitType.Sp, 16);
 
                     rel.AddView(text);

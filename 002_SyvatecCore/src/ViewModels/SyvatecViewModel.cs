@@ -47,9 +47,9 @@ namespace Syvatec.Core.ViewModels
                 switch (Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform)
                 {
                     case Plugin.DeviceInfo.Abstractions.Platform.iOS:
-                    case (Plugin.DeviceInfo.Abstractions.Platform)9:
-                    case (Plugin.DeviceInfo.Abstractions.Platform)10:
-                    case (Plugin.DeviceInfo.Abstractions.Platform)11:
+                    case Plugin.DeviceInfo.Abstractions.Platform.tvOS:
+                    case Plugin.DeviceInfo.Abstractions.Platform.watchOS:
+                    case Plugin.DeviceInfo.Abstractions.Platform.macOS:
                         _syvatecService.ShowApplications();
                         break;
                     default: break;

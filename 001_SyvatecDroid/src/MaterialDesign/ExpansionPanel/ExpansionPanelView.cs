@@ -1039,7 +1039,7 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
         {
             ObjectAnimator animator = ObjectAnimator.OfFloat(target, "rotation", from, to);
             animator.SetDuration(200);
-            animator.SetInterpolator(ExpansionPanelUtils.CreateInterpolator(8));
+            animator.SetInterpolator(ExpansionPanelUtils.CreateInterpolator((int)ExpansionPanelUtils.AnimatorType.LINEAR));
             return animator;
         }
 
@@ -1048,7 +1048,7 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
             ObjectAnimator animator = ObjectAnimator.OfFloat(target, "alpha", from, to);
             animator.StartDelay = delay;
             animator.SetDuration(200);
-            animator.SetInterpolator(ExpansionPanelUtils.CreateInterpolator(8));
+            animator.SetInterpolator(ExpansionPanelUtils.CreateInterpolator((int)ExpansionPanelUtils.AnimatorType.LINEAR));
             return animator;
         }
     }
