@@ -150,14 +150,14 @@ namespace Syvatec.Droid
             {
                 case EBindingProperties.Visible:
                     {
-                        ViewStates virt = ((bool)value) ? ViewStates.Visible : ViewStates.Gone;
+                        ViewStates visible = ((bool)value) ? ViewStates.Visible : ViewStates.Gone;
 
-                        if (force || Visibility != virt)
+                        if (force || Visibility != visible)
                         {
                             DynamicController.Sync++;
 
                             Application.SynchronizationContext.Post(_ => {
-                                try { Visibility = virt; }
+                                try { Visibility = visible; }
                                 catch { }
 
                                 DynamicController.Sync--;

@@ -265,8 +265,8 @@ namespace Syvatec.Core.ViewModels
         /// </summary>
         private async void DoExit()
         {
-            var danDialogService = Mvx.Resolve<IDisplayDialog>();
-            var answer = await danDialogService.DisplayAlert(string.Empty, this.TextSource.GetText("Are you sure you want to quit?"),
+            var dialogService = Mvx.Resolve<IDisplayDialog>();
+            var answer = await dialogService.DisplayAlert(string.Empty, this.TextSource.GetText("Are you sure you want to quit?"),
                 this.TextSource.GetText("Yes"), this.TextSource.GetText("No"));
 
             if (!answer)

@@ -25,9 +25,9 @@ namespace Syvatec.Core.Filters.Evaluation
                 {
                     evalObj = (double)evalObj + (double)temp;
                 }
-                else if (evalObj is DateTime temp4)
+                else if (evalObj is DateTime date)
                 {
-                    evalObj = temp4.Add(((DateTime)temp).TimeOfDay);
+                    evalObj = date.Add(((DateTime)temp).TimeOfDay);
                 }
                 else if (evalObj is string)
                 {

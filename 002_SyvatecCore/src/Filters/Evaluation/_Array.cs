@@ -69,9 +69,9 @@ namespace Syvatec.Core.Filters.Evaluation
                             {
                                 temp = (double)temp + (double)st;
                             }
-                            else if (temp is DateTime temp5)
+                            else if (temp is DateTime date)
                             {
-                                temp = temp5.Add(((DateTime)st).TimeOfDay);
+                                temp = date.Add(((DateTime)st).TimeOfDay);
                             }
                             else if (temp is string)
                             {
@@ -142,9 +142,9 @@ namespace Syvatec.Core.Filters.Evaluation
                             {
                                 temp = (double)temp + (double)st;
                             }
-                            else if (temp is DateTime temp5)
+                            else if (temp is DateTime date)
                             {
-                                temp = new DateTime(temp5.Ticks + ((DateTime)st).Ticks / query.Count());
+                                temp = new DateTime(date.Ticks + ((DateTime)st).Ticks / query.Count());
                             }
                             else if (temp is string)
                             {

@@ -14,13 +14,13 @@ namespace Syvatec.Core.Filters.Evaluation
             if (array.Count != 2)
                 throw new ArgumentException();
 
-            var leftTest = array[0].Eval(viewModel, parent);
-            var rightTest = array[1].Eval(viewModel, parent);
-            CastValues(ref leftTest, ref rightTest);
+            var left = array[0].Eval(viewModel, parent);
+            var right = array[1].Eval(viewModel, parent);
+            CastValues(ref left, ref right);
 
-            if (leftTest is double)
+            if (left is double)
             {
-                return (double)leftTest / (double)rightTest;
+                return (double)left / (double)right;
             }
             else
                 return null;

@@ -111,7 +111,7 @@ namespace Syvatec.Core.Rest.Objects
                 default_when = (DateTime)obj["when"]
             };
 
-            jsonHistoryBaseClass obj1 = new jsonHistoryObject(global)
+            jsonHistoryBaseClass row = new jsonHistoryObject(global)
             {
                 _class = _class,
             };
@@ -119,41 +119,41 @@ namespace Syvatec.Core.Rest.Objects
             {
                 if (obj.ContainsKey("deleted"))
                 {
-                    global.default_operation = obj1.operation = jsonHistoryBaseClass.EHistoryOperation.delete;
+                    global.default_operation = row.operation = jsonHistoryBaseClass.EHistoryOperation.delete;
                     foreach (var t in (JObject)obj["deleted"])
                     {
                         // "Reference" entries are skipped at every nesting level.
                         if (t.Key != "Reference")
-                            addProperty(t.Key, t.Value, jsonHistoryBaseClass.EHistoryOperation.delete, global, obj1.properties);
+                            addProperty(t.Key, t.Value, jsonHistoryBaseClass.EHistoryOperation.delete, global, row.properties);
                     }
                 }
 
                 if (obj.ContainsKey("inserted"))
                 {
-                    global.default_operation = obj1.operation = jsonHistoryBaseClass.EHistoryOperation.insert;
+                    global.default_operation = row.operation = jsonHistoryBaseClass.EHistoryOperation.insert;
                     foreach (var t in (JObject)obj["inserted"])
                     {
                         if (t.Key != "Reference")
-                            addProperty(t.Key, t.Value, jsonHistoryBaseClass.EHistoryOperation.insert, global, obj1.properties);
+                            addProperty(t.Key, t.Value, jsonHistoryBaseClass.EHistoryOperation.insert, global, row.properties);
                     }
                 }
 
                 if (obj.ContainsKey("changes"))
                 {
-                    global.default_operation = obj1.operation = jsonHistoryBaseClass.EHistoryOperation.update;
+                    global.default_operation = row.operation = jsonHistoryBaseClass.EHistoryOperation.update;
                     foreach (var t in (JObject)obj["changes"])
                         if (t.Key != "Reference")
-                            addProperty(t.Key, t.Value, jsonHistoryBaseClass.EHistoryOperation.update, global, obj1.properties);
+                            addProperty(t.Key, t.Value, jsonHistoryBaseClass.EHistoryOperation.update, global, row.properties);
                 }
 
             }
 
             // Only rows that gained at least one property are kept. Empty ones are disposed at
             // once.
-            if (obj1.properties.Count > 0)
-                list.Add(obj1);
+            if (row.properties.Count > 0)
+                list.Add(row);
             else
-                obj1.Dispose();
+                row.Dispose();
             // Rows copied id, username and when in their constructor, so clearing these defaults
             // does not touch them.
             global.Dispose();

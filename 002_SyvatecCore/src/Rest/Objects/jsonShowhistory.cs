@@ -34,8 +34,8 @@ namespace Syvatec.Core.Rest.Objects
 			string strTitle = null;
 			// The title filter is evaluated against the view model and disposed once its text is
 			// read.
-			using (SyvatecFilter<string> truc = new SyvatecFilter<string>(title. ToString(), viewModel)) {
-				strTitle = (string)truc.Value;
+			using (SyvatecFilter<string> titleFilter = new SyvatecFilter<string>(title. ToString(), viewModel)) {
+				strTitle = (string)titleFilter.Value;
 			}
 			contentHistory = await syvatecService.GetHistoryListAsync(_class, _id, strTitle,null,null);
 
