@@ -1611,8 +1611,7 @@ namespace Syvatec.Droid.Adapter
 
         public object ChangeType(object value, jsonModelviewProp.EModelviewPropPrimitive primitive)
         {
-            var thisdatatype = primitive;
-            if (thisdatatype == jsonModelviewProp.EModelviewPropPrimitive.@decimal)
+            if (primitive == jsonModelviewProp.EModelviewPropPrimitive.@decimal)
             {
                 return Convert.ToDecimal(value);
             }

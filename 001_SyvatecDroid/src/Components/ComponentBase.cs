@@ -235,22 +235,20 @@ namespace Syvatec.Droid.Components
 
                     textview.LayoutParameters = layoutparameters;
 
-                    var __textview = textview;
-
                     // 0.54 alpha gives 255 * 0.54 = 137.7, which rounds to 138 for a secondary
                     // text tone.
-                    __textview.SetTextColor(__textview.TextColors.WithAlpha(System.Convert.ToInt32(255 * 0.54)));
-                    __textview.SetTextSize(ComplexUnitType.Sp, 14);
+                    textview.SetTextColor(textview.TextColors.WithAlpha(System.Convert.ToInt32(255 * 0.54)));
+                    textview.SetTextSize(ComplexUnitType.Sp, 14);
 
                     #region Style
 
                     // The style is applied after the defaults, so its colour and size override
                     // them.
-                    ApplyStyle(__textview, style);
+                    ApplyStyle(textview, style);
 
                     #endregion
 
-                    basepanel.AddView(__textview);
+                    basepanel.AddView(textview);
                 }
 
                 #endregion

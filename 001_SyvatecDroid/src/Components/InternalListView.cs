@@ -631,7 +631,7 @@ namespace Syvatec.Droid.Components
                 innerCell.AddView(headerSortButtonDown);
             }
 
-            var view = new TextView(SyvatecActivity.Activity);
+            var headerTextView = new TextView(SyvatecActivity.Activity);
 
 
             LinearLayout.LayoutParams params0 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)
@@ -640,12 +640,11 @@ namespace Syvatec.Droid.Components
                 RightMargin = cell_layout.DipsToPixels(4),
                 Gravity = GravityFlags.CenterVertical
             };
-            view.LayoutParameters = (params0);
-            view.Text = t;
-            view.FocusableInTouchMode = (false);
-            view.Focusable = (false);
-            view.Clickable = (false);
-            var headerTextView = view;
+            headerTextView.LayoutParameters = (params0);
+            headerTextView.Text = t;
+            headerTextView.FocusableInTouchMode = (false);
+            headerTextView.Focusable = (false);
+            headerTextView.Clickable = (false);
             headerTextView.SetTextSize(Android.Util.ComplexUnitType.Sp, 12);
             headerTextView.SetTextColor(new Android.Graphics.Color(0, 0, 0, 138));
             headerTextView.SetSingleLine();

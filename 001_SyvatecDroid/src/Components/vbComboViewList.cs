@@ -86,8 +86,7 @@ namespace Syvatec.Droid.Components
                 // With a format map, the container goes into the view registered under formatref,
                 // and that key must exist or the indexer throws. Without one, it is added straight
                 // to root.
-                var exphalper = (format_views[combolistview.formatref].View as ViewGroup);
-                exphalper.AddView(container);
+                (format_views[combolistview.formatref].View as ViewGroup).AddView(container);
             }
 
             // ----- Filter scroll -----

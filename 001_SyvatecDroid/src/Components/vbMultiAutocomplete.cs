@@ -40,13 +40,10 @@ namespace Syvatec.Droid.Components
                     BottomMargin = 0
                 }
             };
-            // layout2 refers to the same object as layout1; both names are passed to SetBinding
-            // below.
-            var layout2 = layout1;
             if (layouts == null)
-                layout.AddView(layout2);
+                layout.AddView(layout1);
             else
-                (layouts[combo.formatref].View as ViewGroup).AddView(layout2);
+                (layouts[combo.formatref].View as ViewGroup).AddView(layout1);
 
             // The field, adapter and binding are created later by the queued action, so code that
             // runs before that finds layout1 with no child view.
@@ -67,14 +64,14 @@ namespace Syvatec.Droid.Components
 
                 textView.Adapter = new MultiAutocompleteAdapterEx(textView, _bindingContext, combo);
 
-                SetBinding(combo, layout2, layout2, textView, index, parent as IContents);
+                SetBinding(combo, layout1, layout1, textView, index, parent as IContents);
             });
             // This runs before the queued action, so ErrorEnabled is read at creation time;
             // without error space the zero margins are widened to the internal edge.
-            if (layout2.ErrorEnabled == false)
+            if (layout1.ErrorEnabled == false)
             {
-                (layout2.LayoutParameters as LinearLayout.LayoutParams).TopMargin = _internalEdge;
-                (layout2.LayoutParameters as LinearLayout.LayoutParams).BottomMargin = _internalEdge;
+                (layout1.LayoutParameters as LinearLayout.LayoutParams).TopMargin = _internalEdge;
+                (layout1.LayoutParameters as LinearLayout.LayoutParams).BottomMargin = _internalEdge;
             }
         }
     }

@@ -234,14 +234,13 @@ namespace Syvatec.Core.Rest.Objects
         public async Task Engage(SyvatecService syvatecService, DynamicObject viewModel, jsonFunction _function = null)
         {
             App.DebugOutput?.StartRoutine(DebugItem.EDebugItemType.Statement, "ExecFunction");
-            var _viewModel = viewModel;
             // Without a function argument, the callback is registered against the active
             // function's Functions.
             if (_function == null)
                 _function = syvatecService.ActiveFunction.Functions;
             try
             {
-                App.DebugOutput?.LogRoutine($"app({app ?? "null"}) name({function ?? "null"}) parameters({syvatecService.Parse(parameters, _viewModel) ?? "null"})");
+                App.DebugOutput?.LogRoutine($"app({app ?? "null"}) name({function ?? "null"}) parameters({syvatecService.Parse(parameters, viewModel) ?? "null"})");
                 // The callback is pushed before the function is executed, together with the
                 // unscoped view model the statement was called with.
                 if (parameters.ContainsKey("callback"))
@@ -250,7 +249,7 @@ namespace Syvatec.Core.Rest.Objects
                 }
                 // The parameters are parsed again here, separately from the parse used for
                 // logging.
-                await syvatecService.ShowFunction(await syvatecService.ExecFunctionAsync(this, syvatecService.Parse(parameters, _viewModel)));
+                await syvatecService.ShowFunction(await syvatecService.ExecFunctionAsync(this, syvatecService.Parse(parameters, viewModel)));
             }
             catch (Exception ex)
             {
@@ -259,7 +258,6 @@ namespace Syvatec.Core.Rest.Objects
                 var title = syvatecService.Translations["Done"] as string;
                 Mvx.Resolve<IDisplayDialog>().DisplayAlert("Exception", ex.Message, title);
             }
-            _viewModel = null;
             App.DebugOutput?.EndRoutine();
         }
         #region IDisposable Support
