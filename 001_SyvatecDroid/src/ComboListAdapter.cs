@@ -864,7 +864,7 @@ public class ComboListAdapter : MvxAdapter, IFilterable
                 // PageSize, when paging is on. The first page is already in the dictionary.
                 if (value is ConcurrentDictionary<int, DynamicObject> collection)
                 {
-                    base.ItemsSource = (IEnumerable)collection;
+                    base.ItemsSource = collection;
                     if (_combolist.pagesize != -1)
                     {
                         TotalRecord = (int)SyvatecService.Service.ActiveFunction.ViewModel.Current.Value["_TotalRecord"];

@@ -563,10 +563,10 @@ namespace Syvatec.Droid.Adapter
                             Focusable = false,
                             Checked = item["_ischecked"] != null ? (bool)item["_ischecked"] : false,
                             Tag = new JavaWrapper<DynamicObject>(item),
-                            Enabled = (_listviewex.ObjectList as jsonComponent).enabled == null ||
-                                              ((_listviewex.ObjectList as jsonComponent).enabled.IsFilter) ||
-                                              ((_listviewex.ObjectList as jsonComponent).enabled.IsReference) ||
-                                              (!(_listviewex.ObjectList as jsonComponent).enabled.IsFalse),
+                            Enabled = _listviewex.ObjectList.enabled == null ||
+                                              (_listviewex.ObjectList.enabled.IsFilter) ||
+                                              (_listviewex.ObjectList.enabled.IsReference) ||
+                                              (!_listviewex.ObjectList.enabled.IsFalse),
                         };
                         if (!ComponentBase._dynamicView.IsReadOnly)
                         {
@@ -731,10 +731,10 @@ namespace Syvatec.Droid.Adapter
                             Focusable = false,
                             Checked = item["_ischecked"] != null ? (bool)item["_ischecked"] : false,
                             Tag = new JavaWrapper<DynamicObject>(item),
-                            Enabled = (_listviewex.ObjectList as jsonComponent).enabled == null ||
-                                              ((_listviewex.ObjectList as jsonComponent).enabled.IsFilter) ||
-                                              ((_listviewex.ObjectList as jsonComponent).enabled.IsReference) ||
-                                              (!(_listviewex.ObjectList as jsonComponent).enabled.IsFalse),
+                            Enabled = _listviewex.ObjectList.enabled == null ||
+                                              (_listviewex.ObjectList.enabled.IsFilter) ||
+                                              (_listviewex.ObjectList.enabled.IsReference) ||
+                                              (!_listviewex.ObjectList.enabled.IsFalse),
                         };
                         ckb.SetPadding(0, 0, 0, 0); // ajuste porque los checkbox tienen acolch
                         if (!ComponentBase._dynamicView.IsReadOnly)
@@ -1017,7 +1017,7 @@ namespace Syvatec.Droid.Adapter
                         }
                         else
                         {
-                            txt.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)13);
+                            txt.SetTextSize(Android.Util.ComplexUnitType.Sp, 13);
                         }
                         txt.SetTextColor(_black_X8A);
 
@@ -1145,10 +1145,10 @@ namespace Syvatec.Droid.Adapter
                 if (_listviewex.Draggable)
                 {
                     #region ORDERED SECTOR
-                    if ((_listviewex.ObjectList as jsonComponent).enabled == null ||
-                         (_listviewex.ObjectList as jsonComponent).enabled.IsFilter ||
-                         (_listviewex.ObjectList as jsonComponent).enabled.IsReference ||
-                         !(_listviewex.ObjectList as jsonComponent).enabled.IsFalse)
+                    if (_listviewex.ObjectList.enabled == null ||
+                         _listviewex.ObjectList.enabled.IsFilter ||
+                         _listviewex.ObjectList.enabled.IsReference ||
+                         !_listviewex.ObjectList.enabled.IsFalse)
                     {
                         if (!needHeaderMargin)
                         {

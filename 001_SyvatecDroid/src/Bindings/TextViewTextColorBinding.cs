@@ -36,7 +36,7 @@ namespace Syvatec.Droid.Bindings
             // the shared color table.
             if (value is bool)
             {
-                ((TextView)target).SetTextColor((Color)((Dictionary<string, object>)App.Colors4Converter)[(bool)value ? "accent" : "normal"]);
+                ((TextView)target).SetTextColor((Color)App.Colors4Converter[(bool)value ? "accent" : "normal"]);
                 return;
             }
             if (value is MvxColor)
@@ -44,7 +44,7 @@ namespace Syvatec.Droid.Bindings
                 ((TextView)target).SetTextColor(new Color(((MvxColor)value).ARGB));
                 return;
             }
-            ((TextView)target).SetTextColor((Color)((Dictionary<string, object>)App.Colors4Converter)["normal"]);
+            ((TextView)target).SetTextColor((Color)App.Colors4Converter["normal"]);
             return;
         }
 

@@ -311,7 +311,7 @@ namespace Syvatec.Droid.Components
 
                     // A size of zero counts as unset and keeps the current size.
                     if (__style.size != default)
-                        (view as TextView).SetTextSize(ComplexUnitType.Sp, (float)__style.size);
+                        (view as TextView).SetTextSize(ComplexUnitType.Sp, __style.size);
 
                     if (__style.fontattributes != jsonStyle.EStyleFontAttributes.none)
                     {

@@ -238,7 +238,7 @@ namespace Syvatec.Droid.Components
 
             if (refresh != null)
             {
-                refresh.AddView((View) listView);
+                refresh.AddView(listView);
                 refresh.SetOnRefreshListener(new OnRefreshListener()
                 {
                     OnRefreshListenerAction = () =>
@@ -269,11 +269,11 @@ namespace Syvatec.Droid.Components
             }
             else if (datatable != null)
             {
-                datatable.AddView((View) listView);
+                datatable.AddView(listView);
             }
             else
             {
-                root.AddView((View) listView);
+                root.AddView(listView);
             }
             // Inset lists show their commands as header buttons, so only non-inset lists get a FAB
             // or FAB menu.
@@ -290,7 +290,7 @@ namespace Syvatec.Droid.Components
         /// </summary>
         private static void InitHeader(jsonObjectList.EObjectSelectorType type, jsonObjectList listview, ListViewEx listViewEx, LinearLayout header)
         {
-            var adapter = ((ListViewEx) listViewEx).Adapter as ListAdapterEx;
+            var adapter = listViewEx.Adapter as ListAdapterEx;
             adapter.Header = header;
             jsonViewlistitem sequence = null;
             if (listview.viewlistitems != null)
@@ -352,7 +352,7 @@ namespace Syvatec.Droid.Components
                         if (!listViewEx.HeaderCheckAll.Checked)
                         {
                             Parallel.ForEach((IList<DynamicObject>)listViewEx.ItemsSource, (item) => {
-                                item["_ischecked"] = (bool)false;
+                                item["_ischecked"] = false;
                             });
                         }
                     }
@@ -925,8 +925,8 @@ namespace Syvatec.Droid.Components
                     // ever opened.
                     materialSheetFab.SetEventListener(new MaterialSheetFabEventListener()
                     {
-                        OnShowSheetAction = () => { statusBarColor = ((Activity)SyvatecActivity.Activity).Window.StatusBarColor; },
-                        OnHideSheetAction = () => { ((Activity)SyvatecActivity.Activity).Window.SetStatusBarColor(new Color(statusBarColor)); }
+                        OnShowSheetAction = () => { statusBarColor = SyvatecActivity.Activity.Window.StatusBarColor; },
+                        OnHideSheetAction = () => { SyvatecActivity.Activity.Window.SetStatusBarColor(new Color(statusBarColor)); }
                     });
 
                     materialSheetFab.ShowFab();

@@ -65,7 +65,7 @@ namespace Syvatec.Droid.Components {
                     case "Decimal" when range.MinValue.CompareTo((decimal)0) < 0:
                         type |= InputTypes.NumberFlagSigned;
                         break;
-                    case "Int32" when range.MinValue.CompareTo((int)0) < 0:
+                    case "Int32" when range.MinValue.CompareTo(0) < 0:
                         type |= InputTypes.NumberFlagSigned;
                         break;
                 };

@@ -170,12 +170,12 @@ namespace Syvatec.Droid.Components {
                             }
 
                             // Add the dependency to call the validator by field changes.
-                            _vm.Current.Value.AddNotifyChange((field as jsonFamily).name, new[] { (panel as jsonFamily).name });
+                            _vm.Current.Value.AddNotifyChange((field as jsonFamily).name, new[] { panel.name });
                         }
 
-                        _vm.Current.Value.AddValidator((panel as jsonFamily).name, new PanelValidator((panel as jsonFamily).name, validator_dependencies, (parent as IContents).ValidationContext), validator_dependencies);
+                        _vm.Current.Value.AddValidator(panel.name, new PanelValidator(panel.name, validator_dependencies, (parent as IContents).ValidationContext), validator_dependencies);
 
-                        var panel_error_name = $"{(panel as jsonFamily).name}_error";
+                        var panel_error_name = $"{panel.name}_error";
                         // The panel's error status is bound to the value named after the panel
                         // with an _error suffix.
                         _vm.Current.AddBind(panel_error_name, _expansion, EBindingProperties.ErrorStatus);

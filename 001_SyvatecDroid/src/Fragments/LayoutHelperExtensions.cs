@@ -117,7 +117,7 @@ namespace Syvatec.Droid.Fragments
                     // width.
                     var rel = new RelativeLayout(view.Context)
                     {
-                        LayoutParameters = new LinearLayout.LayoutParams((int)view.DipsToPixels(item.size), LinearLayout.LayoutParams.MatchParent)
+                        LayoutParameters = new LinearLayout.LayoutParams(view.DipsToPixels(item.size), LinearLayout.LayoutParams.MatchParent)
                     };
 
                     (view as ViewGroup).AddView(rel);

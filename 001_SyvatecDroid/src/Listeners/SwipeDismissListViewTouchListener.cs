@@ -402,7 +402,7 @@ namespace Syvatec.Droid.Listeners
                                 {
                                     // For example, at 144 px per button, three buttons give
                                     // _viewWidth 432.
-                                    _actionWidth = (ListView as ListView).DipsToPixels(72);
+                                    _actionWidth = ListView.DipsToPixels(72);
                                     _viewWidth = _actionWidth * (_downMenu as ViewGroup).ChildCount;
                                     _downView = child.FindViewById<LinearLayout>(Resource.Id.Layout);
                                     ((_downMenu as LinearLayout).LayoutParameters as FrameLayout.LayoutParams).Gravity = GravityFlags.Right;

@@ -24,7 +24,7 @@ namespace Syvatec.Droid.Views
         {
             get
             {
-                return (AddViewModel)base.ViewModel;
+                return base.ViewModel;
             }
         }
 

@@ -39,7 +39,7 @@ namespace Syvatec.Core.Filters
                     value = value.Substring(0, index);
                 }
                 
-                var results = viewModel[(value as string).Substring(1)];
+                var results = viewModel[value.Substring(1)];
                 if (results is DateTime)
                 {
                     // Only "loc" (the user's date format) and "iso" reformat a DateTime. Any other

@@ -1025,14 +1025,14 @@ namespace Syvatec.Droid.MaterialDesign.ExpansionPanel
         {
             // These accessors assume the card sits in a LinearLayout, as set in the constructor.
             // They dereference the cast result without a null check.
-            get => ((this.LayoutParameters as LinearLayout.LayoutParams) as ViewGroup.MarginLayoutParams).TopMargin;
-            set => ((this.LayoutParameters as LinearLayout.LayoutParams) as ViewGroup.MarginLayoutParams).TopMargin = value;
+            get => (this.LayoutParameters as LinearLayout.LayoutParams).TopMargin;
+            set => (this.LayoutParameters as LinearLayout.LayoutParams).TopMargin = value;
         }
 
         private int BottomMargin
         {
-            get => ((this.LayoutParameters as LinearLayout.LayoutParams) as ViewGroup.MarginLayoutParams).BottomMargin;
-            set => ((this.LayoutParameters as LinearLayout.LayoutParams) as ViewGroup.MarginLayoutParams).BottomMargin = value;
+            get => (this.LayoutParameters as LinearLayout.LayoutParams).BottomMargin;
+            set => (this.LayoutParameters as LinearLayout.LayoutParams).BottomMargin = value;
         }
 
         public ObjectAnimator CreateRotateAnimator(View target, float from, float to)

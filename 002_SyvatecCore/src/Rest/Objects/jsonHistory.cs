@@ -229,7 +229,7 @@ namespace Syvatec.Core.Rest.Objects
 
                 if (obj is JValue)
                 {
-                    (item as jsonHistoryProperty)._class = (string)((JValue)obj).Value;
+                    item._class = (string)((JValue)obj).Value;
                 }
                 else
                 {
@@ -244,7 +244,7 @@ namespace Syvatec.Core.Rest.Objects
                                 (item as jsonHistoryProperty).oldValue = (string)p.Value;
                                 break;
                             case "_class":
-                                (item as jsonHistoryProperty)._class = (string)p.Value;
+                                item._class = (string)p.Value;
                                 break;
                         }
                     }
