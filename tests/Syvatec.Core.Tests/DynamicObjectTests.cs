@@ -28,6 +28,7 @@ namespace Syvatec.Core.Tests
         [InlineData(@"{""$switch"": [{""$eval"": ""&missing""}, ""one"", {""$eval"": ""&flag""}, ""two"", ""none""]}", "two")]
         [InlineData(@"{""$placeholder"": [""&missing"", ""-""]}", "-")]
         [InlineData(@"{""$cond"": [{""&amount"": {""$lte"": 12}}, ""low"", ""high""]}", "low")]
+        [InlineData(@"{""&amount"": {""$not"": {""$gt"": 20}}}", true)]
         public void Filter_EvaluatesAgainstTheViewModel(string expression, object expected)
         {
             Assert.Equal(expected, new SyvatecFilter<object>(expression, Scope()).Value);

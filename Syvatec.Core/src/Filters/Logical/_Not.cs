@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Syvatec.Core.Filters.Logical
 {
-    internal class _Not : _LogicalBase
+    internal class _Not : _LogicalBase, IBase
     {
         public new IBaseType type => IBaseType.not;
 
@@ -22,8 +22,8 @@ namespace Syvatec.Core.Filters.Logical
         }
 
         /// <summary>
-        /// This Set hides the base Set with "new", so it runs only when called through a _Not
-        /// reference, not through IBase.
+        /// This Set and type hide the base ones with "new"; _Not implements IBase again, so they
+        /// also answer when called through IBase.
         /// </summary>
         public new void Set(Stack<IBase> stack)
         {
