@@ -11,6 +11,8 @@ namespace Syvatec.Core.Tests
 {
     public class DynamicObjectTests
     {
+        class Row { public string Name { get; set; } }
+
         static DynamicObject Scope() => new DynamicObject { { "amount", 12 }, { "count", 4 }, { "flag", true }, { "name", "ACME Ltd" }, { "list", new object[] { "a", "b" } } };
 
         [Theory]
@@ -37,7 +39,8 @@ namespace Syvatec.Core.Tests
         /// <summary>
         /// Pointers read and write through to the object they point at, also into nested objects
         /// and array slots, a pointer to a name that does not exist yet is bound once it is added, and a pointer
-        /// into a reference follows it when the reference is pointed elsewhere.
+        /// into a reference follows it when the reference is pointed elsewhere. A plain object's
+        /// empty property in an array slot reads as null and can be written.
         /// </summary>
         [Fact]
         public void References_FollowTheirSource()
@@ -71,6 +74,11 @@ namespace Syvatec.Core.Tests
             form.AddPointerOf("cust", "fcust");
             function["fcust.city"] = "Zug";
             Assert.Equal("Zug", form["custcity"]);
+
+            function.Add("rows", new object[] { new Row() });
+            Assert.Null(function["rows:0.Name"]);
+            function["rows:0.Name"] = "first";
+            Assert.Equal("first", function["rows:0.Name"]);
         }
 
         /// <summary>

@@ -244,16 +244,16 @@ namespace Syvatec.Core.Kernel
 		        return null;
 			PropertyInfo propInfo = null;
             // The dotted path is walked one property per segment, as in "Address.City". A missing
-            // property yields null, but any null value met along the path throws, including the
-            // final one.
+            // property or a null final value yields null, but a null value met along the path
+            // throws.
             foreach (var n in name.Split('.'))
             {
+				if (obj == null)
+					throw new Exception(String.Format("Invalid get object property {0}", name));                  
 				propInfo = obj.GetType().GetProperty(n);
 				if (propInfo == null)
                     return null;
 				obj = propInfo.GetValue(obj, null);
-				if (obj == null)
-					throw new Exception(String.Format("Invalid get object property {0}", name));                  
             }
             return obj;
 		}
