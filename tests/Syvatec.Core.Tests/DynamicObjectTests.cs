@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using MvvmCross;
 using Syvatec.Core.Filters;
@@ -83,7 +84,8 @@ namespace Syvatec.Core.Tests
 
         /// <summary>
         /// setvar writes into the scope it names: action, function (Owner), app or global; a
-        /// reference is read from the action's chain and copied.
+        /// reference is read from the action's chain and copied, "this" as a copy of the action
+        /// that keeps its sender, and a model creates or resets the variable with the given defaults.
         /// </summary>
         [Fact]
         public async Task Setvar_WritesIntoItsScope()
@@ -104,6 +106,23 @@ namespace Syvatec.Core.Tests
             Assert.Equal(true, App.ViewModel["done"]);
             Assert.Equal(3, action["local"]);
             Assert.False(function.ContainsKey("local"));
+
+            var sender = new DynamicObject { { "code", "S-1" } };
+            action.Sender = sender;
+            await new jsonSetvar { name = "&self", value = "this", scope = jsonSetvar.ESetVarScope.function }.Engage(service, action);
+            var self = Assert.IsType<DynamicObject>(function["self"]);
+            Assert.Equal((3, typeof(int)), (self["local"], self.GetType("local")));
+            Assert.False(sender.IsDisposed);
+            Assert.Same(sender, self.Sender);
+
+            var countryModel = new jsonModel { Name = "country", definitions = new ConcurrentDictionary<string, jsonModeldef>() };
+            countryModel.definitions["code"] = new jsonModeldef { Name = "code", primitive = jsonModelviewProp.EModelviewPropPrimitive.@string };
+            var definition = new jsonFunction { model = new ConcurrentDictionary<string, jsonModel>() };
+            definition.model["country"] = countryModel;
+            await new jsonSetvar { name = "country", model = "country", value = new DynamicObject { { "code", "CH" } } }.Engage(service, action, definition);
+            await new jsonSetvar { name = "country", model = "country", value = new DynamicObject { { "code", "DE" } } }.Engage(service, action, definition);
+            Assert.Equal(("DE", "C-1"), (function["country.code"], function["customer.code"]));
+            Assert.False(function.ContainsKey("code"));
         }
     }
 }

@@ -353,7 +353,7 @@ namespace Syvatec.Core.ViewModels
                         case "true": src = true; break;
                         case "false": src = false; break;
                         case "this":
-                            viewModel.Add(dst, this.Clone()); break;
+                            src = this.Clone(); break;
                         default:
                             // "&name" is read from this object's chain first, and from the scope
                             // object only when that gives null. Arrays and ICloneable values are
@@ -418,11 +418,14 @@ namespace Syvatec.Core.ViewModels
             };
             foreach (var item in this._items)
             {
+                // sender and parentform are the shared Sender and ParentForm set above.
+                if (item.Key.Equals("sender", StringComparison.OrdinalIgnoreCase) || item.Key.Equals("parentform", StringComparison.OrdinalIgnoreCase))
+                    continue;
                 object val = item.Value.Value;
                 if (val is object[])
                     val = krnlHelper.CloneArray(val as object[]);
                 dyn.Add(item.Key, (val as ICloneable)?.Clone() ?? val,
-                item.GetType()
+                item.Value.GetType()
                 );
             }
             return dyn;
@@ -589,7 +592,7 @@ namespace Syvatec.Core.ViewModels
         }
         /// <summary>
         /// key is cut to its root name. dot and colon strip the property and the index, which are
-        /// not used further. The out value is the scope object, not the created entry.
+        /// not used further. The out value is the created or reset entry under key.
         /// </summary>
         private void clearObject(ref string key, out DynamicObject owner, jsonModel model, jsonSetvar.ESetVarScope scope)
         {
@@ -658,10 +661,12 @@ namespace Syvatec.Core.ViewModels
                 });
                 obj["_phantom"] = true;
                 viewModel.Add(key, obj);
+                viewModel = obj;
                 obj = null;
             }
             else
             {
+                viewModel = viewModel[key] as DynamicObject;
                 Parallel.ForEach(viewModel.Keys, name =>
                 {
                     if (!model.definitions.ContainsKey(name))
