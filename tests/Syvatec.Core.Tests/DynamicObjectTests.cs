@@ -124,5 +124,18 @@ namespace Syvatec.Core.Tests
             Assert.Equal(("DE", "C-1"), (function["country.code"], function["customer.code"]));
             Assert.False(function.ContainsKey("code"));
         }
+
+        /// <summary>
+        /// An action's parameters take the values of the references they name, each whole name
+        /// on its own, also where one name begins another.
+        /// </summary>
+        [Fact]
+        public void Parse_PutsTheReferencedValuesIntoTheParameters()
+        {
+            TestHost.Start();
+            var service = (SyvatecService)Mvx.Resolve<ISyvatecService>();
+            var record = new DynamicObject { { "code", "C-1" }, { "codename", "Acme" } };
+            Assert.Equal("code(C-1) name(Acme)", service.Parse("code(&code) name(&codename)", record));
+        }
     }
 }

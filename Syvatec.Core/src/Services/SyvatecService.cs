@@ -94,7 +94,7 @@ namespace Syvatec.Core.Services
         public Dictionary<FunctionAction, FunctionItem> RunningFunctionsItems { get; } = new Dictionary<FunctionAction, FunctionItem>();
         private List<Task> tasks = new List<Task>();
         private ManualResetEvent complete_loading = new ManualResetEvent(false);
-        private ManualResetEvent complete_activeFunction = new ManualResetEvent(true);
+        private AutoResetEvent complete_activeFunction = new AutoResetEvent(true);
         private Stack<bool> _isBusy = new Stack<bool>();
         private Stack<CallbackClass> CallbackStack = new Stack<CallbackClass>();
 
@@ -192,8 +192,8 @@ namespace Syvatec.Core.Services
                 Task.Run(() =>
                 {
                     // Serializes activation changes: each switch waits until
-                    // ActiveFunctionCompleted signals the previous one, then resets so the next
-                    // switch waits in turn. The event starts signalled, so the first switch
+                    // ActiveFunctionCompleted signals the previous one, and the signal lets one
+                    // switch through, so the next switch waits in turn. The event starts signalled, so the first switch
                     // proceeds at once, and Clear sets it again so a fresh session is not blocked.
                     complete_activeFunction.WaitOne(); complete_activeFunction.Reset();
                     if (_activeFunction != null && _activeFunction.FunctionItem != null)
@@ -281,16 +281,17 @@ namespace Syvatec.Core.Services
             Languages?.Dispose(); Languages = null;
             ViewFormat?.Dispose(); ViewFormat = null;
 
-            // Applications is null until the application list has loaded, so this loop throws if
-            // Clear runs before that.
-            foreach (var application in this.Applications.Values)
-                try
-                {
-                    application.Dispose();
-                }
-                catch { }
+            // Applications is null until the application list has loaded, so this loop is skipped
+            // if Clear runs before that.
+            if (this.Applications != null)
+                foreach (var application in this.Applications.Values)
+                    try
+                    {
+                        application.Dispose();
+                    }
+                    catch { }
 
-            this.Applications.Clear();
+            this.Applications?.Clear();
             this.Applications = null;
             App.ViewModel.Clear();
 
@@ -855,13 +856,16 @@ namespace Syvatec.Core.Services
             jsonHistory result = null;
 
             // With no start date the default range covers the last 14 days through the end of
-            // today (23:59:59). A todate passed without a fromdate is overwritten. Example: called
-            // on 10 Jan, the range is 27 Dec 00:00:00 to 10 Jan 23:59:59.
+            // today (23:59:59). A todate passed without a fromdate is overwritten, and a fromdate
+            // without a todate runs to the end of today. Example: called on 10 Jan, the range is
+            // 27 Dec 00:00:00 to 10 Jan 23:59:59.
             if (fromdate == null)
             {
                 fromdate = (DateTime.Now.Date).AddDays(-14);
                 todate = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             }
+            else if (todate == null)
+                todate = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
 
             // An empty id asks for deleted items of the class (trash); otherwise the history of
             // that single object is fetched.
@@ -1201,17 +1205,16 @@ namespace Syvatec.Core.Services
                     jsonWsMessage last = this.Messages[message.board_vbid].LastOrDefault();
                     if (last == null || last.creator != message.creator || last.CreatedDate.Date != message.CreatedDate.Date)
                         message.IsFirst = true;
-                    // Duplicates by id are not added to a board again, but an unread duplicate is
-                    // still added to NewMessages and NotifyMessages.
+                    // Duplicates by id are not added to a board again, nor counted as unread again.
                     if (!this.MessagesById.ContainsKey(message.vbid))
                     {
                         this.Messages[message.board_vbid].Add(message);
                         this.MessagesById.Add(message.vbid, message);
-                    }
-                    if (message.Reader == null)
-                    {
-                        this.NewMessages.Add(message);
-                        this.NotifyMessages.Add(message);
+                        if (message.Reader == null)
+                        {
+                            this.NewMessages.Add(message);
+                            this.NotifyMessages.Add(message);
+                        }
                     }
                 }
                 result = true;
@@ -1593,9 +1596,9 @@ namespace Syvatec.Core.Services
                             }
                     });
                 // Quotes in the value are backslash-escaped because results are embedded in quoted
-                // command parameters. Replace swaps every occurrence, so a shorter reference such
-                // as "&a" also rewrites the start of "&ab" if it is processed first.
-                parameters = parameters.Replace(match.Value, val_str.Replace("\"", "\\\""));
+                // command parameters. Every occurrence of the whole name is swapped, so "&a" leaves
+                // "&ab" alone.
+                parameters = Regex.Replace(parameters, Regex.Escape(match.Value) + @"(?![\w\.])", m => val_str.Replace("\"", "\\\""));
             }
 
             // A reference that resolved to null is serialized as null, and if it sat inside quotes
@@ -1622,12 +1625,10 @@ namespace Syvatec.Core.Services
                     RunningFunctionsItems[action].Selected = false;
                     RunningFunctionsItems.Remove(action);
                 }
+                this.ActiveFunctions.Remove(action);
+                await action.Application.CloseFunctionAsync(action);
+                action.Dispose();
             }
-            // A null action is skipped by the guard above but still reaches the calls below, which
-            // dereference it.
-            this.ActiveFunctions.Remove(action);
-            await action.Application.CloseFunctionAsync(action);
-            action.Dispose();
             RunningFunctionUpdatedMessage message = new RunningFunctionUpdatedMessage(this);
             this._messanger.Publish(message);
             App.DebugOutput?.EndRoutine();
