@@ -65,6 +65,18 @@ namespace Syvatec.Droid.Tests
             server.StopAsync(new CancellationToken(true)).Wait();
         }
 
+        /// <summary>A function whose definition can't be fetched, because the server is gone, is told and closed.</summary>
+        [Fact]
+        public void Function_ThatCannotLoad_IsToldAndClosed()
+        {
+            var server = StartServer();
+            LogIn("alice", Authority(server));
+            Do("tap CRM", "tap Master data");
+            server.StopAsync(new CancellationToken(true)).Wait();
+            Has("-- dialog \"Exception\"", Do("tap Customers", "wait Exception"));
+            Has("list (0 rows)", Do("dialog OK", "tap Running"));
+        }
+
         [Fact]
         public void FunctionMenu_SearchesAndListsTheRunningFunctions()
         {

@@ -1817,7 +1817,10 @@ namespace Syvatec.Core.Services
             {
                 var okayStr = Translations["Done"] as string;
                 Mvx.Resolve<IDisplayDialog>().DisplayAlert("Exception", e.Message, okayStr);
-                throw e;
+                // No view has been displayed: as in ExecFunction, the next switch is let through
+                // and the function is closed.
+                this.ActiveFunctionCompleted();
+                await this.CloseActiveFunctionAsync();
             }
         }
 

@@ -123,7 +123,7 @@ namespace Syvatec.Core.Services.DataStore
                     }
                     FunctionsStack.Clear();
                     BreadCrumbStack.Clear();
-                    _functions.Dispose();
+                    _functions?.Dispose();
                     while (_dynamicCollector.Count > 0)
                     {
                         _dynamicCollector.Pop().Dispose();
