@@ -1,8 +1,12 @@
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using MvvmCross;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Syvatec.Core.Filters;
 using Syvatec.Core.Interfaces;
+using Syvatec.Core.Rest.Converters;
+using Syvatec.Core.Rest.Interfaces;
 using Syvatec.Core.Rest.Objects;
 using Syvatec.Core.Services;
 using Syvatec.Core.ViewModels;
@@ -86,6 +90,7 @@ namespace Syvatec.Core.Tests
         /// setvar writes into the scope it names: action, function (Owner), app or global; a
         /// reference is read from the action's chain and copied, "this" as a copy of the action
         /// that keeps its sender, and a model creates or resets the variable with the given defaults.
+        /// A setvar read from the server keeps its fields when its value, an object, comes first.
         /// </summary>
         [Fact]
         public async Task Setvar_WritesIntoItsScope()
@@ -123,6 +128,11 @@ namespace Syvatec.Core.Tests
             await new jsonSetvar { name = "country", model = "country", value = new DynamicObject { { "code", "DE" } } }.Engage(service, action, definition);
             Assert.Equal(("DE", "C-1"), (function["country.code"], function["customer.code"]));
             Assert.False(function.ContainsKey("code"));
+
+            var serializer = new JsonSerializer();
+            serializer.Converters.Add(new JsonInterfaceConverter<IRestInterface>("jsonSetvar"));
+            var read = JObject.Parse(@"{""value"": {""code"": ""C-2""}, ""name"": ""read"", ""scope"": ""app""}").ToObject<jsonSetvar>(serializer);
+            Assert.Equal(("read", jsonSetvar.ESetVarScope.app), (read.name, read.scope));
         }
 
         /// <summary>

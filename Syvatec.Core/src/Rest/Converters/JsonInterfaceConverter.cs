@@ -201,9 +201,8 @@ namespace Syvatec.Core.Rest.Converters
                             {
                                 jsonObject = (JObject)item;
                                 // A single wrapper property holding an object is unwrapped, e.g.
-                                // {"order":{...}} is read as the inner object; an empty object
-                                // throws here.
-                                if ((jsonObject.First.Value<JProperty>()).Value is JObject)
+                                // {"order":{...}} is read as the inner object.
+                                if (jsonObject.Count == 1 && (jsonObject.First.Value<JProperty>()).Value is JObject)
                                 {
                                     jsonObject = (JObject)(jsonObject.First.Value<JProperty>()).Value;
                                 }
@@ -231,7 +230,8 @@ namespace Syvatec.Core.Rest.Converters
                         // sets are read as-is.
                         if (objectType != typeof(IRestData) && objectType != typeof(DynamicObject))
                         {
-                            if ((jsonObject.First.Value<JProperty>()).Value is JObject)
+                            // Only a single wrapper property holding an object is unwrapped.
+                            if (jsonObject.Count == 1 && (jsonObject.First.Value<JProperty>()).Value is JObject)
                             {
                                 jsonObject = (JObject)(jsonObject.First.Value<JProperty>()).Value;
                             }
