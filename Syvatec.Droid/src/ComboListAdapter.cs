@@ -700,6 +700,9 @@ public class ComboListAdapter : MvxAdapter, IFilterable
         public string ConvertToString(DynamicObject record, out string code)
         {
             code = string.Empty;
+            // A row whose page is not loaded yet (null) gives empty texts.
+            if ((object)record == null)
+                return string.Empty;
             switch (_textView.CurrentDisplayFields.Count())
             {
                 case 2:

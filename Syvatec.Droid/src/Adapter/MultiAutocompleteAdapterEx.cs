@@ -257,10 +257,15 @@ namespace Syvatec.Droid.Adapter
 		/// <summary>
 		/// Returns the text of the search field and puts the other display fields into code. With
 		/// two fields the code is the field that is not searched. With more fields the other
-		/// non-empty values are joined with ", ".
+		/// non-empty values are joined with ", ". A row whose page is not loaded yet (null) gives
+		/// empty texts.
 		/// </summary>
 		public string ConvertToString(DynamicObject record, out string code)
 		{
+			if ((object)record == null) {
+				code = string.Empty;
+				return string.Empty;
+			}
 			int fields_count = this.Owner.CurrentDisplayFields.Count ();
 			int search_index;
 			switch (fields_count) {
