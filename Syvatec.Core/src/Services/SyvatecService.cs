@@ -193,9 +193,10 @@ namespace Syvatec.Core.Services
                 {
                     // Serializes activation changes: each switch waits until
                     // ActiveFunctionCompleted signals the previous one, and the signal lets one
-                    // switch through, so the next switch waits in turn. The event starts signalled, so the first switch
-                    // proceeds at once, and Clear sets it again so a fresh session is not blocked.
-                    complete_activeFunction.WaitOne(); complete_activeFunction.Reset();
+                    // switch through, so the next switch waits in turn. The event starts
+                    // signalled, so the first switch proceeds at once, and Clear sets it again so
+                    // a fresh session is not blocked.
+                    complete_activeFunction.WaitOne();
                     if (_activeFunction != null && _activeFunction.FunctionItem != null)
                     {
                         _activeFunction.FunctionItem.Selected = false;
